@@ -1,0 +1,138 @@
+using UnityEngine;
+
+/// <summary>
+/// Rewarded video gift window with rotating rays and bobbing gift icons.
+/// </summary>
+public class EarnGiftsWindow : SafeEventListener
+{
+	public tk2dTextMesh titleText;
+	public tk2dTextMesh descriptionText;
+	public tk2dTextMesh buttonText;
+	public tk2dTextMesh noAdsAvailableText;
+	
+	public GameObject watchButton;
+	public GameObject raysBg;
+	public GameObject contentsWatch;
+	public GameObject[] giftObjs;
+	public GameObject contentsGift;
+	public GameObject contentsGiftHolder;
+	
+	protected string referrer = string.Empty;
+	/// <summary>
+	/// Hidden panels are moved far off screen rather than deactivated.
+	/// </summary>
+	private Vector3 offScreen = new Vector3( 0, -10000, 0 );
+	
+	void Awake()
+	{
+		EventManager.Instance.AddListener( this, typeof( WindowEvent ).Name );
+	}
+	
+	void Start()
+	{
+	}
+	
+	public void WatchVideo()
+	{
+		this.initCont( false );
+		
+		Utils.DebugLog( "Show rewarded video" );
+	}
+	
+	protected void initCont( bool isGift, int giftId = 0, int giftParam = 0 )
+	{
+		// Rays make one full turn every 15 seconds.
+		float raysPeriod = 15.0f;
+		
+		// Any running tweens are stopped first so repeated calls do not stack animations on the
+		// same object.
+		pQueue.Stop( this.raysBg );
+		pTween.Stop( this.raysBg );
+		
+		pQueue raysQueue = pQueue.AddQueue( this.raysBg );
+		raysQueue.AddTween( this.raysBg, pTweenParams.BuildF( 0, 360, raysPeriod, pEasing.EaseType.linear, "raysRotationZ", null, false ), raysPeriod );
+		
+		Utils.ObjectActive( this.watchButton, true );
+		Utils.ObjectActive( this.noAdsAvailableText.gameObject, false );
+		
+		pQueue.Stop( this.contentsGiftHolder );
+		pTween.Stop( this.contentsGiftHolder );
+		
+		pQueue queue;
+		
+		if( isGift )
+		{
+			this.contentsWatch.transform.localPosition = this.offScreen;
+			this.contentsGift.transform.localPosition = Vector3.zero;
+			
+			this.contentsGiftHolder.transform.localScale = Vector3.one;
+			queue = pQueue.AddQueue( this.contentsGiftHolder );
+			
+			float duration = 1.0f;
+			float scale1 = 0.97f;
+			float scale2 = 1.03f;
+			// Two tweens, 0.97 to 1.03 and back, each one second, give a two second pulse.
+			queue.AddTween( this.contentsGiftHolder, pTweenParams.BuildF( scale1, scale2, duration, pEasing.EaseType.easeInOutSine, "ptuLocalScale", null, false ), duration );
+			queue.AddTween( this.contentsGiftHolder, pTweenParams.BuildF( scale2, scale1, duration, pEasing.EaseType.easeInOutSine, "ptuLocalScale", null, false ), duration );
+		}
+		else
+		{
+			this.contentsWatch.transform.localPosition = Vector3.zero;
+			this.contentsGift.transform.localPosition = this.offScreen;
+			
+			foreach( GameObject giftObj in this.giftObjs )
+			{
+				pQueue.Stop( giftObj );
+				pTween.Stop( giftObj );
+				
+				// Each gift gets its own random duration and range, so the icons bob out of step.
+				float duration = Utils.GetRandomFloat( 1.5f, 3.0f );
+				float posY1 = -Utils.GetRandomFloat( 5f, 7f );
+				float posY2 = Utils.GetRandomFloat( 5f, 7f );
+				
+				queue = pQueue.AddQueue( giftObj );
+				queue.AddTween( giftObj, pTweenParams.BuildF( posY1, posY2, duration, pEasing.EaseType.easeInOutSine, "ptuLocalPositionY", null, false ), duration );
+				queue.AddTween( giftObj, pTweenParams.BuildF( posY2, posY1, duration, pEasing.EaseType.easeInOutSine, "ptuLocalPositionY", null, false ), duration );
+			}	
+		}
+	}
+	
+	private void removeContent()
+	{
+		pQueue.Stop( this.raysBg );
+		pTween.Stop( this.raysBg );
+		
+		foreach( GameObject giftObj in this.giftObjs )
+		{	
+			pQueue.Stop( giftObj );
+			pTween.Stop( giftObj );
+		}
+		
+		pQueue.Stop( this.contentsGiftHolder );
+		pTween.Stop( this.contentsGiftHolder );
+	}
+
+#region implemented abstract members of SafeEventListener
+
+	protected override void HandleEvent (IEvent e)
+	{
+		// Only WindowEvent is registered, so this cast assumes no other event type reaches here.
+		WindowEvent windowEvent = (WindowEvent)e;
+		
+		if( windowEvent.name.Equals( this.name ) )
+		{
+			if( windowEvent.action.Equals( "Show" ) )
+			{
+				// The category of the show event is kept as the referrer.
+				this.referrer = windowEvent.category;
+				this.initCont( false );
+			}
+			else if( windowEvent.action.Equals( "Hide" ) )
+			{
+				this.removeContent();
+			}
+		}
+	}
+
+#endregion
+}

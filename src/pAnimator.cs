@@ -1,0 +1,1146 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class pAnimator : MonoBehaviour
+{
+    /// <summary>
+    /// One always-animate channel blended from its pose at crossfade start to the target pose.
+    /// </summary>
+    protected class CrossfadeItem
+    {
+        public GameObject gameObject;
+        public pAnimationTimeline.TimelineType type;
+        public pAnimationBakedFrame frameFrom;
+        public pAnimationBakedFrame frameTo;
+    }
+
+    /// <summary>
+    /// Holds either a callback or an animation request; callback non-null marks a callback item.
+    /// </summary>
+    protected class QueueItem
+    {
+        public Action callback;
+        
+        public string name;
+        public float crossfade;
+        public bool randomPosition;
+
+        /// <summary>
+        /// A crossfade of -1 is the default here; playAnim treats anything at or below 0 as no
+        /// crossfade.
+        /// </summary>
+        public QueueItem(string name, float crossfade = -1, bool randomPosition = false)
+        {
+            this.name = name;
+            this.crossfade = crossfade;
+            this.randomPosition = randomPosition;
+        }
+
+        public QueueItem(Action callback)
+        {
+            this.callback = callback;
+        }
+    }
+
+    public pAnimationCollection animationCollection;
+    protected Color meshColor = new Color(1f, 1f, 1f, 1f);
+	protected Color whiteColor = new Color(1f, 1f, 1f, 1f);
+	
+	// Sort by animation playing order
+    protected List<pAnimator.QueueItem> queue;
+	
+	// Current playing animation
+    protected pAnimationData anim;
+    protected pAnimatorCache.pAnimatorCachedAnimation animBatched;
+    protected pAnimationTimeline[] animAlwaysAnimateTimelines;
+    protected float animTime;
+    protected float animCrossfadeTime;
+    protected float animCrossfadeLeft;
+    protected bool animCrossfadeEnded;
+    protected int animRepeat;
+    protected bool animIsForward;
+    protected int animLastFrameIndex;
+	
+	// Unity game objects
+    protected Dictionary<string, GameObject> objectMapping;
+    protected List<string> sortedObjects;
+	
+	// Crossfade
+    protected pAnimationBatch crossfadeOrigin;
+	
+	// Flags
+    protected bool animPaused;
+    protected bool isVisible;
+	
+	// Mesh objects
+    protected Mesh batchMesh;
+    protected MeshFilter meshFilter;
+    protected pAnimationBatch lastBatch;
+    
+	// Animations items
+    protected Dictionary<string, bool> animateAlways;
+    protected Dictionary<pAnimationData, pAnimationInitialFrame[]> animationInitialStates;
+    protected Dictionary<pAnimationData, pAnimationTimeline[]> animationTimelines;
+    protected Dictionary<pAnimationData, pAnimationTimeline[]> animationAlwaysAnimateTimelines;
+    protected Dictionary<pAnimationData, pAnimationInitialFrame[]> animationAlwaysAnimateInitialStates;
+    protected List<pAnimator.CrossfadeItem> crossfadeItems;
+	
+    protected pVirtualObject virtualHierarchy;
+    protected Dictionary<string, pVirtualObject> virtualObjectMapping;
+    protected List<pVirtualObject> sortedVirtualObjects;
+	
+	// States
+    protected bool initialized;
+    protected bool useCache = true;
+    
+    private void OnBecameVisible() 
+	{
+        this.isVisible = true;
+    }
+    
+    private void OnBecameInvisible() 
+	{
+        this.isVisible = false;
+    }
+    
+    public bool Enabled 
+	{
+        get 
+		{
+            if (this.GetComponent<MeshRenderer>() == null) 
+			{
+                return false;
+            }
+            return this.GetComponent<MeshRenderer>().enabled;
+        }
+        set 
+		{
+            if (this.GetComponent<MeshRenderer>() != null) 
+			{
+                this.GetComponent<MeshRenderer>().enabled = value;
+            }
+        }
+    }
+    
+    private void Awake() 
+	{
+        // Init calls Awake directly, so this guard makes a second call do nothing.
+        if (this.initialized) 
+		{
+            return;
+        }
+        this.queue = new List<pAnimator.QueueItem>();
+        this.anim = null;
+        this.animPaused = false;
+        this.objectMapping = new Dictionary<string, GameObject>();
+        this.animationInitialStates = new Dictionary<pAnimationData, pAnimationInitialFrame[]>();
+        this.animationTimelines = new Dictionary<pAnimationData, pAnimationTimeline[]>();
+        this.animationAlwaysAnimateTimelines = new Dictionary<pAnimationData, pAnimationTimeline[]>();
+        this.animationAlwaysAnimateInitialStates = new Dictionary<pAnimationData, pAnimationInitialFrame[]>();
+        this.crossfadeItems = new List<pAnimator.CrossfadeItem>();
+        this.virtualObjectMapping = new Dictionary<string, pVirtualObject>();
+        foreach (GameObject gameObject in Utils.GetAllChildren(base.gameObject)) 
+		{
+            string gameObjectName = this.getGameObjectName(gameObject);
+            // The root is stored under pAnimationGameObject.ROOT instead of its own name; child
+            // names must be unique because later ones overwrite earlier ones.
+            this.objectMapping[gameObjectName] = gameObject;
+        }
+        this.animateAlways = new Dictionary<string, bool>();
+        foreach (string name in this.animationCollection.data.animateAlways) 
+		{
+            this.animateAlways[name] = true;
+        }
+        this.getVirtualHierarchy();
+        this.sortedObjects = new List<string>();
+        this.sortedVirtualObjects = new List<pVirtualObject>();
+        List<GameObject> list = new List<GameObject>();
+        foreach (pAnimationInitialFrame frame in this.animationCollection.data.initialState) 
+		{
+            GameObject objectByName = Utils.GetObjectByName(base.gameObject, frame.gameObjectName);
+            if (objectByName != null && !list.Contains(objectByName)) 
+			{
+                list.Add(objectByName);
+            }
+        }
+        // Objects with larger z come first, so farther sprites are drawn before nearer ones in the
+        // merged mesh.
+        list.Sort((GameObject x, GameObject y) => (x.transform.position.z <= y.transform.position.z) ? 1 : -1);
+        foreach (GameObject gameObject2 in list) 
+		{
+            this.sortedObjects.Add(gameObject2.name);
+            pVirtualObject virtualObjectByName = this.getVirtualObjectByName(gameObject2.name);
+            if (virtualObjectByName != null) 
+			{
+                this.sortedVirtualObjects.Add(virtualObjectByName);
+            }
+            // With doNotBatch every listed object is animated directly on its GameObject instead
+            // of through the merged mesh.
+            if (this.animationCollection.data.doNotBatch) 
+			{
+                this.animateAlways[gameObject2.name] = true;
+            }
+        }
+        if (!this.animationCollection.data.doNotBatch) 
+		{
+            // The first animation's frame 0 is the initial merged mesh, built and cached if the
+            // shared cache does not hold it yet.
+            pAnimatorCache.pAnimatorCachedAnimation pAnimatorCachedAnimation = this.getBatchedAnimation(this.animationCollection.data.anims[0]);
+            pAnimationBatch batchedFrame = pAnimatorCachedAnimation.GetBatchedFrame(0);
+            if (batchedFrame == null) 
+			{
+                batchedFrame = this.batchAnimation(this.animationCollection.data.anims[0], 0);
+                pAnimatorCachedAnimation.SetBatchedFrame(0, batchedFrame);
+            }
+            this.initBatchObject(batchedFrame);
+            foreach (GameObject gameObject3 in Utils.GetAllChildren(base.gameObject)) 
+			{
+                // Child sprites are hidden once merged, since the root mesh draws them; names
+                // ending in "XXX" are left active.
+                if (gameObject3 != base.gameObject && gameObject3.GetComponent<tk2dBaseSprite>() != null && !gameObject3.name.EndsWith("XXX")) 
+				{
+                    gameObject3.GetComponent<MeshRenderer>().enabled = false;
+                    Utils.ObjectActive(gameObject3, false);
+                }
+            }
+        }
+        this.initialized = true;
+    }
+    
+    protected pAnimatorCache.pAnimatorCachedAnimation getBatchedAnimation(pAnimationData anim)
+	{
+        // With the cache, batched frames are shared across animators by collection name and
+        // animation; without it each call makes a fresh empty cache.
+        if (this.useCache)
+		{
+            return pAnimatorCache.Instance.GetBatchedAnimation(this.animationCollection.name, anim);
+        }
+        return new pAnimatorCache.pAnimatorCachedAnimation(anim);
+    }
+    
+    public void Init()
+	{
+        this.Awake();
+    }
+    
+    public void SetColor(Color color) 
+	{
+        this.meshColor = color;
+        // The tint is pushed to every child sprite and to the merged mesh so both modes show it.
+        tk2dBaseSprite[] componentsInChildren = base.gameObject.GetComponentsInChildren<tk2dBaseSprite>();
+        foreach (tk2dBaseSprite tk2dBaseSprite in componentsInChildren) 
+		{
+            tk2dBaseSprite.color = color;
+        }
+        if (this.lastBatch != null) 
+		{
+            this.updateBatchedMesh(this.lastBatch);
+        }
+    }
+    
+    public void SetAlpha(float alpha)
+	{
+        // Alpha resets the tint to white.
+        this.SetColor(new Color(1f, 1f, 1f, alpha));
+    }
+    
+    protected void updateBatchedMesh(pAnimationBatch batch) 
+	{
+        if (this.batchMesh == null) 
+		{
+            this.batchMesh = new Mesh();
+        }
+        Color[] array = null;
+        // Read before Clear, which discards the mesh's color array.
+        array = this.batchMesh.colors;
+        this.batchMesh.Clear();
+        this.batchMesh.vertices = batch.vertices;
+        this.batchMesh.uv = batch.uvs;
+        this.batchMesh.triangles = batch.indices;
+        // Existing vertex colors are reused only when the vertex count matches and the first entry
+        // already equals the tint; otherwise every vertex is refilled with meshColor. Colors are
+        // read before Clear because Clear drops them.
+        if (array != null && array.Length == batch.vertices.Length && array.Length > 0 && array[0] == this.meshColor) 
+		{
+            this.batchMesh.colors = array;
+        }
+        else 
+		{
+            Color[] array2 = new Color[this.batchMesh.vertices.Length];
+            for (int i = 0; i < array2.Length; i++) 
+			{
+                array2[i] = this.meshColor;
+            }
+            this.batchMesh.colors = array2;
+        }
+        this.meshFilter.mesh = this.batchMesh;
+        this.lastBatch = batch;
+    }
+    
+    protected void initBatchObject(pAnimationBatch batch) 
+	{
+        tk2dBaseSprite componentInChildren = base.gameObject.GetComponentInChildren<tk2dBaseSprite>();
+        this.meshFilter = (MeshFilter)base.gameObject.AddComponent(typeof(MeshFilter));
+        MeshRenderer meshRenderer = (MeshRenderer)base.gameObject.AddComponent(typeof(MeshRenderer));
+        meshRenderer.sharedMaterial = componentInChildren.GetComponent<MeshRenderer>().sharedMaterial;
+        this.updateBatchedMesh(batch);
+    }
+    
+    protected string getGameObjectName(GameObject go) 
+	{
+        if (base.gameObject == go) 
+		{
+            return pAnimationGameObject.ROOT;
+        }
+        return go.name;
+    }
+    
+    protected pAnimationData getAnimationByName(string name) 
+	{
+        foreach (pAnimationData pAnimationData in this.animationCollection.data.anims) 
+		{
+            if (pAnimationData.name.Equals(name)) 
+			{
+                return pAnimationData;
+            }
+        }
+        return null;
+    }
+    
+    public bool Contains(string name) 
+	{
+        return this.getAnimationByName(name) != null;
+    }
+    
+    public float AnimationLength(string name) 
+	{
+        pAnimationData animationByName = this.getAnimationByName(name);
+        if (animationByName == null) 
+		{
+            return 0f;
+        }
+        return animationByName.length;
+    }
+    
+    public void Play(string name, float crossfade = 0f, bool random = false) 
+	{
+        pAnimationData animationByName = this.getAnimationByName(name);
+        if (animationByName != null) 
+		{
+            this.playAnim(animationByName, crossfade, random);
+            // The queue is cleared after playAnim, so anything queued earlier is discarded even if
+            // the new animation fails to start because an object is missing.
+            this.queue = new List<pAnimator.QueueItem>();
+        }
+    }
+    
+    public void PlayQueued(string name, float crossfade = 0f, bool random = false)
+	{
+        this.queue.Add(new global::pAnimator.QueueItem(name, crossfade, random));
+        // Calling Update right away means an idle animator starts the queued item in the same
+        // frame instead of waiting for the next tick.
+        this.Update();
+    }
+    
+    public void QueueCallback(Action callback)
+	{
+        this.queue.Add(new global::pAnimator.QueueItem(callback));
+        // Same immediate drain as PlayQueued, so a callback queued while idle runs before this
+        // method returns.
+        this.Update();
+    }
+    
+    public int QueueSize 
+	{
+        get 
+		{
+            return this.queue.Count;
+        }
+        private set {}
+    }
+    
+    public float Progress 
+	{
+        set 
+		{
+            // Progress is clamped to 0..1 and scaled by the length; it moves time but does not
+            // render until the next update or Sample.
+            float val = Mathf.Clamp01(value);
+            if (this.anim != null) 
+			{
+                this.animTime = this.anim.length * val;
+            }
+        }
+    }
+    
+    public void Sample() 
+	{
+        if (this.anim != null) 
+		{
+            // Zero delta re-renders the current time without advancing.
+            this.processAnim(0f);
+        }
+    }
+    
+    public void Pause() 
+	{
+        if (this.anim != null) 
+		{
+            this.animPaused = true;
+        }
+    }
+    
+    public void Resume() 
+	{
+        if (this.anim != null) 
+		{
+            this.animPaused = false;
+        }
+    }
+    
+    public void Stop() 
+	{
+        if (this.anim != null) 
+		{
+            // Stop clears the animation and the queue but leaves the mesh on its last frame.
+            this.anim = null;
+        }
+        this.queue = new List<pAnimator.QueueItem>();
+    }
+    
+    public string CurrentAnimation
+	{
+        get 
+		{
+            return (this.anim != null) ? this.anim.name : string.Empty;
+        }
+    }
+    
+    public bool IsPlaying() 
+	{
+        return this.anim != null;
+    }
+    
+    public bool IsPaused() 
+	{
+        return this.anim != null && this.animPaused;
+    }
+    
+    protected GameObject getGameObjectByName(string name) 
+	{
+        if (this.objectMapping.ContainsKey(name)) 
+		{
+            return this.objectMapping[name];
+        }
+        return null;
+    }
+    
+    protected pVirtualObject getVirtualObjectByName(string name) 
+	{
+        if (this.virtualObjectMapping.ContainsKey(name)) 
+		{
+            return this.virtualObjectMapping[name];
+        }
+        return null;
+    }
+    
+    protected void playAnim(pAnimationData anim, float crossfade, bool randomPosition) 
+	{
+        this.anim = anim;
+        this.animBatched = this.getBatchedAnimation(anim);
+        this.animAlwaysAnimateTimelines = this.getAnimationAlwaysAnimateTimelines(anim);
+        if (anim.crossfadeDisabled) 
+		{
+            crossfade = 0f;
+        }
+        this.animTime = 0f;
+        // A random start skips crossfading and lands between 0 and 95% of the length, e.g. 0 to
+        // 1.9 for a 2.0 second animation.
+        if (randomPosition) 
+		{
+            crossfade = 0f;
+            this.animTime = Utils.GetRandomFloat(0f, anim.length * 0.95f);
+        }
+        // Crossfade is capped at half the animation length; with length 1.0 and crossfade 0.8 it
+        // becomes 0.5.
+        float num = anim.length / 2f;
+        if (crossfade > num) 
+		{
+            crossfade = num;
+        }
+        this.animCrossfadeLeft = crossfade;
+        this.animCrossfadeTime = crossfade;
+        this.animCrossfadeEnded = false;
+        this.animRepeat = 0;
+        this.animIsForward = true;
+        this.animLastFrameIndex = -1;
+        this.animPaused = false;
+        
+        // Check all game objects
+        foreach (pAnimationGameObject animationGameObject in anim.gameObjects) 
+		{
+            if (this.getGameObjectByName(animationGameObject.name) == null) 
+			{
+                this.anim = null;
+                return;
+            }
+        }
+        if (crossfade > 0f) 
+		{
+            // The crossfade starts from whatever mesh was last shown; before any batch exists it
+            // falls back to reading the current mesh, which carries vertices and uvs only.
+            this.crossfadeOrigin = this.lastBatch;
+            if (this.crossfadeOrigin == null) 
+			{
+                this.crossfadeOrigin = this.getBatchDataBatchedObject();
+            }
+        }
+        if (crossfade > 0f) 
+		{
+            // The crossfade target is the frame at the end of the fade, not frame 0; with 0.3 s of
+            // crossfade at 30 fps it blends towards frame 9.
+            int frameIndex = Mathf.RoundToInt(this.animCrossfadeTime * (float)this.animationCollection.data.fps);
+            this.crossfadeItems = new List<pAnimator.CrossfadeItem>();
+            Dictionary<string, bool> dictionary = new Dictionary<string, bool>();
+            pAnimationTimeline[] animationTimelines = this.getAnimationTimelines(anim);
+            foreach (pAnimationTimeline pAnimationTimeline in animationTimelines) 
+			{
+                if (this.animateAlways.ContainsKey(pAnimationTimeline.gameObjectObj.name)) 
+				{
+                    pAnimationBakedFrame timelineFrame = this.getTimelineFrame(pAnimationTimeline, frameIndex);
+                    pAnimator.CrossfadeItem item = new pAnimator.CrossfadeItem();
+                    item.gameObject = pAnimationTimeline.gameObjectObj;
+                    item.type = pAnimationTimeline.type;
+                    item.frameFrom = this.getFrameFromObject(item.gameObject, pAnimationTimeline.type);
+                    item.frameTo = timelineFrame;
+                    this.crossfadeItems.Add(item);
+                }
+                // The dictionary records every object#type already covered by a timeline so the
+                // initial-state pass below adds a crossfade item only for channels this animation
+                // does not animate.
+                dictionary.Add(pAnimationTimeline.gameObjectObj.name + "#" + pAnimationTimeline.type.ToString(), true);
+            }
+            pAnimationInitialFrame[] animationInitialStates = this.getAnimationInitialStates(anim);
+            foreach (pAnimationInitialFrame pAnimationInitialFrame in animationInitialStates) 
+			{
+                if (this.animateAlways.ContainsKey(pAnimationInitialFrame.gameObjectName) && !dictionary.ContainsKey(pAnimationInitialFrame.gameObjectName + "#" + pAnimationInitialFrame.type.ToString())) 
+				{
+                    pAnimationBakedFrame pAnimationBakedFrame = this.initialFrameToBakedFrame(pAnimationInitialFrame);
+                    pAnimator.CrossfadeItem item2 = new pAnimator.CrossfadeItem();
+                    item2.gameObject = pAnimationInitialFrame.gameObjectObj;
+                    item2.type = pAnimationInitialFrame.type;
+                    item2.frameFrom = this.getFrameFromObject(item2.gameObject, pAnimationInitialFrame.type);
+                    item2.frameTo = pAnimationBakedFrame;
+                    this.crossfadeItems.Add(item2);
+                }
+                // Dictionary.Add throws on a duplicate key, so each object#type may appear only
+                // once across the timelines and initial states.
+                dictionary.Add(pAnimationInitialFrame.gameObjectName + "#" + pAnimationInitialFrame.type.ToString(), true);
+            }
+        }
+        this.processAnim(0f);
+    }
+    
+    protected pAnimationTimeline[] getAnimationAlwaysAnimateTimelines(pAnimationData anim) 
+	{
+        if (this.animationAlwaysAnimateTimelines.ContainsKey(anim)) 
+		{
+            return this.animationAlwaysAnimateTimelines[anim];
+        }
+        List<pAnimationTimeline> list = new List<pAnimationTimeline>();
+        foreach (pAnimationGameObject pAnimationGameObject in anim.gameObjects) 
+		{
+            GameObject gameObjectByName = this.getGameObjectByName(pAnimationGameObject.name);
+            if (this.animateAlways.ContainsKey(pAnimationGameObject.name)) 
+			{
+                foreach (pAnimationTimeline pAnimationTimeline in pAnimationGameObject.timelines) 
+				{
+                    pAnimationTimeline pAnimationTimeline2 = new pAnimationTimeline();
+                    pAnimationTimeline2.type = pAnimationTimeline.type;
+                    pAnimationTimeline2.gameObjectObj = gameObjectByName;
+                    pAnimationTimeline2.gameObjectVirtual = this.getVirtualObjectByName(pAnimationGameObject.name);
+                    pAnimationTimeline2.keyframes = pAnimationTimeline.keyframes;
+                    pAnimationTimeline2.bakedFrames = pAnimationTimeline.bakedFrames;
+                    list.Add(pAnimationTimeline2);
+                }
+            }
+        }
+        this.animationAlwaysAnimateTimelines[anim] = list.ToArray();
+        return this.animationAlwaysAnimateTimelines[anim];
+    }
+    
+    protected pAnimationInitialFrame[] getAnimationAlwaysAnimateInitialStates(pAnimationData anim) 
+	{
+        if (this.animationAlwaysAnimateInitialStates.ContainsKey(anim)) 
+		{
+            return this.animationAlwaysAnimateInitialStates[anim];
+        }
+        List<pAnimationInitialFrame> list = new List<pAnimationInitialFrame>();
+        foreach (pAnimationInitialFrame pAnimationInitialFrame in this.animationCollection.data.initialState) 
+		{
+            if (this.animateAlways.ContainsKey(pAnimationInitialFrame.gameObjectName)) 
+			{
+                pAnimationInitialFrame pAnimationInitialFrame2 = new pAnimationInitialFrame();
+                pAnimationInitialFrame2.CopyFrom(pAnimationInitialFrame);
+                pAnimationInitialFrame2.gameObjectObj = this.getGameObjectByName(pAnimationInitialFrame2.gameObjectName);
+                pAnimationInitialFrame2.gameObjectVirtual = this.getVirtualObjectByName(pAnimationInitialFrame2.gameObjectName);
+                list.Add(pAnimationInitialFrame2);
+            }
+        }
+        this.animationAlwaysAnimateInitialStates[anim] = list.ToArray();
+        return this.animationAlwaysAnimateInitialStates[anim];
+    }
+    
+    protected pAnimationInitialFrame[] getAnimationInitialStates(pAnimationData anim) 
+	{
+        if (this.animationInitialStates.ContainsKey(anim)) 
+		{
+            return this.animationInitialStates[anim];
+        }
+        // Keys are object#type; initial states are kept only for channels the animation has no
+        // timeline for, so the two sets never overlap.
+        Dictionary<string, bool> dictionary = new Dictionary<string, bool>();
+        foreach (pAnimationGameObject pAnimationGameObject in anim.gameObjects) 
+		{
+            foreach (pAnimationTimeline pAnimationTimeline in pAnimationGameObject.timelines) 
+			{
+                dictionary.Add(pAnimationGameObject.name + "#" + pAnimationTimeline.type.ToString(), true);
+            }
+        }
+        List<pAnimationInitialFrame> list = new List<pAnimationInitialFrame>();
+        foreach (pAnimationInitialFrame pAnimationInitialFrame in this.animationCollection.data.initialState) 
+		{
+            if (!dictionary.ContainsKey(pAnimationInitialFrame.gameObjectName + "#" + pAnimationInitialFrame.type.ToString())) 
+			{
+                pAnimationInitialFrame pAnimationInitialFrame2 = new pAnimationInitialFrame();
+                pAnimationInitialFrame2.CopyFrom(pAnimationInitialFrame);
+                pAnimationInitialFrame2.gameObjectObj = this.getGameObjectByName(pAnimationInitialFrame2.gameObjectName);
+                pAnimationInitialFrame2.gameObjectVirtual = this.getVirtualObjectByName(pAnimationInitialFrame2.gameObjectName);
+                list.Add(pAnimationInitialFrame2);
+            }
+        }
+        this.animationInitialStates[anim] = list.ToArray();
+        return this.animationInitialStates[anim];
+    }
+    
+    protected pAnimationTimeline[] getAnimationTimelines(pAnimationData anim) 
+	{
+        if (this.animationTimelines.ContainsKey(anim)) 
+		{
+            return this.animationTimelines[anim];
+        }
+        List<pAnimationTimeline> list = new List<pAnimationTimeline>();
+        foreach (pAnimationGameObject pAnimationGameObject in anim.gameObjects) 
+		{
+            GameObject gameObjectByName = this.getGameObjectByName(pAnimationGameObject.name);
+            foreach (pAnimationTimeline pAnimationTimeline in pAnimationGameObject.timelines) 
+			{
+                pAnimationTimeline pAnimationTimeline2 = new pAnimationTimeline();
+                pAnimationTimeline2.type = pAnimationTimeline.type;
+                pAnimationTimeline2.gameObjectObj = gameObjectByName;
+                pAnimationTimeline2.gameObjectVirtual = this.getVirtualObjectByName(pAnimationGameObject.name);
+                pAnimationTimeline2.keyframes = pAnimationTimeline.keyframes;
+                pAnimationTimeline2.bakedFrames = pAnimationTimeline.bakedFrames;
+                list.Add(pAnimationTimeline2);
+            }
+        }
+        this.animationTimelines[anim] = list.ToArray();
+        return this.animationTimelines[anim];
+    }
+    
+    /// <summary>
+    /// Applies initial states and then the timelines at this frame to the virtual hierarchy, so
+    /// timeline values win, and merges the result into one mesh.
+    /// </summary>
+    protected pAnimationBatch batchAnimation(pAnimationData anim, int frameIndex) 
+	{
+        pAnimationInitialFrame[] animationInitialStates = this.getAnimationInitialStates(anim);
+        // Initial frames whose object is missing from the hierarchy are skipped.
+        foreach (pAnimationInitialFrame pAnimationInitialFrame in animationInitialStates) 
+		{
+            if (pAnimationInitialFrame.gameObjectObj != null) 
+			{
+                pAnimationBakedFrame key = this.initialFrameToBakedFrame(pAnimationInitialFrame);
+                this.updateVirtualGameObjectState(pAnimationInitialFrame.gameObjectVirtual, pAnimationInitialFrame.type, key);
+            }
+        }
+        pAnimationTimeline[] animationTimelines = this.getAnimationTimelines(anim);
+        foreach (pAnimationTimeline pAnimationTimeline in animationTimelines) 
+		{
+            pAnimationBakedFrame timelineFrame = this.getTimelineFrame(pAnimationTimeline, frameIndex);
+            this.updateVirtualGameObjectState(pAnimationTimeline.gameObjectVirtual, pAnimationTimeline.type, timelineFrame);
+        }        
+        return this.getBatchData();
+    }
+    
+    protected pVirtualObject objectToVirtual(GameObject go) 
+	{
+        return new pVirtualObject
+		{
+            position = go.transform.localPosition,
+            rotation = go.transform.localRotation,
+            scale = go.transform.localScale,
+            gameObject = go,
+            name = go.name,
+            sprite = go.GetComponent<tk2dBaseSprite>()
+        };
+    }
+    
+    protected pVirtualObject getVirtualHierarchy() 
+	{
+        if (this.virtualHierarchy == null) 
+		{
+            this.virtualHierarchy = this.getVirtualObjects(null, base.gameObject);
+        }
+        return this.virtualHierarchy;
+    }
+    
+    protected pVirtualObject getVirtualObjects(pVirtualObject parent, GameObject go) 
+	{
+        pVirtualObject pVirtualObject = this.objectToVirtual(go);
+        // Virtual objects are keyed by name; duplicate names keep the last one visited.
+        this.virtualObjectMapping[pVirtualObject.name] = pVirtualObject;
+        pVirtualObject.parent = parent;
+        List<pVirtualObject> list = new List<pVirtualObject>();
+        foreach (object obj in go.transform) 
+		{
+            Transform transform = (Transform)obj;
+            list.Add(this.getVirtualObjects(pVirtualObject, transform.gameObject));
+        }
+        pVirtualObject.children = list.ToArray();
+        return pVirtualObject;
+    }
+    
+    protected pAnimationBatch getBatchData() 
+	{
+        pAnimationBatch pAnimationBatch = new pAnimationBatch();
+        List<Vector3> list = new List<Vector3>();
+        List<Vector2> list2 = new List<Vector2>();
+        List<int> list3 = new List<int>();
+        // Sprites are merged in sortedVirtualObjects order, which sets the draw order inside the
+        // single mesh.
+        foreach (pVirtualObject pVirtualObject in this.sortedVirtualObjects) 
+		{
+            if (pVirtualObject.sprite != null) 
+			{
+                tk2dSpriteDefinition tk2dSpriteDefinition = pVirtualObject.sprite.Collection.spriteDefinitions[pVirtualObject.sprite.spriteId];
+                Vector3[] array = new Vector3[tk2dSpriteDefinition.positions.Length];
+                int[] array2 = new int[tk2dSpriteDefinition.indices.Length];
+                for (int i = 0; i < tk2dSpriteDefinition.positions.Length; i++) 
+				{
+                    // The sprite's own scale is applied to its definition positions before the
+                    // object transform.
+                    Vector3 item = new Vector3(tk2dSpriteDefinition.positions[i].x * pVirtualObject.sprite.scale.x, tk2dSpriteDefinition.positions[i].y * pVirtualObject.sprite.scale.y, tk2dSpriteDefinition.positions[i].z * pVirtualObject.sprite.scale.z);
+                    array[i] = item;
+                }
+                foreach (var item2 in tk2dSpriteDefinition.uvs) 
+				{
+                    list2.Add(item2);
+                }
+                for (int j = 0; j < tk2dSpriteDefinition.indices.Length; j++) 
+				{
+                    // Sprite indices are shifted by the vertices already added, since all sprites
+                    // share one vertex array.
+                    array2[j] = tk2dSpriteDefinition.indices[j] + list.Count;
+                }
+                Matrix4x4 matrix4x = Matrix4x4.TRS(pVirtualObject.position, pVirtualObject.rotation, pVirtualObject.scale);
+                // The loop stops before multiplying the top object's transform, so vertices end up
+                // relative to the root, where the merged mesh is rendered.
+                pVirtualObject pVirtualObject2 = pVirtualObject;
+                while (pVirtualObject2.parent != null) 
+				{
+                    pVirtualObject2 = pVirtualObject2.parent;
+                    if (pVirtualObject2.parent != null) 
+					{
+                        Matrix4x4 rhs = Matrix4x4.TRS(pVirtualObject2.position, pVirtualObject2.rotation, pVirtualObject2.scale);
+                        matrix4x = rhs * matrix4x;
+                    }
+                }
+                foreach (Vector3 point in array) 
+				{
+                    list.Add(matrix4x.MultiplyPoint(point));
+                }
+                foreach (int item3 in array2) 
+				{
+                    list3.Add(item3);
+                }
+            }
+        }
+        pAnimationBatch.vertices = list.ToArray();
+        pAnimationBatch.uvs = list2.ToArray();
+        pAnimationBatch.indices = list3.ToArray();
+        return pAnimationBatch;
+    }
+    
+    protected pAnimationBatch getBatchDataBatchedObject()
+	{
+        pAnimationBatch pAnimationBatch = new pAnimationBatch();
+        Mesh mesh = this.meshFilter.mesh;
+        if (mesh != null) 
+		{
+            pAnimationBatch.vertices = new List<Vector3>(mesh.vertices).ToArray();
+            pAnimationBatch.uvs = new List<Vector2>(mesh.uv).ToArray();
+        }
+        return pAnimationBatch;
+    }
+    
+    protected void processAnim(float deltaTime) 
+	{
+        if (this.animIsForward) 
+		{
+            this.animTime += deltaTime;
+            if (this.animCrossfadeLeft > 0f) 
+			{
+                this.animCrossfadeLeft -= deltaTime;
+                if (this.animCrossfadeLeft <= 0f) 
+				{
+                    this.animCrossfadeEnded = true;
+                }
+            }
+            // Overshoot past the end depends on repeat mode; Once and the second pass of Twice
+            // clamp to the last frame, render it, then clear anim so the queue can continue.
+            if (this.animTime > this.anim.length) 
+			{
+                if (this.anim.repeatMode == pAnimationData.RepeatMode.Once) 
+				{
+                    this.animTime = this.anim.length;
+                    this.updateAnim();
+                    this.anim = null;
+                }
+                else if (this.anim.repeatMode == pAnimationData.RepeatMode.Twice) 
+				{
+                    if (this.animRepeat == 0) 
+					{
+                        this.animRepeat++;
+                        // Subtracting whole lengths keeps the overshoot, so a large delta still
+                        // lands at the right place; length 2.0 and time 4.5 gives 0.5.
+                        while (this.animTime > this.anim.length) 
+						{
+                            this.animTime -= this.anim.length;
+                        }
+                        this.updateAnim();
+                    }
+                    else 
+					{
+                        this.animTime = this.anim.length;
+                        this.updateAnim();
+                        this.anim = null;
+                    }
+                }
+                else if (this.anim.repeatMode == pAnimationData.RepeatMode.Forever) 
+				{
+                    while (this.animTime > this.anim.length) 
+					{
+                        this.animTime -= this.anim.length;
+                    }
+                    this.updateAnim();
+                }
+                else if (this.anim.repeatMode == pAnimationData.RepeatMode.PingPong) 
+				{
+                    while (this.animTime > this.anim.length) 
+					{
+                        this.animTime -= this.anim.length;
+                    }
+                    // Ping-pong mirrors the overshoot back from the end; length 2.0 and time 2.3
+                    // becomes 1.7 and playback then runs backwards.
+                    this.animTime = this.anim.length - this.animTime;
+                    this.updateAnim();
+                    this.animIsForward = false;
+                }
+            }
+            else 
+			{
+                this.updateAnim();
+            }
+        }
+        else 
+		{
+            this.animTime -= deltaTime;
+            // Reaching time 0 while backwards ends a ping-pong cycle; anim is cleared, so
+            // ping-pong plays forward and back once rather than forever.
+            if (this.animTime < 0f) 
+			{
+                this.animTime = 0f;
+                this.animIsForward = true;
+                this.updateAnim();
+                // Only ping-pong runs backwards here, so this check ends playback at the end of
+                // the backward pass.
+                if (this.anim.repeatMode == pAnimationData.RepeatMode.PingPong) 
+				{
+                    this.anim = null;
+                }
+            }
+            else 
+			{
+                this.updateAnim();
+            }
+        }
+    }
+    
+    protected pAnimationBakedFrame getFrameFromObject(GameObject go, pAnimationTimeline.TimelineType type) 
+	{
+        pAnimationBakedFrame pAnimationBakedFrame = new pAnimationBakedFrame();
+        if (type == pAnimationTimeline.TimelineType.Position) 
+		{
+            pAnimationBakedFrame.vec3 = go.transform.localPosition;
+        }
+        else if (type == pAnimationTimeline.TimelineType.Rotation) 
+		{
+            pAnimationBakedFrame.vec3 = go.transform.localRotation.eulerAngles;
+        }
+        else if (type == pAnimationTimeline.TimelineType.Scale) 
+		{
+            pAnimationBakedFrame.vec3 = go.transform.localScale;
+        }
+        else if (type == pAnimationTimeline.TimelineType.SpriteName) 
+		{
+            tk2dBaseSprite component = go.GetComponent<tk2dBaseSprite>();
+            if (component != null) 
+			{
+                pAnimationBakedFrame.str = component.GetSpriteNameById(component.spriteId);
+            }
+        }
+        return pAnimationBakedFrame;
+    }
+    
+    protected pAnimationBakedFrame interpolateFrames(pAnimationTimeline.TimelineType type, pAnimationBakedFrame left, pAnimationBakedFrame right, float val) 
+	{
+        pEasing.EasingObject easingObject = new pEasing.EasingObject(pEasing.EaseType.linear, val);
+        pAnimationBakedFrame pAnimationBakedFrame = new pAnimationBakedFrame();
+        if (type == pAnimationTimeline.TimelineType.Position || type == pAnimationTimeline.TimelineType.Scale) 
+		{
+            pAnimationBakedFrame.vec3 = new Vector3(easingObject.Get(left.vec3.x, right.vec3.x), easingObject.Get(left.vec3.y, right.vec3.y), easingObject.Get(left.vec3.z, right.vec3.z));
+        }
+        else if (type == pAnimationTimeline.TimelineType.Rotation) 
+		{
+            Quaternion a = Quaternion.Euler(left.vec3);
+            Quaternion b = Quaternion.Euler(right.vec3);
+            // Rotation is blended as quaternions so the shortest path is taken rather than
+            // blending Euler angles per axis.
+            Quaternion quaternion = Quaternion.Slerp(a, b, val);
+            pAnimationBakedFrame.vec3 = quaternion.eulerAngles;
+        }
+        else if (type == pAnimationTimeline.TimelineType.SpriteName) 
+		{
+            // Sprite names cannot be blended, so the target sprite is used for the whole fade.
+            pAnimationBakedFrame.str = right.str;
+        }
+        return pAnimationBakedFrame;
+    }
+    
+    protected void updateVirtualGameObjectState(pVirtualObject obj, pAnimationTimeline.TimelineType type, pAnimationBakedFrame key) 
+	{
+        if (type == pAnimationTimeline.TimelineType.Position) 
+		{
+            obj.position = key.vec3;
+        }
+        else if (type == pAnimationTimeline.TimelineType.Rotation) 
+		{
+            obj.rotation = Quaternion.Euler(key.vec3);
+        }
+        else if (type == pAnimationTimeline.TimelineType.Scale) 
+		{
+            obj.scale = key.vec3;
+        }
+        else if (type == pAnimationTimeline.TimelineType.SpriteName) 
+		{
+            if (obj.sprite != null) 
+			{
+                obj.sprite.SetSprite(key.str);
+            }
+        }
+    }
+    
+    protected void updateGameObjectState(GameObject go, pAnimationTimeline.TimelineType type, pAnimationBakedFrame key) 
+	{
+        if (type == pAnimationTimeline.TimelineType.Position) 
+		{
+            go.transform.localPosition = key.vec3;
+        }
+        else if (type == pAnimationTimeline.TimelineType.Rotation) 
+		{
+            Quaternion rotation = Quaternion.Euler(key.vec3);
+            go.transform.localRotation = rotation;
+        }
+        else if (type == pAnimationTimeline.TimelineType.Scale) 
+		{
+            go.transform.localScale = key.vec3;
+        }
+        else if (type == pAnimationTimeline.TimelineType.SpriteName) 
+		{
+            tk2dBaseSprite component = go.GetComponent<tk2dBaseSprite>();
+            if (component != null) 
+			{
+                component.SetSprite(key.str);
+            }
+        }
+    }
+    
+    protected pAnimationBakedFrame initialFrameToBakedFrame(pAnimationInitialFrame init) 
+	{
+        return new pAnimationBakedFrame
+		{
+            vec3 = init.vec3,
+            str = init.str
+        };
+    }
+    
+    protected void updateGameObjectInitialState(GameObject go, pAnimationInitialFrame key) 
+	{
+        if (key.type == pAnimationTimeline.TimelineType.Position) 
+		{
+            go.transform.localPosition = key.vec3;
+        }
+        else if (key.type == pAnimationTimeline.TimelineType.Rotation) 
+		{
+            Quaternion localRotation = Quaternion.Euler(key.vec3);
+            go.transform.localRotation = localRotation;
+        }
+        else if (key.type == pAnimationTimeline.TimelineType.Scale) 
+		{
+            go.transform.localScale = key.vec3;
+        }
+        else if (key.type == pAnimationTimeline.TimelineType.SpriteName) 
+		{
+            tk2dBaseSprite component = go.GetComponent<tk2dBaseSprite>();
+            if (component != null) 
+			{
+                component.SetSprite(key.str);
+                component.Build();
+            }
+        }
+    }
+    
+    protected pAnimationBakedFrame getTimelineFrame(pAnimationTimeline timeline, int frame) 
+	{
+        // Frame indices are clamped to the baked range, so times past the last baked frame repeat
+        // it.
+        frame = Mathf.Clamp(frame, 0, timeline.bakedFrames.Length - 1);
+        return timeline.bakedFrames[frame];
+    }
+
+    protected pAnimationBatch interpolateBatches(pAnimationBatch left, pAnimationBatch right, float val) 
+	{
+        pAnimationBatch pAnimationBatch = new pAnimationBatch();
+        pEasing.EasingObject easingObject = new pEasing.EasingObject(pEasing.EaseType.linear, val);
+        // Vertices are blended only when both meshes have the same count; otherwise the result
+        // jumps straight to the target vertices. Uvs and indices always come from the target.
+        if (left.vertices.Length == right.vertices.Length) {
+            pAnimationBatch.vertices = new Vector3[left.vertices.Length];
+            for (int i = 0; i < pAnimationBatch.vertices.Length; i++) {
+                pAnimationBatch.vertices[i] = new Vector3(easingObject.Get(left.vertices[i].x, right.vertices[i].x), easingObject.Get(left.vertices[i].y, right.vertices[i].y), easingObject.Get(left.vertices[i].z, right.vertices[i].z));
+            }
+        }
+        else {
+            pAnimationBatch.vertices = right.vertices;
+        }
+        pAnimationBatch.uvs = right.uvs;
+        pAnimationBatch.indices = right.indices;
+        return pAnimationBatch;
+    }
+    
+    protected pAnimationBatch getCachedBatch(pAnimationData anim, int frame) 
+	{
+        // Frames are baked lazily on first request and stored in the cached animation for reuse.
+        pAnimationBatch pAnimationBatch = this.animBatched.GetBatchedFrame(frame);
+        if (pAnimationBatch == null) 
+		{
+            pAnimationBatch = this.batchAnimation(anim, frame);
+            this.animBatched.SetBatchedFrame(frame, pAnimationBatch);
+        }
+        return pAnimationBatch;
+    }
+    
+    protected void updateAnim() 
+	{
+        if (this.animCrossfadeLeft > 0f) 
+		{
+            // During the fade the target frame stays fixed at the fade-end frame; only the blend
+            // factor moves, from 0 at the start to 1 when crossfadeLeft reaches 0.
+            int frame = Mathf.RoundToInt(this.animCrossfadeTime * (float)this.animationCollection.data.fps);
+            pAnimationBatch batch = this.getCachedBatch(this.anim, frame);
+            this.updateBatchedMesh(this.interpolateBatches(this.crossfadeOrigin, batch,
+            (this.animCrossfadeTime - this.animCrossfadeLeft) / this.animCrossfadeTime));
+            foreach (pAnimator.CrossfadeItem crossfadeItem in this.crossfadeItems) 
+			{
+                pAnimationBakedFrame baked = this.interpolateFrames(crossfadeItem.type, crossfadeItem.frameFrom, crossfadeItem.frameTo,
+                (this.animCrossfadeTime - this.animCrossfadeLeft) / this.animCrossfadeTime);
+                this.updateGameObjectState(crossfadeItem.gameObject, crossfadeItem.type, baked);
+            }
+        }
+        else 
+		{
+            // On the first frame after the fade, always-animate objects are reset to their initial
+            // state so channels the fade touched but this animation does not animate do not keep
+            // blended values.
+            if (this.animCrossfadeEnded)
+			{
+                this.animCrossfadeEnded = false;
+                pAnimationInitialFrame[] array = this.getAnimationAlwaysAnimateInitialStates(this.anim);
+                foreach (pAnimationInitialFrame gameObj in array) 
+				{
+                    this.updateGameObjectInitialState(gameObj.gameObjectObj, gameObj);
+                }
+            }
+            // Frame index is time times fps, rounded; 1.25 s at 24 fps gives frame 30.
+            int num = Mathf.RoundToInt(this.animTime * (float)this.animationCollection.data.fps);
+            // Mesh rebuilds and object updates happen only when the rounded frame index changes;
+            // at 30 fps, times 0.51 and 0.52 both give frame 15 and reuse the mesh already set.
+            if (num != this.animLastFrameIndex) 
+			{
+                this.animLastFrameIndex = num;
+                pAnimationBatch pAnimationBatch = this.getCachedBatch(this.anim, num);
+                if (!this.animationCollection.data.doNotBatch) 
+				{
+                    this.updateBatchedMesh(pAnimationBatch);
+                }
+                foreach (pAnimationTimeline pAnimationTimeline in this.animAlwaysAnimateTimelines) 
+				{
+                    pAnimationBakedFrame timelineFrame = this.getTimelineFrame(pAnimationTimeline, num);
+                    this.updateGameObjectState(pAnimationTimeline.gameObjectObj, pAnimationTimeline.type, timelineFrame);
+                }
+            }
+        }
+    }
+    
+    private void Update() 
+	{
+        // When batched and off-screen, the whole update is skipped, including the queue, so queued
+        // callbacks do not fire until the renderer becomes visible again.
+        if (!this.isVisible && !this.animationCollection.data.doNotBatch) 
+		{
+            return;
+        }
+        // Drain the queue only while nothing plays: callbacks run synchronously in order, an
+        // unknown animation name is dropped silently, and the loop stops as soon as an animation
+        // starts so later items wait for it to finish.
+        while (this.anim == null && this.queue.Count > 0)
+		{
+            global::pAnimator.QueueItem queueItem = this.queue[0];
+            this.queue.RemoveAt(0);
+            if (queueItem.callback != null) 
+			{
+                queueItem.callback();
+            }
+            else 
+			{
+                pAnimationData animationByName = this.getAnimationByName(queueItem.name);
+                if (animationByName != null) 
+				{
+                    this.playAnim(animationByName, queueItem.crossfade, queueItem.randomPosition);
+                    break;
+                }
+            }
+        }
+        if (this.anim != null && !this.animPaused) 
+		{
+            // In batched mode time only advances while the added MeshRenderer reports visible;
+            // unbatched figures always advance.
+            if ((this.GetComponent<MeshRenderer>() != null && this.GetComponent<MeshRenderer>().isVisible) || this.animationCollection.data.doNotBatch) 
+			{
+                this.processAnim(Time.deltaTime);
+            }
+        }
+    }
+}
