@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using Json;
+using static Json;
 
 public class ActionResponse
 {

@@ -602,6 +602,7 @@ public class ConnectionManager : SafeEventListener
 
             if (syncResult.data.isValid && syncResult.data.userId != Constants.USER_NONE) {
                 syncResult.data.lastLifeTime = Utils.TsToAbsolute(syncResult.data.lastLifeTime);
+                syncResult.data.lastLifeTimeFb = Utils.TsToAbsolute(syncResult.data.lastLifeTimeFb);
 
                 GameManager.Instance.Init(syncResult.data);
 

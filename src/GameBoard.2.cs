@@ -598,7 +598,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
         tc.Appear();
         tutorialCreature = tc;
 
-        var shape = turn.highlight.shape == LevelTutorialData.Highlight.HighlightShape.Ellipse ? "TutorialHighlightCircle" : "TutorialHighlightRectangle";
+        var shape = turn.highlight.shape == TutorialHighlightData.Shape.Circle ? "TutorialHighlightCircle" : "TutorialHighlightRectangle";
         var objHighlight = Instantiate(Resources.Load(shape)) as GameObject;
         objHighlight.transform.parent = tutorialHighlightCont.transform;
 

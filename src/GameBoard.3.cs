@@ -794,9 +794,8 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 	protected int getTileTextIndex(MainTile tile)
 	{
 		int param = 0;
-		// Both sides compare against the same constant, so only plain matchables get a
-		// colour-specific text index. Anything else gets 0.
-		if(tile.Object.Id == Constants.MAIN_TILE_OBJECT_MATCHABLE || tile.Object.Id == Constants.MAIN_TILE_OBJECT_MATCHABLE) {
+		// Plain and ink matchables get a colour-specific text index. Anything else gets 0.
+		if(tile.Object.Id == Constants.MAIN_TILE_OBJECT_MATCHABLE || tile.Object.Id == Constants.MAIN_TILE_OBJECT_MATCHABLE_INK) {
 			param = tile.Param;
 		}
 		return getTextIndexByTileParam(param);
@@ -825,7 +824,7 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 				return;
 			}
 			foreach(MainTile tile in selectedTilesList) {
-				if(tile.Object.EffectType != MainObject.ObjectEffect.Empty) {
+				if(tile.Object.EffectType != MainObject.ObjectEffect.None) {
 					effectConnectSoundActivated = true;
 					return;
 				}
@@ -833,7 +832,7 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 		}
 		else {
 			foreach(MainTile tile in selectedTilesList) {
-				if(tile.Object.EffectType != MainObject.ObjectEffect.Empty) {
+				if(tile.Object.EffectType != MainObject.ObjectEffect.None) {
 					return;
 				}
 			}

@@ -89,7 +89,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 			pos + new Vector3(Mathf.Cos(offset+Mathf.PI)*distance, Mathf.Sin(offset+Mathf.PI)*distance, 0),
 			pos,
 		});
-		queue.AddTween(effectObj, pTweenParams.Build(vectors, 10, time, pEasing.EaseType.linear), time);
+		queue.AddTween(effectObj, pTweenParams.Build(vectors, 10, time, pEasing.EaseType.linear, "ptuLocalPosition", null, false), time);
 
 		return effect;
 	}

@@ -451,7 +451,7 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 		obj.transform.parent = effectsCont.transform;
 		hexSelection = obj.GetComponent<HexSelectionScript>();
 		positionHexSelection(x, y);
-		hexSelection.Show();
+		hexSelection.Show(true);
 	}
 
 	/// <summary>
@@ -829,13 +829,13 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 			} else {
 				if (postShuffleStarting) {
 					postShuffleStarting = false;
-					clearEffectHighlightsPostShuffle();
+					clearEffectHighlights(false);
 				}
 			}
 		} else if (currentState == GameState.Callback) {
 			if (stateCallback != null) {
 				var tempCallback = stateCallback;
-				shuffleCallback = null;
+				stateCallback = null;
 				tempCallback();
 			}
 		}

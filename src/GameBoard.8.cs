@@ -592,7 +592,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
         }
 
         MainTile mainTile = GetMainTile(top.X, top.Y);
-        if (mainTile == null || mainTile.Type != MainTile.TileType.NORMAL)
+        if (mainTile == null || mainTile.Type != MainTile.TileType.Matchable)
         {
           generate = false;
           break;

@@ -328,7 +328,7 @@ public partial class GameBoard : GameBoardBase, IEventListener {
         else if (_e.action.Equals("CancelPowerupSelection"))
         {
             // Cancel acts only while selecting a powerup; in any other state it is ignored.
-            if (this.currentState == GameState.SelectingPowerup)
+            if (this.currentState == GameState.SelectPowerup)
             {
                 this.removeHexSelection(true, true);
                 this.currentState = GameState.Play;
@@ -403,8 +403,7 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 
         this.matchedEffectsTriggerInPlace = boardParams.matchedEffectsTriggerInPlace;
         this.addedEffectsCanBeActivatedImmediately = boardParams.addedEffectsCanBeActivatedImmediately;
-        // This assigns the field to itself, so addPlusBonuses keeps its current value.
-        this.addPlusBonuses = addPlusBonuses;
+        this.addPlusBonuses = boardParams.addPlusBonuses;
         this.addEffectsList = boardParams.addEffectsList;
 
         // All per-cell arrays are flat, width*height long, and indexed through getIndex(x, y).

@@ -831,3 +831,121 @@ public class GameDataStats : JSerializable {
         return obj;
     }
 }
+
+
+/// <summary>
+/// The player's whole state: the record saved in MobilePrefs.GameDataString and exchanged with the
+/// server at sync. GameManager holds one while the game runs.
+/// </summary>
+public class GameData : JSerializable
+{
+    /// <summary>
+    /// Set only by Deserialize, and only when it was given a JSON object; never serialized.
+    /// </summary>
+    public bool isValid;
+    public long userId;
+    public string authHash = string.Empty;
+    public int coins;
+    public int lives;
+    public int lastLifeTime;
+    public int lastLifeTimeFb;
+    public string email = string.Empty;
+    public string fbuid = string.Empty;
+    public string firstName = string.Empty;
+    public string fullName = string.Empty;
+    /// <summary>
+    /// Negative means no starter-pack offer.
+    /// </summary>
+    public int starterPack = -1;
+    public List<LevelData> levels = new List<LevelData>();
+    public List<PowerupData> powerups = new List<PowerupData>();
+    public List<int> tutorials = new List<int>();
+    public List<int> unlockedSections = new List<int>();
+    public List<int> mapRescueLevels = new List<int>();
+    public GameDataSettings settings = new GameDataSettings();
+    public GameDataStats stats = new GameDataStats();
+    public GameDataDailyChallenge challenge = new GameDataDailyChallenge();
+
+    string JSerializable.Serialize() {
+        // The key names here must stay identical to the ones Deserialize reads.
+        return "{\"userId\":" + Json.Serialize(this.userId)
+            + ",\"authHash\":" + Json.Serialize(this.authHash)
+            + ",\"coins\":" + Json.Serialize(this.coins)
+            + ",\"lives\":" + Json.Serialize(this.lives)
+            + ",\"lastLifeTime\":" + Json.Serialize(this.lastLifeTime)
+            + ",\"lastLifeTimeFb\":" + Json.Serialize(this.lastLifeTimeFb)
+            + ",\"email\":" + Json.Serialize(this.email)
+            + ",\"fbuid\":" + Json.Serialize(this.fbuid)
+            + ",\"firstName\":" + Json.Serialize(this.firstName)
+            + ",\"fullName\":" + Json.Serialize(this.fullName)
+            + ",\"starterPack\":" + Json.Serialize(this.starterPack)
+            + ",\"levels\":" + Json.Serialize(this.levels)
+            + ",\"powerups\":" + Json.Serialize(this.powerups)
+            + ",\"tutorials\":" + Json.Serialize(this.tutorials)
+            + ",\"unlockedSections\":" + Json.Serialize(this.unlockedSections)
+            + ",\"mapRescueLevels\":" + Json.Serialize(this.mapRescueLevels)
+            + ",\"settings\":" + Json.Serialize(this.settings)
+            + ",\"stats\":" + Json.Serialize(this.stats)
+            + ",\"challenge\":" + Json.Serialize(this.challenge)
+            + "}";
+    }
+
+    /// <summary>
+    /// A first install: full lives, 100 coins to start with, no progress.
+    /// </summary>
+    static public GameData Default() {
+        GameData obj = new GameData();
+        obj.userId = Constants.USER_NONE;
+        obj.lives = Constants.MAX_LIVES;
+        obj.coins = 100;
+        return obj;
+    }
+
+    /// <summary>
+    /// Always returns an object: missing keys keep the values of Default(), and input that is not a
+    /// JSON object gives Default() with isValid false. The parts load through their own Deserialize,
+    /// so stats go into the fields and report no achievements.
+    /// </summary>
+    static public GameData Deserialize(object val) {
+        GameData obj = Default();
+        Dictionary<string, object> Dict = val as Dictionary<string, object>;
+        if (Dict == null)
+            return obj;
+        obj.isValid = true;
+        try
+        {
+            obj.userId = Json.Deserializer.SafeLong(Dict, "userId", obj.userId);
+            obj.authHash = Json.Deserializer.SafeString(Dict, "authHash", obj.authHash);
+            obj.coins = Json.Deserializer.SafeInt(Dict, "coins", obj.coins);
+            obj.lives = Json.Deserializer.SafeInt(Dict, "lives", obj.lives);
+            obj.lastLifeTime = Json.Deserializer.SafeInt(Dict, "lastLifeTime", obj.lastLifeTime);
+            obj.lastLifeTimeFb = Json.Deserializer.SafeInt(Dict, "lastLifeTimeFb", obj.lastLifeTimeFb);
+            obj.email = Json.Deserializer.SafeString(Dict, "email", obj.email);
+            obj.fbuid = Json.Deserializer.SafeString(Dict, "fbuid", obj.fbuid);
+            obj.firstName = Json.Deserializer.SafeString(Dict, "firstName", obj.firstName);
+            obj.fullName = Json.Deserializer.SafeString(Dict, "fullName", obj.fullName);
+            obj.starterPack = Json.Deserializer.SafeInt(Dict, "starterPack", obj.starterPack);
+            List<object> list = Json.Deserializer.SafeObject(Dict, "levels") as List<object>;
+            if (list != null)
+                foreach (object o in list)
+                    obj.levels.Add(LevelData.Deserialize(o));
+            list = Json.Deserializer.SafeObject(Dict, "powerups") as List<object>;
+            if (list != null)
+                foreach (object o in list)
+                    obj.powerups.Add(PowerupData.Deserialize(o));
+            obj.tutorials = Json.Deserializer.SafeIntList(Dict, "tutorials", obj.tutorials);
+            obj.unlockedSections = Json.Deserializer.SafeIntList(Dict, "unlockedSections", obj.unlockedSections);
+            obj.mapRescueLevels = Json.Deserializer.SafeIntList(Dict, "mapRescueLevels", obj.mapRescueLevels);
+            if (Dict.ContainsKey("settings"))
+                obj.settings = GameDataSettings.Deserialize(Dict["settings"]);
+            if (Dict.ContainsKey("stats"))
+                obj.stats = GameDataStats.Deserialize(Dict["stats"]);
+            if (Dict.ContainsKey("challenge"))
+                obj.challenge = GameDataDailyChallenge.Deserialize(Dict["challenge"]);
+        }
+        catch (Exception e)
+        { Utils.DebugException(e); }
+
+        return obj;
+    }
+}

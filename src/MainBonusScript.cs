@@ -42,6 +42,12 @@ public class MainBonusScript : MonoBehaviour {
         this.shouldShake = false;
     }
 
+    public void Shake()
+    {
+        if (shouldShake) ObjectShake.AddShake(bonusSprite.gameObject, 0.005f, APPEAR_ANIM_TIME);
+        shouldShake = false;
+    }
+
     public void Remove()
     {
         // Shrinks from the current scale, so a removal during Appear continues without a jump,

@@ -444,12 +444,11 @@ public class MainObject
     }
 
     /// <summary>
-    /// Matchable and seaweed pieces sit at z 0 and every other piece at z -500, so other pieces are
-    /// layered differently from ordinary matchables.
+    /// Matchable, ink matchable and seaweed pieces sit at z 0 and every other piece at z -500.
     /// </summary>
     private float getObjectZ()
     {
-        if (id == Constants.MAIN_TILE_OBJECT_MATCHABLE || id == Constants.MAIN_TILE_OBJECT_MATCHABLE ||
+        if (id == Constants.MAIN_TILE_OBJECT_MATCHABLE || id == Constants.MAIN_TILE_OBJECT_MATCHABLE_INK ||
             id == Constants.BACKGROUND_TILE_OBJECT_SEAWEED)
         {
             return 0;

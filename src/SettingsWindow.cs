@@ -286,7 +286,7 @@ public class SettingsWindow : SafeEventListener
 
 	public void AmazonLogOut()
 	{
-		GameCircleMgr.Instance.LogIn();
+		GameCircleMgr.Instance.LogOut();
 	}
 
 	public void GoogleAchievements()

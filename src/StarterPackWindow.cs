@@ -1,7 +1,6 @@
 using UnityEngine;
 using com.alnenor.iap;
 using P31RestKit;
-using Json = System.Collections.Generic.Dictionary<string, object>;
 
 /// <summary>
 /// Window for the timed starter pack offer; listens for its own Show/Hide window events and for

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using Json;
+using static Json;
 
 /// <summary>
 /// Each setting is a list of A/B variants. One entry applies to everyone, and two entries are

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Json = System.Collections.Generic.Dictionary<string, object>;
 
 /// <summary>
 /// Window offering to unlock the next section with coins or with friends' help.

@@ -86,7 +86,7 @@ public class VictoryConditionsScript : MonoBehaviour {
 				// The first condition parameter's type selects which matchable is shown as the
 				// rescue target.
 				MainObject matchable = new MainObject(MainObject.ObjectType.Single, Constants.MAIN_TILE_OBJECT_MATCHABLE,
-					level.victoryConditionParams[0].type, 0);
+					level.victoryConditionParams[0].type, 0, false);
 				matchable.Init(rescueBubble, null);
 				matchable.BoardObj.transform.localPosition = new Vector3(0,0,100);
 				matchable.Deselect();

@@ -134,7 +134,7 @@ public class YouWinScript : SafeEventListener {
         
         queue.AddDelay(0.2f);
         // Bubbles restart at the stored rate because hideCont sets the emission rate to zero.
-        queue.AddFunction((obj) => {
+        queue.AddFunction(() => {
             bubblePs.emissionRate = bubblePsEmission;
             bubblePs.Play();
         });

@@ -1,0 +1,7 @@
+/// <summary>
+/// A record that writes its own JSON; Json.Serialize calls it for such objects.
+/// </summary>
+public interface JSerializable
+{
+	string Serialize();
+}

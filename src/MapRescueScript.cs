@@ -1,0 +1,31 @@
+using UnityEngine;
+
+/// <summary>
+/// Map marker of a rescue level: the trapped creature, playing its call for help once the level
+/// before is completed. MapLevelCont wires uiItem's click.
+/// </summary>
+public class MapRescueScript : MonoBehaviour
+{
+	public tk2dUIItem uiItem;
+	public GameObject matchableCont;
+	protected pAnimatorPlay animPlay;
+
+	/// <summary>
+	/// Places a copy of the matchable with only its animator, as the rescue windows do.
+	/// </summary>
+	public void Init (int matchableId)
+	{
+		Utils.DestroyChildren(matchableCont);
+		GameObject matcObj = Instantiate(Resources.Load("Matchable" + matchableId)) as GameObject;
+		matcObj.transform.parent = matchableCont.transform;
+		matcObj.transform.localPosition = Vector3.zero;
+		Destroy(matcObj.GetComponent<MatchableScript>());
+		animPlay = matcObj.AddComponent<pAnimatorPlay>();
+		animPlay.animator = matcObj.GetComponent<pAnimator>();
+	}
+
+	public void PlayAnim (bool previousLevelCompleted)
+	{
+		animPlay.Play(previousLevelCompleted ? "MapRescue" : "Default", false, true);
+	}
+}

@@ -1,0 +1,56 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// A fish of colour Param2 caught in a net on a rescue-matchables level. Each fish of that colour
+/// matched next to it, and each power-up hit on it, counts one of the Param hits it needs; then
+/// the net opens, the fish is rescued (GameBoard.GoalProgress) and the net leaves the board.
+/// </summary>
+public class MobCapturedStatic : MobBase
+{
+	protected int hits = 0;
+	protected bool freed = false;
+
+	public override void NeighborMatched(MainTile tile, List<MainTile> selected, List<MainTile> removed, bool preview)
+	{
+		if (!preview && tile.Object.Id == Constants.MAIN_TILE_OBJECT_MATCHABLE && tile.Param == obj.Param2)
+		{
+			hit();
+		}
+	}
+
+	public override void TileInsideHit(HexTile hex, List<MainTile> selected, List<MainTile> removed, List<MainTile> hit, bool preview)
+	{
+		if (!preview)
+		{
+			this.hit();
+		}
+	}
+
+	protected void hit()
+	{
+		if (freed)
+		{
+			return;
+		}
+
+		hits++;
+		obj.Hit();
+		if (hits >= GetMaxValue())
+		{
+			freed = true;
+			board.GoalProgress();
+			board.RemoveMobMain(obj, true);
+		}
+	}
+
+	public override float GetValue()
+	{
+		return hits;
+	}
+
+	public override float GetMaxValue()
+	{
+		return Mathf.Max(1, obj.Param);
+	}
+}

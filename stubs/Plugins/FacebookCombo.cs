@@ -1,0 +1,50 @@
+// Stand-in for the Prime31 Facebook plug-in (Prime31.FacebookCombo). No network: a log-in succeeds only
+// with the profile the host (from its seed file) or a test gave through SetProfile; without one it is
+// refused. Calls are printed; app requests are printed, not sent.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Prime31
+{
+	public static class FacebookCombo
+	{
+		static Dictionary<string, object> profile;
+		static bool loggedIn;
+
+		public static void init() { Debug.Log("Facebook: init"); }
+
+		// The profile a log-in gets; a null id clears it (and ends any session).
+		public static void SetProfile(string id, string firstName, string lastName, string email)
+		{
+			profile = id == null ? null : new Dictionary<string, object> { { "id", id }, { "first_name", firstName },
+				{ "last_name", lastName }, { "name", firstName + " " + lastName }, { "email", email } };
+			if (profile == null) loggedIn = false;
+		}
+
+		// Answers whether a session is open afterwards.
+		public static bool login()
+		{
+			loggedIn = profile != null;
+			Debug.Log(loggedIn ? "Facebook: logged in as " + profile["name"] : "Facebook: log-in refused");
+			return loggedIn;
+		}
+
+		public static void logout() { loggedIn = false; Debug.Log("Facebook: logged out"); }
+		public static bool isSessionValid() { return loggedIn; }
+		public static string getAccessToken() { return loggedIn ? "token-" + profile["id"] : ""; }
+
+		// Only "me" is known: the profile (id, first_name, last_name, name, email); otherwise null.
+		public static Dictionary<string, object> graphRequest(string path)
+		{
+			return loggedIn && path == "me" ? new Dictionary<string, object>(profile) : null;
+		}
+
+		// Printed, not sent; false without a session.
+		public static bool appRequest(string message, IEnumerable<string> to)
+		{
+			if (!loggedIn) return false;
+			Debug.Log("Facebook: app request \"" + message + "\" to " + string.Join(",", to));
+			return true;
+		}
+	}
+}

@@ -1,0 +1,46 @@
+// Stand-in for Google Play billing: the store loads its item list with no prices, and a purchase
+// answers unpaid unless answerPaid is set (only a test's own call sets it).
+using System;
+using UnityEngine;
+
+public class GoogleIAPMgr {
+	private static GoogleIAPMgr instance;
+	public static GoogleIAPMgr Instance {
+		get {
+			if (instance == null) {
+				instance = new GoogleIAPMgr();
+			}
+			return instance;
+		}
+	}
+
+	public bool answerPaid;
+	private bool loaded;
+
+	public bool IsEnabled() {
+		return true;
+	}
+
+	public bool IsLoaded() {
+		return loaded;
+	}
+
+	/// <summary>
+	/// Loading the item list is announced once with IAPUpdateEvent STATE_CHANGED.
+	/// </summary>
+	public void Init() {
+		if (!loaded) {
+			loaded = true;
+			EventManager.Instance.QueueEvent(new IAPUpdateEvent(IAPUpdateEvent.STATE_CHANGED, 0));
+		}
+	}
+
+	public string GetPrice(string sku) {
+		return null;
+	}
+
+	public void Purchase(string sku, Action<bool> onDone) {
+		Debug.Log("google play: purchase " + sku + (answerPaid ? " paid" : " not paid"));
+		onDone(answerPaid);
+	}
+}
