@@ -149,6 +149,8 @@ public class Constants {
 	public const int ACTION_MAP_RESCUE_COMPLETED = 18;
 	public const int ACTION_UPDATE_EMAIL = 19;
 	public const int ACTION_ANALYTICS_EVENT = 20;
+	// A won level: intParam1 level id, intParam2 score, intParam3 stars (the server keeps the best).
+	public const int ACTION_LEVEL_DONE = 21;
 	public const int MAX_ACTIONS_QUEUE = 10;
 	public const int RESULT_OK = 0;
 	public const int RESULT_NOT_REGISTERED = 1;

@@ -10,7 +10,6 @@ public class MobShark : MobBase
 	{
 		if (!preview && tile.Object.Id == Constants.MAIN_TILE_OBJECT_MATCHABLE)
 		{
-			obj.CustomAnimation("Eat", true);
 			board.GoalProgress();
 		}
 	}
