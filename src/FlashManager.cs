@@ -52,8 +52,15 @@ public sealed class FlashManager : MonoBehaviour
         return iapPrices[sku];
     }
 
+    /// <summary>
+    /// The page's parameters: the player's sync answer as GAME_DATA, and LANGUAGE.
+    /// </summary>
     public void SetParams(object param) {
         Utils.DebugLog("SetParams");
+        Dictionary<string, object> p = (Dictionary<string, object>) param;
+        GAME_DATA = (string) p["GAME_DATA"];
+        LANGUAGE = (string) p["LANGUAGE"];
+        paramsInitialized = true;
     }
 
     public void LoadingDone() {
