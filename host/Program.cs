@@ -1,4 +1,5 @@
-// The start program (ours, not a stand-in): starts the game's server stand-in, points the game at it,
+// The start program (ours, not a stand-in): starts the game's server stand-in (its state kept beside the
+// prefs file) or takes another server's address, points the game at it,
 // loads the start scene (mobile "init", or web "initDesktop" with the page's parameters handed to
 // FlashManager), runs the start and then typed commands from stdin or a script file.
 using System;
@@ -11,7 +12,7 @@ using UnityEngine;
 
 static class Program
 {
-	const string Usage = "usage: host [--desktop] [--prefs FILE] [--seed FILE] [--script FILE]\n"
+	const string Usage = "usage: host [--desktop] [--prefs FILE] [--seed FILE] [--script FILE] [--server URL (mobile start)]\n"
 		+ "commands: frames N | wait SECONDS | click PATH | down X Y | move X Y | up | screen | quit";
 	// Each scene's first root, by which the program notices that the game loaded the scene.
 	static readonly Dictionary<string, string> marks = new Dictionary<string, string>();
@@ -22,22 +23,29 @@ static class Program
 	static int Main(string[] args)
 	{
 		bool desktop = false;
-		string seed = null, script = null;
+		string seed = null, script = null, url = null;
 		for (int i = 0; i < args.Length; i++) {
 			if (args[i] == "--desktop") desktop = true;
 			else if (args[i] == "--prefs" && i + 1 < args.Length) EngineHost.PrefsPath = args[++i];
 			else if (args[i] == "--seed" && i + 1 < args.Length) seed = args[++i];
 			else if (args[i] == "--script" && i + 1 < args.Length) script = args[++i];
+			else if (args[i] == "--server" && i + 1 < args.Length) url = args[++i];
 			else { Console.Error.WriteLine(Usage); return 2; }
 		}
+		if (desktop && url != null) { Console.Error.WriteLine(Usage); return 2; }
 
 		// A debug build: the game's own log (Utils.DebugLog) is printed.
 		BuildInfo.IS_DEBUG = true;
-		GameServer.Server server = new GameServer.Server(seed);
-		server.Start();
-		Console.WriteLine("server stand-in at " + server.Url);
-		Config.APP_URL = server.Url;
-		Prime31.FacebookCombo.SetProfile(server.FacebookId, server.FacebookFirstName, server.FacebookLastName, server.FacebookEmail);
+		GameServer.Server server = null;
+		if (url == null) {
+			server = new GameServer.Server(seed, null, Path.ChangeExtension(EngineHost.PrefsPath, null) + ".server.json");
+			server.Start();
+			Console.WriteLine("server stand-in at " + (url = server.Url));
+			Prime31.FacebookCombo.SetProfile(server.FacebookId, server.FacebookFirstName, server.FacebookLastName, server.FacebookEmail, server.FacebookInvitable);
+		}
+		Config.APP_URL = url;
+		// Friends' pictures are Facebook's; the server there has none, so the default icons stay.
+		Config.FACEBOOK_IMAGE_URL = url + "picture/%s";
 		EngineHost.Platform = desktop ? RuntimePlatform.WindowsWebPlayer : RuntimePlatform.Android;
 		// The engine finds component types in the loaded assemblies: the plug-ins' are loaded here, the
 		// game's by BuildInfo above.
@@ -67,7 +75,7 @@ static class Program
 			catch (IndexOutOfRangeException) { Console.WriteLine(Usage); }
 		}
 		PlayerPrefs.Save();
-		server.Stop();
+		if (server != null) server.Stop();
 		return 0;
 	}
 

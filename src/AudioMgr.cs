@@ -107,8 +107,14 @@ public class AudioMgr : MonoBehaviour {
 		musicTarget = 1;
 	}
 
+	/// <summary>
+	/// A change is printed, as nothing is heard here.
+	/// </summary>
 	public void ApplySettings(GameDataSettings settings) {
-		this.settings = settings;
+		if (!settings.IsEqual(this.settings)) {
+			Debug.Log("AudioMgr: sounds " + (settings.sounds ? "on " : "off ") + settings.soundsValue + ", music " + (settings.music ? "on " : "off ") + settings.musicValue);
+		}
+		this.settings = settings.Copy();
 		applyMusicVolume();
 	}
 

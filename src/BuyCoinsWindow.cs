@@ -163,4 +163,20 @@ public class BuyCoinsWindow : SafeEventListener
 	{
 		EventManager.Instance.QueueEvent(new WindowEvent("StarterPackWindow", "Show", 0,0,0,0));		
 	}				
+	
+	/// <summary>
+	/// The shop button of the lives and coins bar.
+	/// </summary>
+	public void ShowWindow()
+	{
+		EventManager.Instance.QueueEvent(new WindowEvent("BuyCoinsWindow", "Show", "map", null));
+	}
+	
+	/// <summary>
+	/// Free coins for a video; the shop stays open beneath.
+	/// </summary>
+	public void FreeCoins()
+	{
+		EventManager.Instance.QueueEvent(new WindowEvent("EarnGiftsWindow", "Show", "shop", null));
+	}
 }

@@ -22,9 +22,18 @@ public class EarnGiftsWindow : SafeEventListener
 	/// Hidden panels are moved far off screen rather than deactivated.
 	/// </summary>
 	private Vector3 offScreen = new Vector3( 0, -10000, 0 );
+	/// <summary>
+	/// Coins credited for each watched video.
+	/// </summary>
+	private int GIFT_COINS = 20;
 	
 	void Awake()
 	{
+		this.titleText.Text = T._( "Free Coins" );
+		this.descriptionText.Text = Sprintf.s( T._( "Watch a video and get %d coins!" ), GIFT_COINS );
+		this.buttonText.Text = T._( "Watch Video" );
+		this.noAdsAvailableText.Text = T._( "Sorry, no video is available at the moment. Please try again later!" );
+		
 		EventManager.Instance.AddListener( this, typeof( WindowEvent ).Name );
 	}
 	
@@ -36,7 +45,32 @@ public class EarnGiftsWindow : SafeEventListener
 	{
 		this.initCont( false );
 		
+		if( !AdsMgr.Instance.IsRewardedVideoAvailable() )
+		{
+			// Asks for a video to be loaded again so a later tap can find one.
+			AdsMgr.Instance.InitRewardedVideo();
+			Utils.ObjectActive( this.watchButton, false );
+			Utils.ObjectActive( this.noAdsAvailableText.gameObject, true );
+			return;
+		}
+		
 		Utils.DebugLog( "Show rewarded video" );
+		AdsMgr.Instance.ShowRewardedVideo( this.onRewardedVideoComplete );
+	}
+	
+	/// <summary>
+	/// Only a video watched to the end credits the gift, and the next video is asked for.
+	/// </summary>
+	protected void onRewardedVideoComplete( bool wasSuccessful )
+	{
+		if( wasSuccessful )
+		{
+			GameManager.Instance.Coins += GIFT_COINS;
+			EventManager.Instance.QueueEvent( new ValueUpdateEvent( ValueUpdateEvent.COINS ) );
+			this.initCont( true, Constants.REWARD_COINS, GIFT_COINS );
+			
+			AdsMgr.Instance.InitRewardedVideo();
+		}
 	}
 	
 	protected void initCont( bool isGift, int giftId = 0, int giftParam = 0 )
@@ -125,6 +159,7 @@ public class EarnGiftsWindow : SafeEventListener
 			{
 				// The category of the show event is kept as the referrer.
 				this.referrer = windowEvent.category;
+				AdsMgr.Instance.InitRewardedVideo();
 				this.initCont( false );
 			}
 			else if( windowEvent.action.Equals( "Hide" ) )

@@ -180,6 +180,34 @@ public class GUIUtils {
 		return MobilePrefs.Instance.LastWheelTime + ConnectionManager.Instance.ServerParams.WheelDelayTime - Utils.GetUnixTimestamp();
 	}
 
+	/// <summary>
+	/// Wins since the game started, for the rate dialog.
+	/// </summary>
+	static int levelsWonSession = 0;
+
+	/// <summary>
+	/// Back on the map after a won level: the push notifications question once the player reaches its
+	/// level (asked again at each newly reached level until accepted), else the rate dialog from its
+	/// level after enough wins this session, until it is answered, else the social window (friends to
+	/// invite, or the Facebook connect offer) from its level, at most once in its interval.
+	/// </summary>
+	public static void LevelWonPopups(int levelId) {
+		levelsWonSession++;
+		SyncServerParameters sp = ConnectionManager.Instance.ServerParams;
+		int highest = GameManager.Instance.GetHighestUnlockedLevelId();
+		if (MobilePrefs.Instance.PushPopupEnabled && highest >= sp.NotificationsAskLevel && highest > MobilePrefs.Instance.LastPushPopup) {
+			MobilePrefs.Instance.LastPushPopup = highest;
+			EventManager.Instance.QueueEvent(new WindowEvent("PushNotificationsWindow", "Show"));
+		}
+		else if (MobilePrefs.Instance.RatePopupEnabled && levelId >= sp.ShowRateFromLevel && levelsWonSession >= sp.ShowRateLevelsWonSession) {
+			EventManager.Instance.QueueEvent(new WindowEvent("ModalRateDialog", "Show"));
+		}
+		else if (highest >= sp.OpenSocialWindowFromLevel && Utils.GetUnixTimestamp() - MobilePrefs.Instance.LastSocialPopup >= sp.OpenSocialWindowMinTime) {
+			MobilePrefs.Instance.LastSocialPopup = Utils.GetUnixTimestamp();
+			EventManager.Instance.QueueEvent(new WindowEvent("SendMessageWindow", "Show", (int)SendMessageWindow.MessageType.Invite));
+		}
+	}
+
 	public static void OpenAppStoreRate() {
 		Application.OpenURL(storeUrl());
 	}

@@ -73,6 +73,13 @@ public class GUIWindowHorizontal : SafeEventListener {
 	}
 
 	/// <summary>
+	/// A close button's click: hides the window.
+	/// </summary>
+	public void CloseWindow() {
+		EventManager.Instance.QueueEvent(new WindowEvent(name, "Hide"));
+	}
+
+	/// <summary>
 	/// Off screen by one screen width to the right of the centre, or to the left.
 	/// </summary>
 	float hiddenX(bool right) {

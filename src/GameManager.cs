@@ -169,14 +169,22 @@ public class GameManager
 
 	public GameDataWheel Wheel { get; set; } = new GameDataWheel();
 
-	public int MapRescueRewardType { get; set; }
-	public int MapRescueRewardParam { get; set; }
+	/// <summary>
+	/// The reward of the next map rescue; each rescue's answer brings the one after. The first is the
+	/// server's first too (not kept over a restart).
+	/// </summary>
+	public int MapRescueRewardType { get; set; } = Constants.REWARD_COINS;
+	public int MapRescueRewardParam { get; set; } = 10;
 
 	public void AddMapRescueLevel(int levelId) {
 		if (!data.mapRescueLevels.Contains(levelId)) {
 			data.mapRescueLevels.Add(levelId);
 			save();
 		}
+	}
+
+	public bool IsMapRescueDone(int levelId) {
+		return data.mapRescueLevels.Contains(levelId);
 	}
 
 	//

@@ -66,6 +66,16 @@ public class InitFacebookScript : SafeEventListener {
 		GameManager.Instance.FirstName = Json.Deserializer.SafeString(me, "first_name", string.Empty);
 		GameManager.Instance.FullName = Json.Deserializer.SafeString(me, "name", string.Empty);
 		email = Json.Deserializer.SafeString(me, "email", string.Empty);
+		// The friends who don't play yet, for the invitation window.
+		List<FacebookInviteData> invite = new List<FacebookInviteData>();
+		object invitable = Json.Deserializer.SafeObject(Prime31.FacebookCombo.graphRequest("me/invitable_friends"), "data");
+		foreach (object o in invitable as List<object> ?? new List<object>()) {
+			FacebookInviteData f = new FacebookInviteData();
+			f.inviteToken = Json.Deserializer.SafeString((Dictionary<string, object>)o, "id", string.Empty);
+			f.name = Json.Deserializer.SafeString((Dictionary<string, object>)o, "name", string.Empty);
+			invite.Add(f);
+		}
+		GameManager.Instance.InviteFriends = invite;
 
 		ActionData update = new ActionData();
 		update.action = Constants.ACTION_FACEBOOK_UPDATE;
@@ -73,7 +83,11 @@ public class InitFacebookScript : SafeEventListener {
 		update.stringParam2 = GameManager.Instance.FirstName;
 		update.stringParam3 = GameManager.Instance.FullName;
 		update.stringParam4 = email;
-		ConnectionManager.Instance.SendAction(update);
+		// The server answers the coins a first link earns (FACEBOOK_CONNECT_COINS), none after that.
+		ConnectionManager.Instance.SendAction(update, (response) => {
+			GameManager.Instance.Coins += response.intParam1;
+			EventManager.Instance.QueueEvent(new ValueUpdateEvent(ValueUpdateEvent.COINS));
+		});
 		sendFriendsUpdate(Constants.ACTION_FRIENDS_UPDATE);
 
 		if (GameManager.Instance.Challenge != null) {
@@ -88,6 +102,7 @@ public class InitFacebookScript : SafeEventListener {
 		GameManager.Instance.FirstName = string.Empty;
 		GameManager.Instance.FullName = string.Empty;
 		email = string.Empty;
+		GameManager.Instance.InviteFriends = new List<FacebookInviteData>();
 		sendFriendsUpdate(Constants.ACTION_FACEBOOK_LOG_OUT);
 		showDialog("Disconnected");
 	}

@@ -85,6 +85,7 @@ public class LevelDoneWindowScript : SafeEventListener {
 		GameUtils.GameActive = false;
 		GUIUtils.ReturnToMap();
 		AudioMgr.Instance.PlayMenu();
+		GUIUtils.LevelWonPopups(levelId);
 	}
 
 	/// <summary>

@@ -97,10 +97,12 @@ public class MessageItem : MonoBehaviour
 		if (isAccepted)
 		{
 			if (message.type == Constants.MESSAGE_TYPE_LIFE_SEND ||
-			    message.type == Constants.MESSAGE_TYPE_LIFE_SEND_ASKED)
+			    message.type == Constants.MESSAGE_TYPE_LIFE_SEND_ASKED ||
+			    message.type == Constants.MESSAGE_TYPE_LIFE_ASK)
 			{
-				// Lives never exceed the maximum; an accepted life at the cap is dropped.
-				if (GameManager.Instance.Lives < GameUtils.GetMAX_LIVES())
+				// Lives never exceed the maximum; an accepted life at the cap is dropped. An ask
+				// brings no life, its Send only sends one back below.
+				if (message.type != Constants.MESSAGE_TYPE_LIFE_ASK && GameManager.Instance.Lives < GameUtils.GetMAX_LIVES())
 				{
 					GameManager.Instance.Lives += 1;
 					EventManager.Instance.QueueEvent (new ValueUpdateEvent (ValueUpdateEvent.LIVES));
@@ -179,6 +181,24 @@ public class MessagesWindow : SafeEventListener
 				}
 			}
 		}
+		else if(e is ValueUpdateEvent)
+		{
+			// The server's refresh, an acknowledged message and a Facebook connect redraw the list.
+			ValueUpdateEvent ve = (ValueUpdateEvent) e;
+			if(ve.type == ValueUpdateEvent.MESSAGES || ve.type == ValueUpdateEvent.FACEBOOK)
+			{
+				initContent();
+			}
+		}
+	}
+ 
+	/// <summary>
+	/// The messages button of the lives and coins bar; the list is fetched again as the window opens.
+	/// </summary>
+	public void ShowWindow()
+	{
+		ConnectionManager.Instance.RefreshMessages();
+		EventManager.Instance.QueueEvent(new WindowEvent("MessagesWindow", "Show"));
 	}
  
 	public void SendLives()

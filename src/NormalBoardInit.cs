@@ -41,9 +41,11 @@ public class NormalBoardInit : SafeEventListener {
 		};
 
 		// boardInitCont places the board, boardCont scrolls it and shakeCont shakes it; the layers
-		// are siblings inside, so they move together.
+		// are siblings inside, so they move together. The board lays itself out from the screen's
+		// top left corner (GUIPosition's units: y runs from -VirtualHeight/2 up to VirtualHeight/2).
 		GameBoard.GameObjectParams gop = new GameBoard.GameObjectParams();
-		gop.boardInitCont = cont("BoardInit", gameObject);
+		gop.boardInitCont = cont("BoardInit", cont("TopLeft", gameObject));
+		gop.boardInitCont.transform.parent.localPosition = new Vector3(0, GUIManager.Instance.VirtualHeight / 2f, 0);
 		gop.boardCont = cont("Board", gop.boardInitCont);
 		gop.shakeCont = cont("Shake", gop.boardCont);
 		gop.bgCont = cont("Bg", gop.shakeCont);

@@ -54,6 +54,13 @@ public class NormalBoardUI : MonoBehaviour {
 		return turnsText.transform.position;
 	}
 
+	/// <summary>
+	/// The settings button's click; the board opens the window only during play.
+	/// </summary>
+	public void ShowSettings() {
+		EventManager.Instance.QueueEvent(new BoardEvent("ShowSettings"));
+	}
+
 	public Vector3 GetFinalSplashPosition() {
 		return finalSplashCont.transform.position;
 	}

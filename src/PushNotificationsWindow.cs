@@ -29,6 +29,8 @@ public class PushNotificationsWindow : SafeEventListener
 		// Both buttons report the highest unlocked level and then queue a Hide for this window.
 		AnalyticsManager.Instance.SendEventParameter("RegisterNotificationsAccept", GameManager.Instance.GetHighestUnlockedLevelId());
 		EventManager.Instance.QueueEvent(new WindowEvent("PushNotificationsWindow", "Hide", 0, 0, 0, 0));
+		// Accepted: not asked again (closing asks again at the next level reached).
+		MobilePrefs.Instance.PushPopupEnabled = false;
 	}
 	
 	public void CloseForNow()

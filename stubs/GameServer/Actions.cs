@@ -105,12 +105,16 @@ namespace GameServer
 						["unlockedSections"] = (d["unlockedSections"] ?? new JsonArray()).DeepClone() }.ToJsonString(relaxed);
 					break;
 				case ACTION_FACEBOOK_UPDATE:
-					// Facebook id, first name, full name, e-mail; the first link earns its coins.
+					// Facebook id, first name, full name, e-mail; the first link earns its coins, answered
+					// in intParam1.
 					d["fbuid"] = s1;
 					d["firstName"] = S(a["stringParam2"]);
 					d["fullName"] = S(a["stringParam3"]);
 					if (S(a["stringParam4"]) != "") d["email"] = S(a["stringParam4"]);
-					if (!p.fbCoins) add(d, "coins", FACEBOOK_CONNECT_COINS);
+					if (!p.fbCoins) {
+						add(d, "coins", FACEBOOK_CONNECT_COINS);
+						r["intParam1"] = FACEBOOK_CONNECT_COINS;
+					}
 					p.fbCoins = true;
 					break;
 				case ACTION_FACEBOOK_LOG_OUT:

@@ -2,14 +2,16 @@
 //
 // Seed file (JSON, every key optional):
 // {
-//   "facebook": {"id": "fb100", "firstName": "Pat", "lastName": "Doe", "email": "pat@example.com"},
+//   "facebook": {"id": "fb100", "firstName": "Pat", "lastName": "Doe", "email": "pat@example.com",
+//                "invitable": ["Cy Park"]},
 //   "friends": [{"userId": 501, "name": "Ann Lee", "fbUid": "fb501",
 //                "levels": [{"id": 101, "stars": 3, "score": 5200}]}],
 //   "messages": [{"from": 501, "type": 1}],
 //   "highestLevelId": 301,
 //   "serverParams": {"wheelDelayTime": [900]}
 // }
-// facebook: the profile the host hands to Prime31.FacebookCombo.SetProfile, and the web player's.
+// facebook: the profile the host hands to Prime31.FacebookCombo.SetProfile, and the web player's;
+// invitable: the names of its friends who don't play, whom the game may invite.
 // friends: the profile's friends with their level results; a player sees them (and the messages) once
 // linked to Facebook (ACTION_FACEBOOK_UPDATE, or the web start). messages: from a friend's userId, type
 // a MESSAGE_TYPE_* (1 life sent, 2 life asked for, 4 unlock help asked for, 8 life sent as asked); each
@@ -39,8 +41,8 @@ namespace GameServer
 		public long sentDay;
 		// Section → friends who helped unlock it.
 		public readonly Dictionary<int, List<long>> helpers = new Dictionary<int, List<long>>();
-		// The reward answered for the next map rescue.
-		public int rescueType, rescueParam;
+		// The reward answered for the next map rescue; the first is the game's first (10 coins).
+		public int rescueType = 1, rescueParam = 10;
 		public bool fbCoins;
 	}
 
@@ -50,6 +52,7 @@ namespace GameServer
 		public string FacebookFirstName { get; private set; }
 		public string FacebookLastName { get; private set; }
 		public string FacebookEmail { get; private set; }
+		public List<string> FacebookInvitable { get; } = new List<string>();
 
 		readonly List<JsonObject> seedFriends = new List<JsonObject>();
 		JsonArray seedMessages = new JsonArray();
@@ -72,6 +75,7 @@ namespace GameServer
 				FacebookFirstName = S(fb["firstName"]);
 				FacebookLastName = S(fb["lastName"]);
 				FacebookEmail = S(fb["email"]);
+				foreach (JsonNode n in list(fb["invitable"])) FacebookInvitable.Add(S(n));
 			}
 			foreach (JsonNode f in list(s["friends"])) seedFriends.Add((JsonObject)f);
 			seedMessages = list(s["messages"]);

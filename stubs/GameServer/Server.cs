@@ -1,13 +1,16 @@
 // Stand-in for the game's server: an HTTP listener on 127.0.0.1 (a free port), started in-process by
 // the host and the tests, answering synchronize.php (register, synchronize, ping) and actions.php as
-// the game's ConnectionManager calls them (POSTed form fields, JSON answers). State lives in memory.
+// the game's ConnectionManager calls them (POSTed form fields, JSON answers). State lives in memory
+// and, given a state file, is kept there across runs (sessions are not: a new run answers new ones).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Text.Json.Serialization;
 using System.Threading;
 
 namespace GameServer
@@ -23,16 +26,43 @@ namespace GameServer
 		long nextUserId = 100001;
 		Player web;
 		HttpListener listener;
+		readonly string statePath;
+		string saved;
+
+		// What a later run needs.
+		class State { public long nextUserId; public int nextMessageId; public long web; public List<Player> players; }
+		static readonly JsonSerializerOptions stateOptions = new JsonSerializerOptions { IncludeFields = true,
+			PreferredObjectCreationHandling = JsonObjectCreationHandling.Populate };
 
 		// "http://127.0.0.1:PORT/" once started: what Config.APP_URL is set to.
 		public string Url { get; private set; }
 
 		// seedPath: the seed file (Seed.cs) or null. catalogPath: the game's Resources/Constants.json,
 		// read for powerup prices, the level order and the sections; by default the one beside the program.
-		public Server(string seedPath, string catalogPath = null)
+		// statePath: the state file, loaded here and written after each request that changed the state;
+		// null keeps it in memory only.
+		public Server(string seedPath, string catalogPath = null, string statePath = null)
 		{
 			loadSeed(seedPath);
 			loadCatalog(catalogPath ?? Path.Combine(AppContext.BaseDirectory, "Resources", "Constants.json"));
+			this.statePath = statePath;
+			if (statePath == null || !File.Exists(statePath)) return;
+			State s = JsonSerializer.Deserialize<State>(saved = File.ReadAllText(statePath), stateOptions);
+			nextUserId = s.nextUserId;
+			nextMessageId = s.nextMessageId;
+			foreach (Player p in s.players) players[p.id] = p;
+			players.TryGetValue(s.web, out web);
+		}
+
+		void save()
+		{
+			if (statePath == null) return;
+			string s = JsonSerializer.Serialize(new State { nextUserId = nextUserId, nextMessageId = nextMessageId,
+				web = web == null ? 0 : web.id, players = new List<Player>(players.Values) }, stateOptions);
+			if (s == saved) return;
+			File.WriteAllText(statePath + ".tmp", s);
+			File.Move(statePath + ".tmp", statePath, true);
+			saved = s;
 		}
 
 		public void Start()
@@ -77,7 +107,9 @@ namespace GameServer
 						["fullName"] = FacebookId == null ? "" : FacebookFirstName + " " + FacebookLastName });
 					web.fbCoins = true;
 				}
-				return answer(web, new JsonArray());
+				string a = answer(web, new JsonArray());
+				save();
+				return a;
 			}
 		}
 
@@ -94,6 +126,7 @@ namespace GameServer
 					lock (gate) {
 						if (path.EndsWith("/synchronize.php")) body = synchronize(f);
 						else if (path.EndsWith("/actions.php")) body = actions(f);
+						save();
 					}
 					if (body != null) status = 200;
 				} catch (Exception e) {

@@ -9,16 +9,21 @@ namespace Prime31
 	public static class FacebookCombo
 	{
 		static Dictionary<string, object> profile;
+		static List<object> invitable = new List<object>();
 		static bool loggedIn;
 
 		public static void init() { Debug.Log("Facebook: init"); }
 
-		// The profile a log-in gets; a null id clears it (and ends any session).
-		public static void SetProfile(string id, string firstName, string lastName, string email)
+		// The profile a log-in gets, with the names of the friends it may invite; a null id clears it
+		// (and ends any session).
+		public static void SetProfile(string id, string firstName, string lastName, string email, IEnumerable<string> invitableNames = null)
 		{
 			profile = id == null ? null : new Dictionary<string, object> { { "id", id }, { "first_name", firstName },
 				{ "last_name", lastName }, { "name", firstName + " " + lastName }, { "email", email } };
 			if (profile == null) loggedIn = false;
+			invitable = new List<object>();
+			foreach (string n in invitableNames ?? new string[0])
+				invitable.Add(new Dictionary<string, object> { { "id", "invite" + (invitable.Count + 1) }, { "name", n } });
 		}
 
 		// Answers whether a session is open afterwards.
@@ -33,9 +38,11 @@ namespace Prime31
 		public static bool isSessionValid() { return loggedIn; }
 		public static string getAccessToken() { return loggedIn ? "token-" + profile["id"] : ""; }
 
-		// Only "me" is known: the profile (id, first_name, last_name, name, email); otherwise null.
+		// Only "me", the profile (id, first_name, last_name, name, email), and "me/invitable_friends",
+		// {data: [{id (an invite token), name}]}, are known; otherwise null.
 		public static Dictionary<string, object> graphRequest(string path)
 		{
+			if (loggedIn && path == "me/invitable_friends") return new Dictionary<string, object> { { "data", new List<object>(invitable) } };
 			return loggedIn && path == "me" ? new Dictionary<string, object>(profile) : null;
 		}
 

@@ -6,7 +6,8 @@ using UnityEngine;
 using Xunit;
 
 // The game's ConnectionManager (through HttpManager and WWW) against the server stand-in on 127.0.0.1:
-// registering a fresh player, the offline action queue, a sync keeping a spend, and a message refresh.
+// registering a fresh player, the offline action queue, a sync keeping a spend, a server restart from its
+// state file, and a message refresh.
 [Collection("Player state")]
 public class ServerSyncTests : IDisposable
 {
@@ -23,7 +24,7 @@ public class ServerSyncTests : IDisposable
 	{
 		Directory.CreateDirectory(dir);
 		File.WriteAllText(Path.Combine(dir, "seed.json"), Seed);
-		server = new GameServer.Server(Path.Combine(dir, "seed.json"));
+		server = new GameServer.Server(Path.Combine(dir, "seed.json"), null, Path.Combine(dir, "server.json"));
 		server.Start();
 		Config.APP_URL = server.Url;
 
@@ -121,6 +122,30 @@ public class ServerSyncTests : IDisposable
 		Assert.Empty(MobilePrefs.Instance.LocalHistory);
 		Assert.Equal(coins, GameManager.Instance.Coins);
 		Assert.Equal(coins, Utils.ParseInt(ServerData()["coins"]));
+	}
+
+	[Fact]
+	public void PlayerDataSurvivesServerRestart()
+	{
+		Assert.True(RunUntil(() => ConnectionManager.Instance.IsSynchronized, 5));
+		ActionData action = new ActionData();
+		action.action = Constants.ACTION_UNSTUCK_LEVEL_COINS;
+		ConnectionManager.Instance.QueueAction(action);
+		GameManager.Instance.Coins -= Constants.UNSTUCK_LEVEL_COINS;
+		Assert.True(RunUntil(() => MobilePrefs.Instance.LocalHistory.Count == 0, 10));
+		string hash = MobilePrefs.Instance.AuthHash;
+
+		// A new run of the server: the same player syncs (no new registration) and keeps the spend.
+		server.Stop();
+		GameServer.Server again = new GameServer.Server(Path.Combine(dir, "seed.json"), null, Path.Combine(dir, "server.json"));
+		again.Start();
+		Config.APP_URL = again.Url;
+		ConnectionManager.Instance.Synchronize();
+		Assert.True(RunUntil(() => ConnectionManager.Instance.IsSynchronized, 5));
+		again.Stop();
+		Assert.Equal(hash, MobilePrefs.Instance.AuthHash);
+		Assert.Equal(GameData.Default().coins - Constants.UNSTUCK_LEVEL_COINS, GameManager.Instance.Coins);
+		Assert.Contains("\"coins\":" + GameManager.Instance.Coins, again.PlayerData(MobilePrefs.Instance.UserId));
 	}
 
 	[Fact]

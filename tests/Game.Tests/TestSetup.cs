@@ -8,5 +8,6 @@ static class TestSetup
 	internal static void PointAtThisMachine()
 	{
 		Config.APP_URL = "http://127.0.0.1:1/";
+		Config.FACEBOOK_IMAGE_URL = "http://127.0.0.1:1/%s";
 	}
 }

@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// The map of a returning player on the real scene tables against the server stand-in: tutorial done,
+// section 1 completed with 9 stars (section 2 needs 12), level 104's fishie not yet rescued.
+[Collection("Player state")]
+public class MapTests : IDisposable, IEventListener
+{
+	readonly string prefs = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "map-" + System.IO.Path.GetRandomFileName() + ".json");
+	readonly GameServer.Server server = new GameServer.Server(null);
+	readonly List<WindowEvent> shown = new List<WindowEvent>();
+
+	public MapTests()
+	{
+		server.Start();
+		Config.APP_URL = server.Url;
+		EngineHost.Reset();
+		EngineHost.PrefsPath = prefs;
+		foreach (Type t in new[] { typeof(MobilePrefs), typeof(GameManager) })
+			t.GetField("s_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		GameData d = GameData.Default();
+		d.tutorials.Add(Constants.FIRST_LEVEL);
+		int[] stars = { 3, 2, 1, 1, 1, 1 };
+		for (int i = 0; i < stars.Length; i++) d.levels.Add(new LevelData(101 + i, stars[i], 1000, 1));
+		MobilePrefs.Instance.GameDataString = Json.Serialize(d);
+
+		EngineHost.LoadScene("init");
+		for (int i = 0; i < 1200 && EngineHost.Find("InitScript") != null; i++) EngineHost.RunFrames(1);
+		EventManager.Instance.AddListener(this, "WindowEvent");
+	}
+
+	public void Dispose()
+	{
+		EngineHost.Reset();
+		server.Stop();
+		System.IO.File.Delete(prefs);
+	}
+
+	void IEventListener.HandleEvent(IEvent e)
+	{
+		if (((WindowEvent)e).action == "Show") shown.Add((WindowEvent)e);
+	}
+
+	// The window a click on the marker opens, or null.
+	WindowEvent Click(string marker)
+	{
+		shown.Clear();
+		EngineHost.Click("Map/Level" + marker);
+		EngineHost.RunFrames(2);
+		return shown.Find(e => e.name != "FacebookFriends");
+	}
+
+	[Fact]
+	public void OpenLevelShowsStarsAndOpensSelectLevel()
+	{
+		string screen = EngineHost.Screen();
+		Assert.Contains("Level102/MapLevel(Clone)/mainCont/star2 (0, 0) sprite: map_star", screen);
+		Assert.DoesNotContain("Level102/MapLevel(Clone)/mainCont/star3 (0, 0) sprite", screen);
+
+		WindowEvent e = Click("102/MapLevel(Clone)");
+		Assert.Equal(("SelectLevel", 102), (e.name, e.param));
+		Assert.Null(Click("202/MapLevel(Clone)"));
+	}
+
+	[Fact]
+	public void RescueRewardAndCoinUnlockAgreeWithServer()
+	{
+		WindowEvent e = Click("104/MapRescue(Clone)");
+		Assert.Equal(("MapRescueWindow", Constants.REWARD_COINS, 10, 104), (e.name, e.param, e.param2, e.param4));
+		EngineHost.Click("MapRescueWindow/OnButton");
+		EngineHost.RunFrames(2);
+		Assert.Equal("SelectLevel", Click("104/MapLevel(Clone)").name);
+
+		Assert.Equal("UnlockWindow", Click("201/MapLevel(Clone)").name);
+		EngineHost.Click("UnlockWindow/UnlockCoins");
+		int coins = GameData.Default().coins + 10 - Constants.UNLOCK_SECTION_COINS;
+		Assert.Equal(coins, GameManager.Instance.Coins);
+		Assert.Equal("SelectLevel", Click("201/MapLevel(Clone)").name);
+
+		Func<Dictionary<string, object>> data = () => (Dictionary<string, object>)Json.Deserialize(server.PlayerData(MobilePrefs.Instance.UserId));
+		for (int i = 0; i < 600 && ((List<object>)data()["unlockedSections"]).Count == 0; i++) EngineHost.RunFrames(1);
+		Assert.Equal((long)coins, Convert.ToInt64(data()["coins"]));
+		Assert.Equal(new long[] { 104 }, ((List<object>)data()["mapRescueLevels"]).Select(Convert.ToInt64));
+	}
+}
