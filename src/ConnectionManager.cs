@@ -397,12 +397,13 @@ public class ConnectionManager : SafeEventListener
     void processActionResponse(ActionResponse result) {
         for (int i = 0; i < actionQueue.Count; i++) {
             if (actionQueue[i].data.id == result.id) {
-
-                if (actionQueue[i].callback != null) {
-                    actionQueue[i].callback(result);
-                }
+                QueueItem item = actionQueue[i];
 
                 removeQueueId(result.id);
+
+                if (item.callback != null) {
+                    item.callback(result);
+                }
 
                 return;
             }

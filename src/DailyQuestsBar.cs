@@ -6,6 +6,7 @@ using UnityEngine;
 public class DailyQuestsBar : SafeEventListener 
 {
 	public DailyChallengeButton dailyChallenge;
+	public WheelButton wheelButton;
 	
 	protected bool isShown;
 	
@@ -15,6 +16,15 @@ public class DailyQuestsBar : SafeEventListener
 		
 		EventManager.Instance.AddListener( this, typeof( WindowEvent ).Name );
 		EventManager.Instance.AddListener( this, typeof( ValueUpdateEvent ).Name );
+	}
+	
+	/// <summary>
+	/// The prize wheel button shows and hides with the bar.
+	/// </summary>
+	void Start()
+	{
+		this.wheelButton.Init();
+		if( this.isShown ) this.wheelButton.Show( false );
 	}
 	
 	protected override void HandleEvent( IEvent e )
@@ -31,10 +41,12 @@ public class DailyQuestsBar : SafeEventListener
 					{
 						this.isShown = true;
 					}
+					this.wheelButton.Show( false );
 				}
 				else if( windowEvent.action.Equals( "Hide" ) )
 				{
 					this.isShown = false;
+					this.wheelButton.Hide();
 				}
 			}
 		}

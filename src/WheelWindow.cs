@@ -58,6 +58,7 @@ public class WheelWindow : SafeEventListener {
         titleText.Text = T._("Lucky Wheel");
         
         EventManager.Instance.AddListener(this, "WindowEvent");
+        EventManager.Instance.AddListener(this, "ConnectionStateEvent");
 
         ThreadsafeTimer.Instance.Later(15, (obj) => {
             AdsMgr.Instance.InitRewardedVideo();
@@ -90,6 +91,12 @@ public class WheelWindow : SafeEventListener {
                     removeContent();
                 }
             }
+        } else if (((ConnectionStateEvent) e).type == ConnectionStateEvent.STATE_CONNECTED && GameManager.Instance.Wheel.validTo <= Utils.GetUnixTimestamp()) {
+            // The wheel's first data, and new data once it has run out, come when the game is
+            // connected; the button shows once it has items.
+            ActionData action = new ActionData();
+            action.action = Constants.ACTION_GET_WHEEL;
+            ConnectionManager.Instance.SendAction(action, onGetWheel);
         }
     }
     
