@@ -12,7 +12,7 @@ public class GUIUtils {
 	private static int STARTER_PACK_TIME = 24 * 60 * 60;
 
 	private static string[] MAP_UI = { "LivesCoinsBar", "DailyQuestsBar" };
-	private static string[] BOARD_UI = { "BoardTopBar", "PowerupBar" };
+	private static string[] BOARD_UI = { "BoardTopBar", "PowerupsListBar" };
 
 	static void sendAll(string[] windows, string action, bool animate) {
 		foreach (string window in windows) {

@@ -712,6 +712,10 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 		selectedTile = tile;
 		
 		selectedTilesList.Add(tile);
+		// A chain this long may be called off with the cancel button.
+		if (selectedTilesList.Count == MIN_CANCEL_BUTTON_TILES) {
+			EventManager.Instance.QueueEvent(new WindowEvent("CancelMatch", "Show"));
+		}
 
 		// line to previous one
 		if(selectedTilesList.Count > 1) {

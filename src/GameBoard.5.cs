@@ -536,6 +536,9 @@ public partial class GameBoard : GameBoardBase, IEventListener
 	protected void clearSelectedTiles()
 	{
 		Utils.DestroyChildren(selectCont);
+		if (selectedTilesList.Count >= MIN_CANCEL_BUTTON_TILES) {
+			EventManager.Instance.QueueEvent(new WindowEvent("CancelMatch", "Hide"));
+		}
 
 		pointerIsDown = false;
 		pointerIsDownVirtualTriggered = pointerIsDownVirtual = false;

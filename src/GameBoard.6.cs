@@ -733,6 +733,9 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 						getTileObject(last).SwitchStateMatchable(MatchableScript.AnimState.Default, false);
 						getTileObject(last).Deselect();
 						selectedTilesList.RemoveAt(selectedTilesList.Count - 1);
+						if (selectedTilesList.Count == MIN_CANCEL_BUTTON_TILES - 1) {
+							EventManager.Instance.QueueEvent(new WindowEvent("CancelMatch", "Hide"));
+						}
 
 						if (connectionsList.Count > 0) {
 							GameObject conn = connectionsList[connectionsList.Count - 1];

@@ -194,6 +194,7 @@ public partial class GameBoard : GameBoardBase, IEventListener {
         BoardEvent _e = (BoardEvent)e;
         if (_e.action.Equals("Start"))
         {
+            GUIUtils.ShowBoardUI();
             // Start clears per-turn state and drops any help hint and its tiles before play
             // begins, so no hint from setup survives into the first turn.
             oncePerTurnClear(true);
@@ -269,6 +270,7 @@ public partial class GameBoard : GameBoardBase, IEventListener {
                 _e.callback(false);
             }
             AnalyticsManager.Instance.PowerupUsed(_e.param, this.level.id);
+            GameManager.Instance.Challenge.PowerupUsed();
         }
         else if (_e.action.Equals("OutOfTurnsAdd"))
         {

@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// The in-level HUD: goals, moves left and the star bar, and the world points the board flies
-/// pieces, turn triggers and the final splash to.
+/// The in-level HUD: goals, moves left, the star bar and the powerups list (set up with the level),
+/// and the world points the board flies pieces, turn triggers and the final splash to.
 /// </summary>
 public class NormalBoardUI : MonoBehaviour {
 
@@ -13,11 +13,13 @@ public class NormalBoardUI : MonoBehaviour {
 	public GameObject[] stars = new GameObject[0];
 	public GameObject finalSplashCont;
 	public GameObject powerupCont;
+	public PowerupsListScript powerupsList;
 	// Distance of the control point that bends a flight path.
 	public float collectAnimationEffectDiff = 200f;
 
 	public void Init(Constants.Level level) {
 		victoryConditions.Init(level);
+		powerupsList.Init(level.id);
 		UpdateStars(0f, false);
 	}
 

@@ -41,6 +41,9 @@ public class PowerupsListScript : SafeEventListener {
                     data.action = Constants.ACTION_POWERUP_USED;
                     data.intParam1 = powerupId;
                     ConnectionManager.Instance.QueueAction(data);
+                    PowerupData owned = GameManager.Instance.GetPowerup(powerupId);
+                    owned.amount--;
+                    GameManager.Instance.UpdatePowerup(owned);
 
                     ThreadsafeTimer.Instance.Later(0.5f, delegate(object obj) {
                         EventManager.Instance.QueueEvent(new BoardEvent("OutOfTurnsAdd"));
