@@ -151,6 +151,10 @@ public class Constants {
 	public const int ACTION_ANALYTICS_EVENT = 20;
 	// A won level: intParam1 level id, intParam2 score, intParam3 stars (the server keeps the best).
 	public const int ACTION_LEVEL_DONE = 21;
+	// The starter pack offer's state, intParam1 as GameManager.StarterPack.
+	public const int ACTION_STARTER_PACK_UPDATE = 22;
+	// A watched free-coins video (EarnGiftsWindow's coins).
+	public const int ACTION_EARN_GIFT_COINS = 23;
 	public const int MAX_ACTIONS_QUEUE = 10;
 	public const int RESULT_OK = 0;
 	public const int RESULT_NOT_REGISTERED = 1;

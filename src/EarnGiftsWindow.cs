@@ -65,6 +65,10 @@ public class EarnGiftsWindow : SafeEventListener
 	{
 		if( wasSuccessful )
 		{
+			// The server credits its coins too, so a sync does not undo them.
+			ActionData action = new ActionData();
+			action.action = Constants.ACTION_EARN_GIFT_COINS;
+			ConnectionManager.Instance.QueueAction( action );
 			GameManager.Instance.Coins += GIFT_COINS;
 			EventManager.Instance.QueueEvent( new ValueUpdateEvent( ValueUpdateEvent.COINS ) );
 			this.initCont( true, Constants.REWARD_COINS, GIFT_COINS );

@@ -93,14 +93,25 @@ public class GUIUtils {
 	/// </summary>
 	public static void CheckStarterPackLives() {
 		if (GameManager.Instance.Lives <= 0 && GameManager.Instance.StarterPack < 0 && GameManager.Instance.Stats.coinsBought == 0) {
-			GameManager.Instance.StarterPack = 0;
+			setStarterPack(0);
 		}
 	}
 
 	public static void InitStarterPack() {
 		if (GameManager.Instance.StarterPack == 0) {
-			GameManager.Instance.StarterPack = Utils.GetUnixTimestamp();
+			setStarterPack(Utils.GetUnixTimestamp());
 		}
+	}
+
+	/// <summary>
+	/// The server keeps the offer's state too, so a sync does not undo it.
+	/// </summary>
+	static void setStarterPack(int value) {
+		ActionData action = new ActionData();
+		action.action = Constants.ACTION_STARTER_PACK_UPDATE;
+		action.intParam1 = value;
+		ConnectionManager.Instance.QueueAction(action);
+		GameManager.Instance.StarterPack = value;
 	}
 
 	public static int StarterPackTimeLeft() {

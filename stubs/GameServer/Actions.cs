@@ -1,7 +1,6 @@
 // Stand-in for the game's server: the actions. Each posted action (ActionData JSON, timeParam1 relative
 // to now) is answered with its id; its effect on the stored data follows what the client did locally
-// when it queued it, so a sync never undoes it. Purchases and wheel prizes send no action and are not
-// mirrored.
+// when it queued it, so a sync never undoes it.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -16,12 +15,14 @@ namespace GameServer
 			ACTION_FACEBOOK_LOG_OUT = 10, ACTION_SETTINGS_UPDATE = 11, ACTION_UNLOCK_SECTION_COINS = 12,
 			ACTION_UNSTUCK_LEVEL_COINS = 13, ACTION_GET_WHEEL = 14, ACTION_INIT_DAILY_CHALLENGE = 15,
 			ACTION_UPDATE_DAILY_CHALLENGE = 16, ACTION_FINISH_DAILY_CHALLENGE = 17, ACTION_MAP_RESCUE_COMPLETED = 18,
-			ACTION_UPDATE_EMAIL = 19, ACTION_LEVEL_DONE = 21;
+			ACTION_UPDATE_EMAIL = 19, ACTION_ANALYTICS_EVENT = 20, ACTION_LEVEL_DONE = 21, ACTION_STARTER_PACK_UPDATE = 22,
+			ACTION_EARN_GIFT_COINS = 23;
 		const int MESSAGE_TYPE_LIFE_SEND = 1, MESSAGE_TYPE_LIFE_ASK = 2, MESSAGE_TYPE_UNLOCK = 4, MESSAGE_TYPE_LIFE_SEND_ASKED = 8;
 		const int REWARD_COINS = 1, REWARD_LIVES = 2, REWARD_POWERUPS = 3;
 		const int POWERUP_BOMB = 1, POWERUP_CROSS = 2, POWERUP_TRIDENT = 4, POWERUP_TURNS_WHEEL = 12;
 		const int MAX_LIVES = 5, LIVES_UPDATE_TIME = 1800, DAILY_CHALLENGE_LENGTH = 86400, DAILY_CHALLENGE_COLLECT_FISH_TYPE = 2;
 		const int UNLOCK_SECTION_COINS = 100, UNSTUCK_LEVEL_COINS = 30, FACEBOOK_CONNECT_COINS = 100, NUM_SECTION_UNLOCK_FRIENDS = 3;
+		const int IAP_TYPE_STARTER = 2, EARN_GIFT_COINS = 20;
 
 		// The wheel's items, also the rewards of daily challenges and map rescues: {REWARD_*, param}.
 		static readonly int[][] prizes = {
@@ -139,6 +140,8 @@ namespace GameServer
 					JsonArray items = new JsonArray();
 					foreach (int[] w in prizes) items.Add(new JsonObject { ["type"] = w[0], ["param"] = w[1] });
 					int[] prize = prizes[random.Next(prizes.Length)];
+					p.wheelType = prize[0];
+					p.wheelParam = prize[1];
 					r["stringParam1"] = new JsonObject { ["isDone"] = false, ["validTo"] = now() + DAILY_CHALLENGE_LENGTH, ["items"] = items,
 						["rewardType"] = prize[0], ["rewardParam"] = prize[1], ["endGameRewardType"] = REWARD_POWERUPS,
 						["endGameRewardParam"] = POWERUP_TURNS_WHEEL }.ToJsonString(relaxed);
@@ -175,6 +178,28 @@ namespace GameServer
 					break;
 				case ACTION_UPDATE_EMAIL:
 					d["email"] = s1;
+					break;
+				case ACTION_ANALYTICS_EVENT:
+					// The events reporting a credit (stringParam1 the name, stringParam2 the details): a paid
+					// store item, intParam1 (the starter pack also fills the lives and ends its offer), and a
+					// wheel spin, paid with the reward answered last (the out-of-moves spin gives turns only).
+					int[] iap;
+					if (fresh && s1 == "IAPBought" && iaps.TryGetValue(i1, out iap)) {
+						add(d, "coins", iap[0]);
+						if (iap[1] == IAP_TYPE_STARTER) {
+							d["lives"] = MAX_LIVES;
+							d["starterPack"] = -1;
+						}
+					}
+					if (fresh && s1 == "WheelSpin" && S(parse(S(a["stringParam2"]))?["referrer"]) != "out_of_moves")
+						reward(d, p.wheelType, p.wheelParam);
+					break;
+				case ACTION_STARTER_PACK_UPDATE:
+					// intParam1: the offer's state as the client's GameManager.StarterPack.
+					if (fresh) d["starterPack"] = i1;
+					break;
+				case ACTION_EARN_GIFT_COINS:
+					if (fresh) add(d, "coins", EARN_GIFT_COINS);
 					break;
 			}
 			return r;

@@ -43,6 +43,8 @@ namespace GameServer
 		public readonly Dictionary<int, List<long>> helpers = new Dictionary<int, List<long>>();
 		// The reward answered for the next map rescue; the first is the game's first (10 coins).
 		public int rescueType = 1, rescueParam = 10;
+		// The reward of the last wheel answered, paid when the client reports its spin.
+		public int wheelType, wheelParam;
 		public bool fbCoins;
 	}
 
@@ -61,8 +63,9 @@ namespace GameServer
 		int nextMessageId = 1;
 
 		// From the catalog: powerup id → {cost, buyAmount}; levels in map order as {id, sectionId};
-		// section id → unlockStars.
+		// section id → unlockStars; store item id → {amount + free, type}.
 		readonly Dictionary<int, int[]> powerups = new Dictionary<int, int[]>();
+		readonly Dictionary<int, int[]> iaps = new Dictionary<int, int[]>();
 		readonly List<int[]> levels = new List<int[]>();
 		readonly Dictionary<int, int> sectionStars = new Dictionary<int, int>();
 
@@ -93,6 +96,7 @@ namespace GameServer
 				levels.Add(new int[] { id, l["sectionId"] != null ? (int)L(l["sectionId"]) : id / 100 });
 			}
 			foreach (JsonNode s in list(c["sections"])) sectionStars[(int)L(s["id"])] = (int)L(s["unlockStars"]);
+			foreach (JsonNode i in list(c["iapItems"])) iaps[(int)L(i["id"])] = new int[] { (int)(L(i["amount"]) + L(i["free"])), (int)L(i["type"]) };
 		}
 
 		bool linked(Player p)

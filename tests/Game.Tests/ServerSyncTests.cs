@@ -7,7 +7,7 @@ using Xunit;
 
 // The game's ConnectionManager (through HttpManager and WWW) against the server stand-in on 127.0.0.1:
 // registering a fresh player, the offline action queue, a sync keeping a spend, a server restart from its
-// state file, and a message refresh.
+// state file, a paid pack kept by the next start's sync, and a message refresh.
 [Collection("Player state")]
 public class ServerSyncTests : IDisposable
 {
@@ -19,7 +19,7 @@ public class ServerSyncTests : IDisposable
 	readonly string dir = Path.Combine(Path.GetTempPath(), "sync-" + Path.GetRandomFileName());
 	readonly GameServer.Server server;
 
-	// A first start of the mobile game (InitScript.Start) on empty PlayerPrefs, with the server running.
+	// A first start of the mobile game on empty PlayerPrefs, with the server running.
 	public ServerSyncTests()
 	{
 		Directory.CreateDirectory(dir);
@@ -27,7 +27,12 @@ public class ServerSyncTests : IDisposable
 		server = new GameServer.Server(Path.Combine(dir, "seed.json"), null, Path.Combine(dir, "server.json"));
 		server.Start();
 		Config.APP_URL = server.Url;
+		StartGame();
+	}
 
+	// A start as InitScript.Start does it, on the saved PlayerPrefs.
+	void StartGame()
+	{
 		EngineHost.Reset();
 		EngineHost.PrefsPath = Path.Combine(dir, "prefs.json");
 		typeof(MobilePrefs).GetField("s_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
@@ -38,6 +43,7 @@ public class ServerSyncTests : IDisposable
 
 	public void Dispose()
 	{
+		GoogleIAPMgr.Instance.answerPaid = false;
 		EngineHost.Reset();
 		server.Stop();
 	}
@@ -146,6 +152,24 @@ public class ServerSyncTests : IDisposable
 		Assert.Equal(hash, MobilePrefs.Instance.AuthHash);
 		Assert.Equal(GameData.Default().coins - Constants.UNSTUCK_LEVEL_COINS, GameManager.Instance.Coins);
 		Assert.Contains("\"coins\":" + GameManager.Instance.Coins, again.PlayerData(MobilePrefs.Instance.UserId));
+	}
+
+	[Fact]
+	public void PaidPackSurvivesTheNextStartsSync()
+	{
+		EngineHost.LoadScene("map2");
+		Assert.True(RunUntil(() => ConnectionManager.Instance.IsSynchronized, 5));
+		Constants.IapItem pack = GameUtils.GetIAP(3);
+		GoogleIAPMgr.Instance.answerPaid = true;
+		GUIUtils.PurchaseIAP(pack.id);
+		int coins = GameData.Default().coins + pack.amount + pack.free;
+		Assert.Equal(coins, GameManager.Instance.Coins);
+
+		// Quit at once: the next start's sync brings the shop's report to the server, whose copy it loads.
+		StartGame();
+		Assert.True(RunUntil(() => ConnectionManager.Instance.IsSynchronized, 5));
+		Assert.Equal(coins, GameManager.Instance.Coins);
+		Assert.Equal(coins, Utils.ParseInt(ServerData()["coins"]));
 	}
 
 	[Fact]
