@@ -1,7 +1,10 @@
+using UnityEngine;
+
 /// <summary>
-/// Hook for tutorials on the windows outside the board: the select-level window and the powerup shop
-/// report their openings and button clicks here. No window tutorial is defined (the level tutorials
-/// run on the board through LevelTutorials), so these reports change nothing.
+/// The tutorials on the windows outside the board. A booster is taught on the level its tutorialId
+/// names: until that level is won, its select-level window shows the booster as one owned (a
+/// VIRTUAL_POWERUPS update) when the player has none, and if it is selected when Play is clicked
+/// the player is given it just before Play spends it.
 /// </summary>
 public class GUITutorialCont {
 	private static GUITutorialCont instance;
@@ -14,7 +17,34 @@ public class GUITutorialCont {
 		}
 	}
 
-	public void OnWindowOpen(string windowName, int param) {}
+	private int freeBooster;
 
-	public void OnButtonClick(string id, int param = 0) {}
+	public void OnWindowOpen(string windowName, int param) {
+		if (!windowName.Equals("SelectLevel")) {
+			return;
+		}
+		freeBooster = 0;
+		foreach (SelectLevelBooster bo in boosters()) {
+			if (GameUtils.GetPowerup(bo.BoosterId).tutorialId == param && bo.Amount == 0 && !GameManager.Instance.IsLevelCompleted(param)) {
+				freeBooster = bo.BoosterId;
+				EventManager.Instance.QueueEvent(new ValueUpdateEvent(ValueUpdateEvent.VIRTUAL_POWERUPS, false, freeBooster, 1));
+			}
+		}
+	}
+
+	public void OnButtonClick(string id, int param = 0) {
+		if (!id.Equals("SelectLevelPlay") || freeBooster == 0) {
+			return;
+		}
+		foreach (SelectLevelBooster bo in boosters()) {
+			if (bo.BoosterId == freeBooster && bo.IsSelected) {
+				GameManager.Instance.InitInitialPowerup(freeBooster);
+			}
+		}
+		freeBooster = 0;
+	}
+
+	private SelectLevelBooster[] boosters() {
+		return GameObject.Find("SelectLevel").GetComponent<SelectLevelWindow>().boosters;
+	}
 }

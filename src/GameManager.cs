@@ -251,13 +251,15 @@ public class GameManager
 	}
 
 	/// <summary>
-	/// A powerup tutorial needs one to use: the player gets one if they have none.
+	/// A powerup tutorial needs one to use: the player gets one if they have none, and the
+	/// board's powerup list, already shown, is told.
 	/// </summary>
 	public void InitInitialPowerup(int powerupId) {
 		PowerupData p = GetPowerup(powerupId);
 		if (p.amount < 1) {
 			p.amount = 1;
 			UpdatePowerup(p);
+			EventManager.Instance.QueueEvent(new ValueUpdateEvent(ValueUpdateEvent.POWERUPS));
 		}
 	}
 

@@ -14,41 +14,28 @@ public class MobAnemone : MobBase
 	protected static bool removedThisTurn = false;
 	protected static bool spreadThisTurn = false;
 
-	protected bool isRemoved = false;
+	public MobAnemone()
+	{
+		hits = 1;
+	}
 
 	public override void OncePerTurnClear()
 	{
+		base.OncePerTurnClear();
 		removedThisTurn = false;
 		spreadThisTurn = false;
 	}
 
-	public override void NeighborMatched(MainTile tile, List<MainTile> selected, List<MainTile> removed, bool preview)
+	protected override void onLastHit()
 	{
-		if(!preview) {
-			onHit();
-		}
-	}
-
-	public override void TileInsideHit(HexTile hex, List<MainTile> selected, List<MainTile> removed, List<MainTile> hit, bool preview)
-	{
-		if(!preview) {
-			onHit();
-		}
-	}
-
-	protected void onHit()
-	{
-		if(!isRemoved) {
-			isRemoved = true;
-			removedThisTurn = true;
-			board.RemoveMobMain(obj);
-		}
+		removedThisTurn = true;
+		base.onLastHit();
 	}
 
 	public override float TurnEnded()
 	{
 		HexTile hex = obj.BaseTile.Hex;
-		if(isRemoved || removedThisTurn || spreadThisTurn || hex == null) {
+		if(hits <= 0 || removedThisTurn || spreadThisTurn || hex == null) {
 			return 0f;
 		}
 

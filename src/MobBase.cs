@@ -14,6 +14,12 @@ public class MobBase
 	protected List<Constants.MainTileObjectTile> otherTiles;
 	protected MobBase parent;
 	protected bool updateText = true;
+	/// <summary>
+	/// Hits left, for a mob that opts in by setting it: a match next to the mob or a power-up on one
+	/// of its cells is one hit, at most one a turn, and the last one calls onLastHit.
+	/// </summary>
+	protected int hits = 0;
+	protected bool hitThisTurn = false;
 
 	public MobBase Parent {
 		get { return parent; }
@@ -53,13 +59,49 @@ public class MobBase
 
 	public virtual void TileInsideMatched(MainTile tile, List<MainTile> selected, List<MainTile> removed, bool preview) {}
 
-	public virtual void NeighborMatched(MainTile tile, List<MainTile> selected, List<MainTile> removed, bool preview) {}
+	public virtual void NeighborMatched(MainTile tile, List<MainTile> selected, List<MainTile> removed, bool preview)
+	{
+		if(!preview) {
+			onHit();
+		}
+	}
 
-	public virtual void TileInsideHit(HexTile hex, List<MainTile> selected, List<MainTile> removed, List<MainTile> hit, bool preview) {}
+	public virtual void TileInsideHit(HexTile hex, List<MainTile> selected, List<MainTile> removed, List<MainTile> hit, bool preview)
+	{
+		if(!preview) {
+			onHit();
+		}
+	}
+
+	protected void onHit()
+	{
+		if(hitThisTurn || hits <= 0) {
+			return;
+		}
+		hitThisTurn = true;
+		hits--;
+		if(hits > 0) {
+			obj.Hit();
+		}
+		else {
+			onLastHit();
+		}
+	}
+
+	/// <summary>
+	/// The last hit takes the mob off the board with its score.
+	/// </summary>
+	protected virtual void onLastHit()
+	{
+		board.RemoveMobMain(obj);
+	}
 
 	public virtual void TileInsideHitEffect(HexTile hex, List<MainTile> selected, List<MainTile> removed, List<MainTile> effectTiles, bool preview) {}
 
-	public virtual void OncePerTurnClear() {}
+	public virtual void OncePerTurnClear()
+	{
+		hitThisTurn = false;
+	}
 
 	public virtual void OncePerTurnClearNumbers() {}
 

@@ -9,8 +9,11 @@ using UnityEngine;
 public class MobCage : MobBase
 {
 	protected int maxHits = 3;
-	protected int hits = 0;
-	protected bool hitThisTurn = false;
+
+	public MobCage()
+	{
+		hits = maxHits;
+	}
 
 	public override void Init(GameBoard board, MainObject obj, Constants.TileObject tileInfo, List<Constants.MainTileObjectTile> otherTiles, MobBase parent)
 	{
@@ -23,54 +26,23 @@ public class MobCage : MobBase
 		}
 	}
 
-	public override void OncePerTurnClear()
+	protected override void onLastHit()
 	{
-		hitThisTurn = false;
-	}
-
-	public override void NeighborMatched(MainTile tile, List<MainTile> selected, List<MainTile> removed, bool preview)
-	{
-		if (!preview)
-		{
-			hit();
-		}
-	}
-
-	public override void TileInsideHit(HexTile hex, List<MainTile> selected, List<MainTile> removed, List<MainTile> hit, bool preview)
-	{
-		if (!preview)
-		{
-			this.hit();
-		}
-	}
-
-	protected void hit()
-	{
-		if (hitThisTurn || hits >= maxHits)
-		{
-			return;
-		}
-
-		hitThisTurn = true;
-		hits++;
+		int x = obj.BaseTile.X;
+		int y = obj.BaseTile.Y;
 		obj.Hit();
-		if (hits >= maxHits)
-		{
-			int x = obj.BaseTile.X;
-			int y = obj.BaseTile.Y;
-			board.RemoveMobMain(obj, true);
+		board.RemoveMobMain(obj, true);
 
-			Constants.MainTileObject inner;
-			if (Constants.getMAIN_TILE_OBJECTS().TryGetValue(GetInnerId(), out inner) && inner.tileType != (int)MainTile.TileType.Empty)
-			{
-				board.ReplaceMainTile(GetInnerId(), GetInnerParam(), obj.Param3, x, y);
-			}
+		Constants.MainTileObject inner;
+		if (Constants.getMAIN_TILE_OBJECTS().TryGetValue(GetInnerId(), out inner) && inner.tileType != (int)MainTile.TileType.Empty)
+		{
+			board.ReplaceMainTile(GetInnerId(), GetInnerParam(), obj.Param3, x, y);
 		}
 	}
 
 	public override float GetValue()
 	{
-		return hits;
+		return maxHits - hits;
 	}
 
 	public override float GetMaxValue()

@@ -8,14 +8,14 @@ using UnityEngine;
 /// </summary>
 public class MobCapturedStatic : MobBase
 {
-	protected int hits = 0;
+	protected int work = 0;
 	protected bool freed = false;
 
 	public override void NeighborMatched(MainTile tile, List<MainTile> selected, List<MainTile> removed, bool preview)
 	{
 		if (!preview && tile.Object.Id == Constants.MAIN_TILE_OBJECT_MATCHABLE && tile.Param == obj.Param2)
 		{
-			hit();
+			addWork();
 		}
 	}
 
@@ -23,20 +23,20 @@ public class MobCapturedStatic : MobBase
 	{
 		if (!preview)
 		{
-			this.hit();
+			addWork();
 		}
 	}
 
-	protected void hit()
+	protected void addWork()
 	{
 		if (freed)
 		{
 			return;
 		}
 
-		hits++;
+		work++;
 		obj.Hit();
-		if (hits >= GetMaxValue())
+		if (work >= GetMaxValue())
 		{
 			freed = true;
 			board.GoalProgress();
@@ -46,7 +46,7 @@ public class MobCapturedStatic : MobBase
 
 	public override float GetValue()
 	{
-		return hits;
+		return work;
 	}
 
 	public override float GetMaxValue()

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 /// <summary>
 /// Chest: a static container opened by a neighbouring match or a power-up. It goes with its score
 /// and leaves its contents in its cell: the object the level gives it ([id, param, param2] in the
@@ -7,29 +5,13 @@ using System.Collections.Generic;
 /// </summary>
 public class MobChest : MobBase
 {
-	protected bool isOpened = false;
-
-	public override void NeighborMatched(MainTile tile, List<MainTile> selected, List<MainTile> removed, bool preview)
+	public MobChest()
 	{
-		if(!preview) {
-			open();
-		}
+		hits = 1;
 	}
 
-	public override void TileInsideHit(HexTile hex, List<MainTile> selected, List<MainTile> removed, List<MainTile> hit, bool preview)
+	protected override void onLastHit()
 	{
-		if(!preview) {
-			open();
-		}
-	}
-
-	protected void open()
-	{
-		if(isOpened) {
-			return;
-		}
-		isOpened = true;
-
 		int x = obj.BaseTile.X;
 		int y = obj.BaseTile.Y;
 		// Start items set only the object's params (GameBoard.onInitDone); the tile keeps the one it

@@ -7,7 +7,7 @@ public class MobFishbowl : MobCage
 {
 	public MobFishbowl()
 	{
-		maxHits = 1;
+		maxHits = hits = 1;
 	}
 
 	public override float GetValue()

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 /// <summary>
 /// Piranha: takes three hits, at most one per turn, from neighbouring matches or power-ups. At the
 /// end of every turn in which it was not hit it swims one cell in a random free direction, trading
@@ -9,46 +7,14 @@ public class MobPiranha3 : MobBase
 {
 	protected static float MOVE_TIME = 0.3f;
 
-	protected int hits = 3;
-	protected bool hitThisTurn = false;
-
-	public override void OncePerTurnClear()
+	public MobPiranha3()
 	{
-		hitThisTurn = false;
+		hits = 3;
 	}
 
 	public override void OncePerTurnClearNumbers()
 	{
 		hitThisTurn = false;
-	}
-
-	public override void NeighborMatched(MainTile tile, List<MainTile> selected, List<MainTile> removed, bool preview)
-	{
-		if(!preview) {
-			onHit();
-		}
-	}
-
-	public override void TileInsideHit(HexTile hex, List<MainTile> selected, List<MainTile> removed, List<MainTile> hit, bool preview)
-	{
-		if(!preview) {
-			onHit();
-		}
-	}
-
-	protected void onHit()
-	{
-		if(hitThisTurn || hits <= 0) {
-			return;
-		}
-		hitThisTurn = true;
-		hits--;
-		if(hits > 0) {
-			obj.Hit();
-		}
-		else {
-			board.RemoveMobMain(obj);
-		}
 	}
 
 	public override float TurnEnded()

@@ -77,6 +77,7 @@ public class OutOfTurnsWindow : SafeEventListener
 			GameManager.Instance.Coins -= powerup.cost;
 			AudioMgr.Instance.PlaySound("gui_coins", 1);
 			AnalyticsManager.Instance.CoinsSpent(Sprintf.s("powerup%d", powerup.id), powerup.cost);
+			AnalyticsManager.Instance.PowerupBought(powerup.nameInternal, GameUtils.ActiveGameId);
 			EventManager.Instance.QueueEvent(new ValueUpdateEvent(ValueUpdateEvent.COINS));
 		}
 		close();
