@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -12,18 +11,8 @@ using Xunit;
 public class ChallengeWheelTests : IDisposable, IEventListener
 {
 	readonly string prefs = Path.Combine(Path.GetTempPath(), "challenge-" + Path.GetRandomFileName() + ".json");
-	readonly GameServer.Server server = new GameServer.Server(null);
+	readonly GameServer.Server server = TestGame.Serve();
 	readonly List<WindowEvent> events = new List<WindowEvent>();
-
-	public ChallengeWheelTests()
-	{
-		server.Start();
-		Config.APP_URL = server.Url;
-		EngineHost.Reset();
-		EngineHost.PrefsPath = prefs;
-		foreach (Type t in new[] { typeof(MobilePrefs), typeof(GameManager) })
-			t.GetField("s_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-	}
 
 	public void Dispose()
 	{
@@ -40,26 +29,11 @@ public class ChallengeWheelTests : IDisposable, IEventListener
 	// The mobile start: a new player lands on the first level's board, one past its tutorial on the map.
 	void Start(bool returning)
 	{
-		if (returning) {
-			GameData d = GameData.Default();
-			d.tutorials.Add(Constants.FIRST_LEVEL);
-			MobilePrefs.Instance.GameDataString = Json.Serialize(d);
-		}
-		EngineHost.LoadScene("init");
-		for (int i = 0; i < 1200 && EngineHost.Find("InitScript") != null; i++) EngineHost.RunFrames(1);
+		GameData d = GameData.Default();
+		d.tutorials.Add(Constants.FIRST_LEVEL);
+		TestGame.Start(prefs, returning ? d : null);
 		EngineHost.RunFrames(120);
 		EventManager.Instance.AddListener(this, "WindowEvent");
-	}
-
-	static bool RunUntil(Func<bool> done)
-	{
-		for (int i = 0; i < 600 && !done(); i++) EngineHost.RunFrames(1);
-		return done();
-	}
-
-	static string Text(string path)
-	{
-		return EngineHost.Find(path).GetComponent<tk2dTextMesh>().Text;
 	}
 
 	static DailyChallengeItem Task(int type, int paramType, int paramProgress)
@@ -78,7 +52,7 @@ public class ChallengeWheelTests : IDisposable, IEventListener
 	public void PlayedLevelMovesTheTasksAndFinishingCreditsTheRewardOnce()
 	{
 		Start(false);
-		GameBoard board = EngineHost.Find("NormalGame").GetComponent<GameBoard>();
+		GameBoard board = TestGame.Board;
 		GameDataDailyChallenge c = GameManager.Instance.Challenge;
 		c.item1 = Task(Constants.DAILY_CHALLENGE_COLLECT_FISH_TYPE, board.GetMainTile(2, 3).Param, 3);
 		c.item2 = Task(Constants.DAILY_CHALLENGE_USE_POWERUP, 0, 1);
@@ -86,14 +60,7 @@ public class ChallengeWheelTests : IDisposable, IEventListener
 
 		// The level's scripted first chain, dragged by pointer, and a powerup used as the powerup
 		// bar tells the board.
-		Vector3 origin = EngineHost.Find("NormalGame/TopLeft/BoardInit/Board/Shake/MainTiles").transform.position;
-		foreach (int x in new[] { 2, 3, 4 }) {
-			Vector3 p = origin + (Vector3)board.GetCenterPositionFromCoordinates(x, 3);
-			EngineHost.SetPointer(p.x, p.y, true);
-			EngineHost.RunFrames(1);
-		}
-		EngineHost.SetPointer(0, 0, false);
-		EngineHost.RunFrames(300);
+		TestGame.Drag(board, 2, 3, 3, 3, 4, 3);
 		EventManager.Instance.TriggerEvent(new BoardEvent("PowerupUsed", Constants.POWERUP_BOMB, (free) => { }));
 
 		// The first look starts the challenge's clock; unfinished, it has no reward to take.
@@ -104,9 +71,9 @@ public class ChallengeWheelTests : IDisposable, IEventListener
 		EngineHost.RunFrames(2);
 		Assert.True(c.isRunning);
 		Assert.InRange(c.validTo - Utils.GetUnixTimestamp(), Constants.DAILY_CHALLENGE_LENGTH - 5, Constants.DAILY_CHALLENGE_LENGTH);
-		Assert.Equal("Use a Powerup", Text("DailyChallengeWindow/Item2/titleText"));
+		Assert.Equal("Use a Powerup", TestGame.Text("DailyChallengeWindow/Item2/titleText"));
 		Assert.Equal(new[] { "Progress: 3 / 3", "Progress: 1 / 1", "Progress: 0 / 1" },
-			new[] { "Item1", "Item2", "Item3" }.Select(i => Text("DailyChallengeWindow/" + i + "/progressText")));
+			new[] { "Item1", "Item2", "Item3" }.Select(i => TestGame.Text("DailyChallengeWindow/" + i + "/progressText")));
 		EngineHost.Click("DailyChallengeWindow/GetReward");
 		Assert.Equal(held, Held(c.rewardType, c.rewardParam));
 
@@ -124,7 +91,7 @@ public class ChallengeWheelTests : IDisposable, IEventListener
 		Assert.Equal(held + (c.rewardType == Constants.REWARD_POWERUPS ? 1 : c.rewardParam), Held(c.rewardType, c.rewardParam));
 		Assert.Contains(events, e => e.name == "DailyChallengeWindow" && e.action == "Hide");
 		// The server finishes it too, so the next sync keeps the reward.
-		Assert.True(RunUntil(() => server.PlayerData(MobilePrefs.Instance.UserId).Contains("\"isDone\":true")));
+		Assert.True(TestGame.RunUntil(() => server.PlayerData(MobilePrefs.Instance.UserId).Contains("\"isDone\":true"), 10));
 	}
 
 	[Fact]
@@ -139,7 +106,7 @@ public class ChallengeWheelTests : IDisposable, IEventListener
 		EventManager.Instance.QueueEvent(new ValueUpdateEvent(ValueUpdateEvent.CHALLENGE, true));
 		EngineHost.RunFrames(2);
 		Assert.Contains("sprite: daily_challenge_icon", EngineHost.Screen());
-		Assert.Equal("00:01:40", Text("DailyQuestsBar/DailyChallenge/timeLeftText"));
+		Assert.Equal("00:01:40", TestGame.Text("DailyQuestsBar/DailyChallenge/timeLeftText"));
 
 		c.validTo = Utils.GetUnixTimestamp();
 		EngineHost.RunFrames(1);
@@ -152,7 +119,7 @@ public class ChallengeWheelTests : IDisposable, IEventListener
 	public void WheelSpinsAfterTheVideoCreditsTheServersRewardOnceAndCoolsDown()
 	{
 		Start(true);
-		Assert.True(RunUntil(GUIUtils.IsWheelEnabled));
+		Assert.True(TestGame.RunUntil(GUIUtils.IsWheelEnabled, 10));
 		GameManager.Instance.LastLifeTime = Utils.GetUnixTimestamp();
 		GameManager.Instance.Lives = 1;
 		GameDataWheel wheel = GameManager.Instance.Wheel;
@@ -163,7 +130,7 @@ public class ChallengeWheelTests : IDisposable, IEventListener
 		EngineHost.Click("WheelWindow/Spin");
 		EngineHost.RunFrames(9 * 60);
 		Assert.Equal(credited, Held(wheel.rewardType, wheel.rewardParam));
-		Assert.Matches("^1[45]:[0-5][0-9]$", Text("WheelWindow/timeLeftText"));
+		Assert.Matches("^1[45]:[0-5][0-9]$", TestGame.Text("WheelWindow/timeLeftText"));
 		Assert.False(GUIUtils.IsWheelAvailable());
 
 		// The spin button has gone; the refreshed wheel brings no second reward.
@@ -177,7 +144,7 @@ public class ChallengeWheelTests : IDisposable, IEventListener
 	public void OutOfMovesSpinHandsItsExtraMovesBack()
 	{
 		Start(true);
-		Assert.True(RunUntil(GUIUtils.IsWheelEnabled));
+		Assert.True(TestGame.RunUntil(GUIUtils.IsWheelEnabled, 10));
 		// What the out-of-moves window's wheel button sends.
 		EventManager.Instance.QueueEvent(new WindowEvent("WheelWindow", "Show", 1) { category = "out_of_moves" });
 		EngineHost.RunFrames(2);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -11,25 +10,16 @@ using Xunit;
 public class MapTests : IDisposable, IEventListener
 {
 	readonly string prefs = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "map-" + System.IO.Path.GetRandomFileName() + ".json");
-	readonly GameServer.Server server = new GameServer.Server(null);
+	readonly GameServer.Server server = TestGame.Serve();
 	readonly List<WindowEvent> shown = new List<WindowEvent>();
 
 	public MapTests()
 	{
-		server.Start();
-		Config.APP_URL = server.Url;
-		EngineHost.Reset();
-		EngineHost.PrefsPath = prefs;
-		foreach (Type t in new[] { typeof(MobilePrefs), typeof(GameManager) })
-			t.GetField("s_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		GameData d = GameData.Default();
 		d.tutorials.Add(Constants.FIRST_LEVEL);
 		int[] stars = { 3, 2, 1, 1, 1, 1 };
 		for (int i = 0; i < stars.Length; i++) d.levels.Add(new LevelData(101 + i, stars[i], 1000, 1));
-		MobilePrefs.Instance.GameDataString = Json.Serialize(d);
-
-		EngineHost.LoadScene("init");
-		for (int i = 0; i < 1200 && EngineHost.Find("InitScript") != null; i++) EngineHost.RunFrames(1);
+		TestGame.Start(prefs, d);
 		EventManager.Instance.AddListener(this, "WindowEvent");
 	}
 
@@ -81,9 +71,8 @@ public class MapTests : IDisposable, IEventListener
 		Assert.Equal(coins, GameManager.Instance.Coins);
 		Assert.Equal("SelectLevel", Click("201/MapLevel(Clone)").name);
 
-		Func<Dictionary<string, object>> data = () => (Dictionary<string, object>)Json.Deserialize(server.PlayerData(MobilePrefs.Instance.UserId));
-		for (int i = 0; i < 600 && ((List<object>)data()["unlockedSections"]).Count == 0; i++) EngineHost.RunFrames(1);
-		Assert.Equal((long)coins, Convert.ToInt64(data()["coins"]));
-		Assert.Equal(new long[] { 104 }, ((List<object>)data()["mapRescueLevels"]).Select(Convert.ToInt64));
+		TestGame.RunUntil(() => ((List<object>)TestGame.ServerData(server)["unlockedSections"]).Count > 0, 10);
+		Assert.Equal((long)coins, Convert.ToInt64(TestGame.ServerData(server)["coins"]));
+		Assert.Equal(new long[] { 104 }, ((List<object>)TestGame.ServerData(server)["mapRescueLevels"]).Select(Convert.ToInt64));
 	}
 }

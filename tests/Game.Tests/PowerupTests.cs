@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -11,16 +10,12 @@ using Xunit;
 [Collection("Player state")]
 public class PowerupTests : IDisposable
 {
-	const string Board = "NormalGame/TopLeft/BoardInit/Board/Shake/MainTiles";
 	readonly string prefs = Path.Combine(Path.GetTempPath(), "powerup-" + Path.GetRandomFileName() + ".json");
 	GameBoard board;
 
 	public PowerupTests()
 	{
-		EngineHost.Reset();
-		EngineHost.PrefsPath = prefs;
-		foreach (Type t in new[] { typeof(MobilePrefs), typeof(GameManager) })
-			t.GetField("s_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		TestGame.ResetPlayer(prefs);
 		GameData d = GameData.Default();
 		foreach (int id in new[] { 101, 102, 103, 104, 105, 106, 201, 202, 203, 204, 205 }) d.levels.Add(new LevelData(id, 3, 9000, 1));
 		d.tutorials.AddRange(new[] { 101, 102, 103, 104, 105, 106, 201, 202, 204 });
@@ -40,34 +35,20 @@ public class PowerupTests : IDisposable
 	// As the transition opens a level; the seed fixes its pieces.
 	void Open(params int[] boosters)
 	{
-		NormalBoardInit.LEVEL = 206;
 		NormalBoardInit.POWERUPS = new List<int>(boosters);
-		UnityEngine.Random.seed = 7;
-		Application.LoadLevelAdditiveAsync("normal");
-		EngineHost.RunFrames(60);
-		EventManager.Instance.QueueEvent(new BoardEvent("Start", 0));
-		EngineHost.RunFrames(400);
-		board = EngineHost.Find("NormalGame").GetComponent<GameBoard>();
+		board = TestGame.Open(206, 400);
 	}
 
-	static string Turns { get { return EngineHost.Find("NormalGame/BoardTopBar/turnsText").GetComponent<tk2dTextMesh>().Text; } }
+	static string Turns { get { return TestGame.Text("NormalGame/BoardTopBar/turnsText"); } }
 
 	static bool Shown(string path) { return EngineHost.Find(path).active; }
 
 	void Press(MainTile t, bool down)
 	{
 		// In screen pixels through the board's camera (this scene table has no main camera).
-		Vector3 p = EngineHost.Find("NormalGame/BoardCamera").GetComponent<Camera>().WorldToScreenPoint(EngineHost.Find(Board).transform.position + (Vector3)board.GetCenterPositionFromCoordinates(t.X, t.Y));
+		Vector3 p = EngineHost.Find("NormalGame/BoardCamera").GetComponent<Camera>().WorldToScreenPoint(TestGame.WorldPosition(board, t));
 		EngineHost.SetPointer(p.x, p.y, down, false);
 		EngineHost.RunFrames(1);
-	}
-
-	List<MainTile> All()
-	{
-		List<MainTile> r = new List<MainTile>();
-		for (int x = 0; x < board.GetWidth(); x++)
-			for (int y = 0; y < board.GetHeight(); y++) r.Add(board.GetMainTile(x, y));
-		return r;
 	}
 
 	// The hexes a bomb on t reaches: t, its six neighbours and four hexes two steps out.
@@ -91,14 +72,14 @@ public class PowerupTests : IDisposable
 		Assert.Equal((410, 3), (GameManager.Instance.Coins, GameManager.Instance.GetPowerup(Constants.POWERUP_BOMB).amount));
 		Assert.True(Shown("NormalGame/PowerupBar/mainCont"));
 
-		MainTile target = All().Find(t => Blast(t).Count == 11 && Blast(t).TrueForAll(b => b.Object.Id == Constants.MAIN_TILE_OBJECT_MATCHABLE));
+		MainTile target = TestGame.All(board).Find(t => Blast(t).Count == 11 && Blast(t).TrueForAll(b => b.Object.Id == Constants.MAIN_TILE_OBJECT_MATCHABLE));
 		HashSet<MainObject> blasted = new HashSet<MainObject>(Blast(target).ConvertAll(b => b.Object));
-		HashSet<MainObject> gone = new HashSet<MainObject>(All().ConvertAll(t => t.Object));
+		HashSet<MainObject> gone = new HashSet<MainObject>(TestGame.All(board).ConvertAll(t => t.Object));
 		Press(target, true);
 		Press(target, false);
 		EngineHost.RunFrames(300);
 
-		gone.ExceptWith(All().ConvertAll(t => t.Object));
+		gone.ExceptWith(TestGame.All(board).ConvertAll(t => t.Object));
 		Assert.True(blasted.SetEquals(gone));
 		Assert.Equal(turns, Turns);
 		Assert.False(Shown("NormalGame/PowerupBar/mainCont"));
@@ -140,23 +121,9 @@ public class PowerupTests : IDisposable
 	public void RocketComboBoosterStartsTheBoardWithBothRockets()
 	{
 		Open(Constants.POWERUP_ROCKET_COMBO_BOOSTER);
-		List<MainObject.ObjectEffect> effects = All().FindAll(t => t.Object.EffectType != MainObject.ObjectEffect.None).ConvertAll(t => t.Object.EffectType);
+		List<MainObject.ObjectEffect> effects = TestGame.All(board).FindAll(t => t.Object.EffectType != MainObject.ObjectEffect.None).ConvertAll(t => t.Object.EffectType);
 		effects.Sort();
 		Assert.Equal(new List<MainObject.ObjectEffect> { MainObject.ObjectEffect.Cross, MainObject.ObjectEffect.TripleLineTop }, effects);
-	}
-
-	// A path of same-coloured neighbours of the given length, depth first.
-	bool Chain(List<MainTile> path, int length)
-	{
-		if (path.Count == length) return true;
-		MainTile last = path.Count > 0 ? path[path.Count - 1] : null;
-		foreach (MainTile t in All()) {
-			if (t.Object.Id != Constants.MAIN_TILE_OBJECT_MATCHABLE || path.Contains(t) || last != null && (t.Param != last.Param || !board.AreTilesNeighbors(last, t))) continue;
-			path.Add(t);
-			if (Chain(path, length)) return true;
-			path.RemoveAt(path.Count - 1);
-		}
-		return false;
 	}
 
 	[Fact]
@@ -164,8 +131,8 @@ public class PowerupTests : IDisposable
 	{
 		Open();
 		string turns = Turns;
-		List<MainTile> chain = new List<MainTile>();
-		Assert.True(Chain(chain, 6));
+		List<MainTile> chain = TestGame.Chain(board, 6);
+		Assert.NotNull(chain);
 		MainObject first = chain[0].Object;
 		Transform button = EngineHost.Find("NormalGame/CancelMatch").transform;
 		for (int i = 0; i < 6; i++) {

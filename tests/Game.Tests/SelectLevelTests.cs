@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -10,18 +9,8 @@ using Xunit;
 public class SelectLevelTests : IDisposable, IEventListener
 {
 	readonly string prefs = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "select-" + System.IO.Path.GetRandomFileName() + ".json");
-	readonly GameServer.Server server = new GameServer.Server(null);
+	readonly GameServer.Server server = TestGame.Serve();
 	readonly List<WindowEvent> shown = new List<WindowEvent>();
-
-	public SelectLevelTests()
-	{
-		server.Start();
-		Config.APP_URL = server.Url;
-		EngineHost.Reset();
-		EngineHost.PrefsPath = prefs;
-		foreach (Type t in new[] { typeof(MobilePrefs), typeof(GameManager) })
-			t.GetField("s_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-	}
 
 	public void Dispose()
 	{
@@ -44,9 +33,7 @@ public class SelectLevelTests : IDisposable, IEventListener
 		d.powerups.Add(new PowerupData(Constants.POWERUP_TURNS3_BOOSTER, 2));
 		d.lives = lives;
 		d.lastLifeTime = lastLifeTime;
-		MobilePrefs.Instance.GameDataString = Json.Serialize(d);
-		EngineHost.LoadScene("init");
-		for (int i = 0; i < 1200 && EngineHost.Find("InitScript") != null; i++) EngineHost.RunFrames(1);
+		TestGame.Start(prefs, d);
 		EventManager.Instance.AddListener(this, "WindowEvent");
 		EngineHost.Click("Map/Level105/MapLevel(Clone)");
 		EngineHost.RunFrames(30);
@@ -54,7 +41,7 @@ public class SelectLevelTests : IDisposable, IEventListener
 
 	static string Bar(string text)
 	{
-		return EngineHost.Find("LivesCoinsBar/" + text).GetComponent<tk2dTextMesh>().Text;
+		return TestGame.Text("LivesCoinsBar/" + text);
 	}
 
 	[Fact]

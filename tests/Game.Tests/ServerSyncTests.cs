@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -22,21 +21,14 @@ public class ServerSyncTests : IDisposable
 	// A first start of the mobile game on empty PlayerPrefs, with the server running.
 	public ServerSyncTests()
 	{
-		Directory.CreateDirectory(dir);
-		File.WriteAllText(Path.Combine(dir, "seed.json"), Seed);
-		server = new GameServer.Server(Path.Combine(dir, "seed.json"), null, Path.Combine(dir, "server.json"));
-		server.Start();
-		Config.APP_URL = server.Url;
+		server = TestGame.Serve(dir, Seed, keepState: true);
 		StartGame();
 	}
 
 	// A start as InitScript.Start does it, on the saved PlayerPrefs.
 	void StartGame()
 	{
-		EngineHost.Reset();
-		EngineHost.PrefsPath = Path.Combine(dir, "prefs.json");
-		typeof(MobilePrefs).GetField("s_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		typeof(GameManager).GetField("s_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		TestGame.ResetPlayer(Path.Combine(dir, "prefs.json"));
 		GameManager.Instance.Init(GameData.Deserialize(Json.Deserialize(MobilePrefs.Instance.GameDataString)));
 		ConnectionManager.Instance.Synchronize();
 	}
@@ -48,23 +40,10 @@ public class ServerSyncTests : IDisposable
 		server.Stop();
 	}
 
-	static bool RunUntil(Func<bool> done, float seconds)
-	{
-		for (int i = 0; i < seconds * 60 && !done(); i++) {
-			EngineHost.RunFrames(1);
-		}
-		return done();
-	}
-
-	Dictionary<string, object> ServerData()
-	{
-		return (Dictionary<string, object>)Json.Deserialize(server.PlayerData(MobilePrefs.Instance.UserId));
-	}
-
 	[Fact]
 	public void FreshPlayerIsRegistered()
 	{
-		Assert.True(RunUntil(() => ConnectionManager.Instance.IsSynchronized, 5));
+		Assert.True(TestGame.RunUntil(() => ConnectionManager.Instance.IsSynchronized, 5));
 		Assert.True(MobilePrefs.Instance.IsUserRegistered);
 		Assert.Equal(new List<long> { MobilePrefs.Instance.UserId }, server.UserIds);
 		Assert.Equal(MobilePrefs.Instance.UserId, GameManager.Instance.UserId);
@@ -75,7 +54,7 @@ public class ServerSyncTests : IDisposable
 	[Fact]
 	public void OfflineActionReachesServerAtNextSync()
 	{
-		Assert.True(RunUntil(() => ConnectionManager.Instance.IsSynchronized, 5));
+		Assert.True(TestGame.RunUntil(() => ConnectionManager.Instance.IsSynchronized, 5));
 		Config.APP_URL = "http://127.0.0.1:1/";
 
 		// What BuyPowerupWindow.Buy does.
@@ -90,16 +69,16 @@ public class ServerSyncTests : IDisposable
 		GameManager.Instance.Coins -= bomb.cost;
 
 		// The send fails, the manager falls back to syncing, and the action stays in the history.
-		Assert.True(RunUntil(() => !ConnectionManager.Instance.IsSynchronized, 10));
+		Assert.True(TestGame.RunUntil(() => !ConnectionManager.Instance.IsSynchronized, 10));
 		EngineHost.RunFrames(60 * 40);
 		Assert.False(ConnectionManager.Instance.IsSynchronized);
 		Assert.Contains(MobilePrefs.Instance.LocalHistory, a => a.id == id);
-		Assert.Equal(GameData.Default().coins, Utils.ParseInt(ServerData()["coins"]));
+		Assert.Equal(GameData.Default().coins, Utils.ParseInt(TestGame.ServerData(server)["coins"]));
 
 		Config.APP_URL = server.Url;
-		Assert.True(RunUntil(() => ConnectionManager.Instance.IsSynchronized, 40));
+		Assert.True(TestGame.RunUntil(() => ConnectionManager.Instance.IsSynchronized, 40));
 		Assert.Empty(MobilePrefs.Instance.LocalHistory);
-		Assert.Equal(GameData.Default().coins - bomb.cost, Utils.ParseInt(ServerData()["coins"]));
+		Assert.Equal(GameData.Default().coins - bomb.cost, Utils.ParseInt(TestGame.ServerData(server)["coins"]));
 		Assert.Equal(GameData.Default().coins - bomb.cost, GameManager.Instance.Coins);
 		Assert.Equal(bomb.buyAmount, GameManager.Instance.GetPowerup(Constants.POWERUP_BOMB).amount);
 	}
@@ -107,7 +86,7 @@ public class ServerSyncTests : IDisposable
 	[Fact]
 	public void SyncAfterSpendKeepsSpend()
 	{
-		Assert.True(RunUntil(() => ConnectionManager.Instance.IsSynchronized, 5));
+		Assert.True(TestGame.RunUntil(() => ConnectionManager.Instance.IsSynchronized, 5));
 
 		// What NoPossibleTurnsWindow does for coins: one spend goes out through actions.php, the
 		// next is still queued when a full sync starts.
@@ -117,37 +96,35 @@ public class ServerSyncTests : IDisposable
 			ConnectionManager.Instance.QueueAction(action);
 			GameManager.Instance.Coins -= Constants.UNSTUCK_LEVEL_COINS;
 			if (i == 0) {
-				Assert.True(RunUntil(() => MobilePrefs.Instance.LocalHistory.Count == 0, 10));
+				Assert.True(TestGame.RunUntil(() => MobilePrefs.Instance.LocalHistory.Count == 0, 10));
 			}
 		}
 		Assert.Single(MobilePrefs.Instance.LocalHistory);
 		ConnectionManager.Instance.Synchronize();
-		Assert.True(RunUntil(() => ConnectionManager.Instance.IsSynchronized, 5));
+		Assert.True(TestGame.RunUntil(() => ConnectionManager.Instance.IsSynchronized, 5));
 
 		int coins = GameData.Default().coins - 2 * Constants.UNSTUCK_LEVEL_COINS;
 		Assert.Empty(MobilePrefs.Instance.LocalHistory);
 		Assert.Equal(coins, GameManager.Instance.Coins);
-		Assert.Equal(coins, Utils.ParseInt(ServerData()["coins"]));
+		Assert.Equal(coins, Utils.ParseInt(TestGame.ServerData(server)["coins"]));
 	}
 
 	[Fact]
 	public void PlayerDataSurvivesServerRestart()
 	{
-		Assert.True(RunUntil(() => ConnectionManager.Instance.IsSynchronized, 5));
+		Assert.True(TestGame.RunUntil(() => ConnectionManager.Instance.IsSynchronized, 5));
 		ActionData action = new ActionData();
 		action.action = Constants.ACTION_UNSTUCK_LEVEL_COINS;
 		ConnectionManager.Instance.QueueAction(action);
 		GameManager.Instance.Coins -= Constants.UNSTUCK_LEVEL_COINS;
-		Assert.True(RunUntil(() => MobilePrefs.Instance.LocalHistory.Count == 0, 10));
+		Assert.True(TestGame.RunUntil(() => MobilePrefs.Instance.LocalHistory.Count == 0, 10));
 		string hash = MobilePrefs.Instance.AuthHash;
 
 		// A new run of the server: the same player syncs (no new registration) and keeps the spend.
 		server.Stop();
-		GameServer.Server again = new GameServer.Server(Path.Combine(dir, "seed.json"), null, Path.Combine(dir, "server.json"));
-		again.Start();
-		Config.APP_URL = again.Url;
+		GameServer.Server again = TestGame.Serve(dir, Seed, keepState: true);
 		ConnectionManager.Instance.Synchronize();
-		Assert.True(RunUntil(() => ConnectionManager.Instance.IsSynchronized, 5));
+		Assert.True(TestGame.RunUntil(() => ConnectionManager.Instance.IsSynchronized, 5));
 		again.Stop();
 		Assert.Equal(hash, MobilePrefs.Instance.AuthHash);
 		Assert.Equal(GameData.Default().coins - Constants.UNSTUCK_LEVEL_COINS, GameManager.Instance.Coins);
@@ -158,7 +135,7 @@ public class ServerSyncTests : IDisposable
 	public void PaidPackSurvivesTheNextStartsSync()
 	{
 		EngineHost.LoadScene("map2");
-		Assert.True(RunUntil(() => ConnectionManager.Instance.IsSynchronized, 5));
+		Assert.True(TestGame.RunUntil(() => ConnectionManager.Instance.IsSynchronized, 5));
 		Constants.IapItem pack = GameUtils.GetIAP(3);
 		GoogleIAPMgr.Instance.answerPaid = true;
 		GUIUtils.PurchaseIAP(pack.id);
@@ -167,15 +144,15 @@ public class ServerSyncTests : IDisposable
 
 		// Quit at once: the next start's sync brings the shop's report to the server, whose copy it loads.
 		StartGame();
-		Assert.True(RunUntil(() => ConnectionManager.Instance.IsSynchronized, 5));
+		Assert.True(TestGame.RunUntil(() => ConnectionManager.Instance.IsSynchronized, 5));
 		Assert.Equal(coins, GameManager.Instance.Coins);
-		Assert.Equal(coins, Utils.ParseInt(ServerData()["coins"]));
+		Assert.Equal(coins, Utils.ParseInt(TestGame.ServerData(server)["coins"]));
 	}
 
 	[Fact]
 	public void MessageRefreshBringsSeededMessages()
 	{
-		Assert.True(RunUntil(() => ConnectionManager.Instance.IsSynchronized, 5));
+		Assert.True(TestGame.RunUntil(() => ConnectionManager.Instance.IsSynchronized, 5));
 		Assert.Empty(GameManager.Instance.Messages);
 
 		// What InitFacebookScript does once the Facebook log-in gives the profile.
@@ -188,7 +165,7 @@ public class ServerSyncTests : IDisposable
 		ConnectionManager.Instance.SendAction(update);
 		ConnectionManager.Instance.RefreshMessages();
 
-		Assert.True(RunUntil(() => GameManager.Instance.Messages.Count == 2, 5));
+		Assert.True(TestGame.RunUntil(() => GameManager.Instance.Messages.Count == 2, 5));
 		Assert.Equal(501, GameManager.Instance.Messages[0].senderId);
 		Assert.Equal(Constants.MESSAGE_TYPE_LIFE_SEND, GameManager.Instance.Messages[0].type);
 		Assert.Equal("Ann", GameManager.Instance.Messages[0].senderName);

@@ -17,12 +17,7 @@ public class SettingsTests : IDisposable
 
 	public SettingsTests()
 	{
-		Directory.CreateDirectory(dir);
-		File.WriteAllText(Path.Combine(dir, "seed.json"), Seed);
-		server = new GameServer.Server(Path.Combine(dir, "seed.json"));
-		server.Start();
-		Config.APP_URL = server.Url;
-		EngineHost.PrefsPath = Path.Combine(dir, "prefs.json");
+		server = TestGame.Serve(dir, Seed);
 		typeof(GUIUtils).GetField("levelsWonSession", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
 		Start();
 	}
@@ -35,58 +30,21 @@ public class SettingsTests : IDisposable
 	}
 
 	// A start of the game on the prefs file as it stands, up to the tutorial board in play.
-	static void Start()
+	void Start()
 	{
-		EngineHost.Reset();
-		typeof(MobilePrefs).GetField("s_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		typeof(GameManager).GetField("s_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		EngineHost.LoadScene("init");
-		RunUntil(() => EngineHost.Find("InitScript") == null, 20);
+		TestGame.Start(Path.Combine(dir, "prefs.json"));
 		EngineHost.RunFrames(30);
-	}
-
-	static bool RunUntil(Func<bool> done, float seconds)
-	{
-		for (int i = 0; i < seconds * 60 && !done(); i++) {
-			EngineHost.RunFrames(1);
-		}
-		return done();
-	}
-
-	static void Click(string path, int frames = 30)
-	{
-		Assert.True(EngineHost.Click(path), path);
-		EngineHost.RunFrames(frames);
-	}
-
-	static bool Shown(string window)
-	{
-		return EngineHost.Find(window).transform.position.x == GUIManager.Instance.VirtualWidth / 2;
-	}
-
-	Dictionary<string, object> ServerData()
-	{
-		return (Dictionary<string, object>)Json.Deserialize(server.PlayerData(MobilePrefs.Instance.UserId));
-	}
-
-	static void Win(int levelId)
-	{
-		WindowEvent show = new WindowEvent("LevelDone", "Show");
-		show.obj = new LevelDoneWindowScript.LevelDoneInfo { levelId = levelId, score = 1000, stars = 3 };
-		EventManager.Instance.QueueEvent(show);
-		EngineHost.RunFrames(30);
-		Click("NormalGame/LevelDone/Continue");
 	}
 
 	[Fact]
 	public void MusicTurnedOffIsSentAndKeptAfterARestart()
 	{
-		Click("NormalGame/BoardTopBar/Settings");
+		TestGame.Click("NormalGame/BoardTopBar/Settings");
 		EngineHost.Find("SettingsWindow/musicScrollbar").GetComponent<tk2dUIScrollbar>().Value = 0.456f;
-		Click("SettingsWindow/Music", 0);
-		Click("SettingsWindow/Close");
-		Assert.False(Shown("SettingsWindow"));
-		Assert.True(RunUntil(() => false.Equals(((Dictionary<string, object>)ServerData()["settings"])["music"]), 10));
+		TestGame.Click("SettingsWindow/Music", 0);
+		TestGame.Click("SettingsWindow/Close");
+		Assert.False(TestGame.Shown("SettingsWindow"));
+		Assert.True(TestGame.RunUntil(() => false.Equals(((Dictionary<string, object>)TestGame.ServerData(server)["settings"])["music"]), 10));
 
 		Start();
 		GameDataSettings settings = GameManager.Instance.Settings;
@@ -98,15 +56,15 @@ public class SettingsTests : IDisposable
 	[Fact]
 	public void QuittingALevelFromSettingsReturnsToTheMapWithTheLifeSpent()
 	{
-		Click("NormalGame/BoardTopBar/Settings");
-		Click("SettingsWindow/Game/RestartGame");
-		Assert.True(Shown("SelectLevel"));
-		Click("SelectLevel/Play", 300);
-		Click("NormalGame/BoardTopBar/Settings");
-		Assert.True(Shown("SettingsWindow"));
+		TestGame.Click("NormalGame/BoardTopBar/Settings");
+		TestGame.Click("SettingsWindow/Game/RestartGame");
+		Assert.True(TestGame.Shown("SelectLevel"));
+		TestGame.Click("SelectLevel/Play", 300);
+		TestGame.Click("NormalGame/BoardTopBar/Settings");
+		Assert.True(TestGame.Shown("SettingsWindow"));
 
-		Click("SettingsWindow/Game/QuitGame");
-		Assert.False(Shown("SettingsWindow"));
+		TestGame.Click("SettingsWindow/Game/QuitGame");
+		Assert.False(TestGame.Shown("SettingsWindow"));
 		Assert.False(GameUtils.GameActive);
 		Assert.Equal(GameUtils.GetMAX_LIVES() - 1, GameManager.Instance.Lives);
 	}
@@ -114,21 +72,21 @@ public class SettingsTests : IDisposable
 	[Fact]
 	public void PushThenRateQuestionsFollowWonLevels()
 	{
-		Win(101);
-		Assert.False(Shown("PushNotificationsWindow") || Shown("ModalRateDialog"));
+		TestGame.Win(101);
+		Assert.False(TestGame.Shown("PushNotificationsWindow") || TestGame.Shown("ModalRateDialog"));
 		// Level 103 reached: the push question, not asked again at the same level.
-		Win(102);
-		Assert.True(Shown("PushNotificationsWindow"));
-		Assert.False(Shown("ModalRateDialog"));
-		Click("PushNotificationsWindow/CloseForNow");
-		Win(102);
-		Assert.False(Shown("PushNotificationsWindow"));
-		Assert.True(Shown("ModalRateDialog"));
+		TestGame.Win(102);
+		Assert.True(TestGame.Shown("PushNotificationsWindow"));
+		Assert.False(TestGame.Shown("ModalRateDialog"));
+		TestGame.Click("PushNotificationsWindow/CloseForNow");
+		TestGame.Win(102);
+		Assert.False(TestGame.Shown("PushNotificationsWindow"));
+		Assert.True(TestGame.Shown("ModalRateDialog"));
 
-		Click("ModalRateDialog/BadCallback");
-		Assert.True(Shown("RateNoDialog"));
-		Click("RateNoDialog/FeedbackCallback");
-		Assert.False(Shown("RateNoDialog") || Shown("ModalRateDialog"));
+		TestGame.Click("ModalRateDialog/BadCallback");
+		Assert.True(TestGame.Shown("RateNoDialog"));
+		TestGame.Click("RateNoDialog/FeedbackCallback");
+		Assert.False(TestGame.Shown("RateNoDialog") || TestGame.Shown("ModalRateDialog"));
 		Assert.False(MobilePrefs.Instance.RatePopupEnabled);
 		Assert.True(MobilePrefs.Instance.PushPopupEnabled);
 	}
@@ -137,8 +95,8 @@ public class SettingsTests : IDisposable
 	public void OnlyAnEmailWithAnAtSignIsSent()
 	{
 		// Offered only once every level is cleared.
-		Click("Map/NewLevelsEnterEmail/Cont");
-		Assert.False(Shown("NewLevelsNotifyEmailWindow"));
+		TestGame.Click("Map/NewLevelsEnterEmail/Cont");
+		Assert.False(TestGame.Shown("NewLevelsNotifyEmailWindow"));
 		foreach (Constants.Level level in Constants.getLEVELSList()) {
 			LevelData ld = GameManager.Instance.GetLevel(level.id);
 			ld.stars = 3;
@@ -148,17 +106,17 @@ public class SettingsTests : IDisposable
 		EngineHost.RunFrames(1);
 		tk2dUITextInput input = EngineHost.Find("NewLevelsNotifyEmailWindow/searchText").GetComponent<tk2dUITextInput>();
 
-		Click("Map/NewLevelsEnterEmail/Cont");
-		Assert.True(Shown("NewLevelsNotifyEmailWindow"));
+		TestGame.Click("Map/NewLevelsEnterEmail/Cont");
+		Assert.True(TestGame.Shown("NewLevelsNotifyEmailWindow"));
 		Assert.Equal("", input.Text);
-		Click("NewLevelsNotifyEmailWindow/Accept");
-		Assert.False(Shown("NewLevelsNotifyEmailWindow"));
+		TestGame.Click("NewLevelsNotifyEmailWindow/Accept");
+		Assert.False(TestGame.Shown("NewLevelsNotifyEmailWindow"));
 		Assert.Equal("", GameManager.Instance.Email);
 
-		Click("Map/NewLevelsEnterEmail/Cont");
+		TestGame.Click("Map/NewLevelsEnterEmail/Cont");
 		input.Text = "pat@example.com";
-		Click("NewLevelsNotifyEmailWindow/Accept");
+		TestGame.Click("NewLevelsNotifyEmailWindow/Accept");
 		Assert.Equal("pat@example.com", GameManager.Instance.Email);
-		Assert.True(RunUntil(() => "pat@example.com".Equals(ServerData()["email"]), 10));
+		Assert.True(TestGame.RunUntil(() => "pat@example.com".Equals(TestGame.ServerData(server)["email"]), 10));
 	}
 }

@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -14,10 +12,7 @@ public class ShopTests : IDisposable
 
 	public ShopTests()
 	{
-		EngineHost.Reset();
-		EngineHost.PrefsPath = prefs;
-		typeof(MobilePrefs).GetField("s_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		typeof(GameManager).GetField("s_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		TestGame.ResetPlayer(prefs);
 		GameManager.Instance.Init(GameData.Default());
 		EngineHost.LoadScene("map2");
 		EngineHost.RunFrames(2);
@@ -30,11 +25,6 @@ public class ShopTests : IDisposable
 		File.Delete(prefs);
 	}
 
-	static string Text(string path)
-	{
-		return EngineHost.Find(path).GetComponent<tk2dTextMesh>().Text;
-	}
-
 	[Fact]
 	public void PaidPackIsCreditedOnceAndRunsTheShopCallback()
 	{
@@ -43,7 +33,7 @@ public class ShopTests : IDisposable
 		// What UnlockWindow does without enough coins.
 		EventManager.Instance.QueueEvent(new WindowEvent("BuyCoinsWindow", "Show", "unlock", (obj) => closed++));
 		EngineHost.RunFrames(2);
-		Assert.Equal("$4.99", Text("BuyCoinsWindow/Coins3/costText"));
+		Assert.Equal("$4.99", TestGame.Text("BuyCoinsWindow/Coins3/costText"));
 
 		GoogleIAPMgr.Instance.answerPaid = true;
 		EngineHost.Click("BuyCoinsWindow/Coins3");
@@ -74,7 +64,7 @@ public class ShopTests : IDisposable
 		EngineHost.Click("BuyCoinsWindow/giftCont/GetGift");
 		EngineHost.RunFrames(2);
 		Assert.True(GameManager.Instance.StarterPack > 0);
-		Assert.StartsWith("Ends in ", Text("StarterPackWindow/timeLeftText"));
+		Assert.StartsWith("Ends in ", TestGame.Text("StarterPackWindow/timeLeftText"));
 
 		GoogleIAPMgr.Instance.answerPaid = true;
 		EngineHost.Click("StarterPackWindow/Buy");

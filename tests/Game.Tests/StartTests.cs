@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -10,16 +9,7 @@ using Xunit;
 public class StartTests : IDisposable
 {
 	readonly string prefs = Path.Combine(Path.GetTempPath(), "start-" + Path.GetRandomFileName() + ".json");
-	readonly GameServer.Server server = new GameServer.Server(null);
-
-	public StartTests()
-	{
-		server.Start();
-		Config.APP_URL = server.Url;
-		EngineHost.Reset();
-		EngineHost.PrefsPath = prefs;
-		typeof(MobilePrefs).GetField("s_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-	}
+	readonly GameServer.Server server = TestGame.Serve();
 
 	public void Dispose()
 	{
@@ -31,8 +21,7 @@ public class StartTests : IDisposable
 	[Fact]
 	public void MobileStartRegistersAndLoadsTheMap()
 	{
-		EngineHost.LoadScene("init");
-		for (int i = 0; i < 1200 && EngineHost.Find("InitScript") != null; i++) EngineHost.RunFrames(1);
+		TestGame.Start(prefs);
 
 		Assert.Null(EngineHost.Find("InitScript"));
 		long userId = Assert.Single(server.UserIds);
