@@ -7,16 +7,12 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
-using System.Text.Json;
 using UnityEngine;
 
 static class Program
 {
 	const string Usage = "usage: host [--desktop] [--prefs FILE] [--seed FILE] [--script FILE] [--server URL (mobile start)]\n"
 		+ "commands: frames N | wait SECONDS | click PATH | down X Y | move X Y | up | screen | quit";
-	// Each scene's first root, by which the program notices that the game loaded the scene.
-	static readonly Dictionary<string, string> marks = new Dictionary<string, string>();
-	static readonly HashSet<string> present = new HashSet<string>();
 	static float x, y;
 	static bool down;
 
@@ -50,12 +46,8 @@ static class Program
 		// The engine finds component types in the loaded assemblies: the plug-ins' are loaded here, the
 		// game's by BuildInfo above.
 		RuntimeHelpers.RunModuleConstructor(typeof(tk2dUIItem).Module.ModuleHandle);
-		foreach (string f in Directory.GetFiles(Path.Combine(EngineHost.ResourcesPath, "scenes"), "*.json"))
-			using (JsonDocument d = JsonDocument.Parse(File.ReadAllText(f)))
-				marks[Path.GetFileNameWithoutExtension(f)] = d.RootElement[0].GetProperty("name").GetString();
 
 		EngineHost.LoadScene(desktop ? "initDesktop" : "init");
-		Watch();
 		if (desktop)
 			// The page's part: it hands the game the player's sync answer and the language.
 			FlashManager.Instance.SetParams(new Dictionary<string, object> { { "GAME_DATA", server.WebGameData() }, { "LANGUAGE", "en" } });
@@ -107,18 +99,6 @@ static class Program
 
 	static void Frames(int n)
 	{
-		for (int i = 0; i < n; i++) {
-			EngineHost.RunFrames(1);
-			Watch();
-		}
-	}
-
-	// Tells of each scene the game has loaded since the last look.
-	static void Watch()
-	{
-		foreach (KeyValuePair<string, string> m in marks) {
-			if (EngineHost.Find(m.Value) == null) present.Remove(m.Key);
-			else if (present.Add(m.Key)) Console.WriteLine("scene loaded: " + m.Key);
-		}
+		EngineHost.RunFrames(n);
 	}
 }

@@ -1,8 +1,5 @@
-// Stand-in for Amazon GameCircle sign-in, achievements and leaderboards: log-in and log-out print and
-// change the state, then queue ValueUpdateEvent GPS; the rest prints.
-using UnityEngine;
-
-public class GameCircleMgr {
+// Stand-in for Amazon GameCircle (see SignInService).
+public class GameCircleMgr : SignInService {
 	private static GameCircleMgr instance;
 	public static GameCircleMgr Instance {
 		get {
@@ -13,35 +10,5 @@ public class GameCircleMgr {
 		}
 	}
 
-	private bool loggedIn;
-
-	public bool IsLoggedIn() {
-		return loggedIn;
-	}
-
-	public void LogIn() {
-		setLoggedIn(true);
-	}
-
-	public void LogOut() {
-		setLoggedIn(false);
-	}
-
-	void setLoggedIn(bool value) {
-		loggedIn = value;
-		Debug.Log(value ? "gamecircle: signed in" : "google play games: signed out");
-		EventManager.Instance.QueueEvent(new ValueUpdateEvent(ValueUpdateEvent.GPS));
-	}
-
-	public void UnlockAchievement(string id) {
-		Debug.Log("gamecircle: achievement " + id);
-	}
-
-	public void ShowAchievements() {
-		Debug.Log("gamecircle: achievements shown");
-	}
-
-	public void ShowLeaderboards() {
-		Debug.Log("gamecircle: leaderboards shown");
-	}
+	private GameCircleMgr() : base("gamecircle") {}
 }

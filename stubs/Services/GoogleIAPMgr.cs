@@ -1,9 +1,5 @@
-// Stand-in for Google Play billing: the store loads its item list with no prices, and a purchase
-// answers unpaid unless answerPaid is set (only a test's own call sets it).
-using System;
-using UnityEngine;
-
-public class GoogleIAPMgr {
+// Stand-in for Google Play billing (see StoreService).
+public class GoogleIAPMgr : StoreService {
 	private static GoogleIAPMgr instance;
 	public static GoogleIAPMgr Instance {
 		get {
@@ -14,33 +10,5 @@ public class GoogleIAPMgr {
 		}
 	}
 
-	public bool answerPaid;
-	private bool loaded;
-
-	public bool IsEnabled() {
-		return true;
-	}
-
-	public bool IsLoaded() {
-		return loaded;
-	}
-
-	/// <summary>
-	/// Loading the item list is announced once with IAPUpdateEvent STATE_CHANGED.
-	/// </summary>
-	public void Init() {
-		if (!loaded) {
-			loaded = true;
-			EventManager.Instance.QueueEvent(new IAPUpdateEvent(IAPUpdateEvent.STATE_CHANGED, 0));
-		}
-	}
-
-	public string GetPrice(string sku) {
-		return null;
-	}
-
-	public void Purchase(string sku, Action<bool> onDone) {
-		Debug.Log("google play: purchase " + sku + (answerPaid ? " paid" : " not paid"));
-		onDone(answerPaid);
-	}
+	private GoogleIAPMgr() : base("google play") {}
 }

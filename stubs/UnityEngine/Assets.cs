@@ -108,6 +108,7 @@ namespace UnityEngine
 			}
 			foreach (GameObject g in built) { g.template = false; Engine.roots.Add(g); }
 			foreach (GameObject g in built) Engine.Refresh(g);
+			Debug.Log("scene loaded: " + name);
 		}
 
 		internal static Type FindType(string name)
