@@ -12,7 +12,7 @@ using UnityEngine;
 static class Program
 {
 	const string Usage = "usage: host [--desktop] [--prefs FILE] [--seed FILE] [--script FILE] [--server URL (mobile start)]\n"
-		+ "commands: frames N | wait SECONDS | click PATH | down X Y | move X Y | up | screen | quit";
+		+ "commands: frames N | wait SECONDS | click PATH | type PATH TEXT | down X Y | move X Y | up | screen | quit";
 	static float x, y;
 	static bool down;
 
@@ -77,6 +77,7 @@ static class Program
 			case "frames": Frames(int.Parse(w[1])); break;
 			case "wait": Frames((int)Math.Ceiling(F(w[1]) * 60)); break;
 			case "click": if (!EngineHost.Click(w[1])) Console.WriteLine("not found: " + w[1]); Frames(1); break;
+			case "type": Type(w[1], string.Join(" ", w, 2, w.Length - 2)); break;
 			case "down": case "move": Pointer(F(w[1]), F(w[2]), w[0] == "down" || down); break;
 			case "up": Pointer(x, y, false); break;
 			case "screen": Console.Write(EngineHost.Screen()); break;
@@ -87,6 +88,16 @@ static class Program
 	}
 
 	static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+
+	// Fills the text field at the path, as typing into it does.
+	static void Type(string path, string text)
+	{
+		GameObject o = EngineHost.Find(path);
+		tk2dUITextInput field = o == null ? null : o.GetComponent<tk2dUITextInput>();
+		if (field == null) Console.WriteLine("no text field: " + path);
+		else field.Text = text;
+		Frames(1);
+	}
 
 	static void Pointer(float px, float py, bool press)
 	{

@@ -862,6 +862,12 @@ public class GameData : JSerializable
     public List<int> tutorials = new List<int>();
     public List<int> unlockedSections = new List<int>();
     public List<int> mapRescueLevels = new List<int>();
+    /// <summary>
+    /// The reward of the next map rescue, as the server answered the last one; the first is the
+    /// server's first too.
+    /// </summary>
+    public int mapRescueRewardType = Constants.REWARD_COINS;
+    public int mapRescueRewardParam = 10;
     public GameDataSettings settings = new GameDataSettings();
     public GameDataStats stats = new GameDataStats();
     public GameDataDailyChallenge challenge = new GameDataDailyChallenge();
@@ -884,6 +890,8 @@ public class GameData : JSerializable
             + ",\"tutorials\":" + Json.Serialize(this.tutorials)
             + ",\"unlockedSections\":" + Json.Serialize(this.unlockedSections)
             + ",\"mapRescueLevels\":" + Json.Serialize(this.mapRescueLevels)
+            + ",\"mapRescueRewardType\":" + Json.Serialize(this.mapRescueRewardType)
+            + ",\"mapRescueRewardParam\":" + Json.Serialize(this.mapRescueRewardParam)
             + ",\"settings\":" + Json.Serialize(this.settings)
             + ",\"stats\":" + Json.Serialize(this.stats)
             + ",\"challenge\":" + Json.Serialize(this.challenge)
@@ -936,6 +944,8 @@ public class GameData : JSerializable
             obj.tutorials = Json.Deserializer.SafeIntList(Dict, "tutorials", obj.tutorials);
             obj.unlockedSections = Json.Deserializer.SafeIntList(Dict, "unlockedSections", obj.unlockedSections);
             obj.mapRescueLevels = Json.Deserializer.SafeIntList(Dict, "mapRescueLevels", obj.mapRescueLevels);
+            obj.mapRescueRewardType = Json.Deserializer.SafeInt(Dict, "mapRescueRewardType", obj.mapRescueRewardType);
+            obj.mapRescueRewardParam = Json.Deserializer.SafeInt(Dict, "mapRescueRewardParam", obj.mapRescueRewardParam);
             if (Dict.ContainsKey("settings"))
                 obj.settings = GameDataSettings.Deserialize(Dict["settings"]);
             if (Dict.ContainsKey("stats"))

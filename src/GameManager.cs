@@ -62,6 +62,8 @@ public class GameManager
 		c.tutorials = new List<int>(d.tutorials);
 		c.unlockedSections = new List<int>(d.unlockedSections);
 		c.mapRescueLevels = new List<int>(d.mapRescueLevels);
+		c.mapRescueRewardType = d.mapRescueRewardType;
+		c.mapRescueRewardParam = d.mapRescueRewardParam;
 		c.settings = d.settings.Copy();
 		c.stats = d.stats.Copy();
 		c.challenge = d.challenge.Copy();
@@ -170,11 +172,17 @@ public class GameManager
 	public GameDataWheel Wheel { get; set; } = new GameDataWheel();
 
 	/// <summary>
-	/// The reward of the next map rescue; each rescue's answer brings the one after. The first is the
-	/// server's first too (not kept over a restart).
+	/// The reward of the next map rescue; each rescue's answer brings the one after.
 	/// </summary>
-	public int MapRescueRewardType { get; set; } = Constants.REWARD_COINS;
-	public int MapRescueRewardParam { get; set; } = 10;
+	public int MapRescueRewardType {
+		get { return data.mapRescueRewardType; }
+		set { data.mapRescueRewardType = value; save(); }
+	}
+
+	public int MapRescueRewardParam {
+		get { return data.mapRescueRewardParam; }
+		set { data.mapRescueRewardParam = value; save(); }
+	}
 
 	public void AddMapRescueLevel(int levelId) {
 		if (!data.mapRescueLevels.Contains(levelId)) {

@@ -103,6 +103,8 @@ public class InitFacebookScript : SafeEventListener {
 		GameManager.Instance.FullName = string.Empty;
 		email = string.Empty;
 		GameManager.Instance.InviteFriends = new List<FacebookInviteData>();
+		// The account's messages go with it; the FACEBOOK update below redraws the messages window.
+		GameManager.Instance.Messages = new List<MessageData>();
 		sendFriendsUpdate(Constants.ACTION_FACEBOOK_LOG_OUT);
 		showDialog("Disconnected");
 	}

@@ -97,12 +97,10 @@ public class MessageItem : MonoBehaviour
 		if (isAccepted)
 		{
 			if (message.type == Constants.MESSAGE_TYPE_LIFE_SEND ||
-			    message.type == Constants.MESSAGE_TYPE_LIFE_SEND_ASKED ||
-			    message.type == Constants.MESSAGE_TYPE_LIFE_ASK)
+			    message.type == Constants.MESSAGE_TYPE_LIFE_SEND_ASKED)
 			{
-				// Lives never exceed the maximum; an accepted life at the cap is dropped. An ask
-				// brings no life, its Send only sends one back below.
-				if (message.type != Constants.MESSAGE_TYPE_LIFE_ASK && GameManager.Instance.Lives < GameUtils.GetMAX_LIVES())
+				// Lives never exceed the maximum; an accepted life at the cap is dropped.
+				if (GameManager.Instance.Lives < GameUtils.GetMAX_LIVES())
 				{
 					GameManager.Instance.Lives += 1;
 					EventManager.Instance.QueueEvent (new ValueUpdateEvent (ValueUpdateEvent.LIVES));

@@ -9,6 +9,10 @@ public class PushNotificationsWindow : SafeEventListener
 	
 	void Awake()
 	{
+		titleText.Text = T._("Notifications");
+		descriptionText.Text = T._("Turn on notifications and we'll tell you when your lives are full!");
+		buttonText.Text = T._("Turn On");
+		
 		EventManager.Instance.AddListener(this, "WindowEvent");
 	}
 	

@@ -78,8 +78,7 @@ namespace GameServer
 					// intParam1 type, longParam1 friend; a friend asked for a life sends one, asked for
 					// help helps unlock the next section.
 					if (!fresh || !seedFriends.Exists(x => L(x["userId"]) == l1)) break;
-					Dictionary<long, int> sent = sentToday(p);
-					sent[l1] = (sent.ContainsKey(l1) ? sent[l1] : 0) | i1;
+					recordSent(p, l1, i1);
 					if (i1 == MESSAGE_TYPE_LIFE_ASK) p.messages.Add(message(l1, MESSAGE_TYPE_LIFE_SEND_ASKED));
 					int locked = lockedLevel(d);
 					if (i1 == MESSAGE_TYPE_UNLOCK && locked >= 0) {
@@ -88,11 +87,14 @@ namespace GameServer
 					}
 					break;
 				case ACTION_MESSAGE_ACKNOWLEDGED:
-					// intParam1 message, intParam2 1 if accepted: an accepted life counts below the maximum.
+					// intParam1 message, intParam2 1 if accepted: an accepted life counts below the maximum, an
+					// accepted ask from a friend sends that friend a life.
 					JsonObject m = p.messages.Find(x => L(x["messageId"]) == i1);
 					if (m == null) break;
 					p.messages.Remove(m);
-					long type = L(m["type"]);
+					long type = L(m["type"]), from = L(m["senderId"]);
+					if (i2 == 1 && type == MESSAGE_TYPE_LIFE_ASK && seedFriends.Exists(x => L(x["userId"]) == from))
+						recordSent(p, from, MESSAGE_TYPE_LIFE_SEND);
 					if (i2 == 1 && (type == MESSAGE_TYPE_LIFE_SEND || type == MESSAGE_TYPE_LIFE_SEND_ASKED)) {
 						regenerate(d, t);
 						if (L(d["lives"]) < MAX_LIVES) add(d, "lives", 1);

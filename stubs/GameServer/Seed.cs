@@ -147,6 +147,13 @@ namespace GameServer
 			return p.sent;
 		}
 
+		// Counts a message of that type as sent to the friend today.
+		void recordSent(Player p, long friend, int type)
+		{
+			Dictionary<long, int> sent = sentToday(p);
+			sent[friend] = (sent.ContainsKey(friend) ? sent[friend] : 0) | type;
+		}
+
 		//
 		//  JSON helpers
 		//

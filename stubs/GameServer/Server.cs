@@ -223,6 +223,9 @@ namespace GameServer
 			JsonObject d = (JsonObject)p.data.DeepClone();
 			d["lastLifeTime"] = L(d["lastLifeTime"]) - now();
 			d["lastLifeTimeFb"] = L(d["lastLifeTimeFb"]) - now();
+			// The reward the next map rescue gets, as its last answer gave it.
+			d["mapRescueRewardType"] = p.rescueType;
+			d["mapRescueRewardParam"] = p.rescueParam;
 			return new JsonObject { ["result"] = RESULT_OK, ["sessionId"] = sid, ["gameSessionId"] = ++p.gameSession,
 				["highestLevelId"] = highestLevelId, ["data"] = d, ["serverParams"] = serverParams.DeepClone(),
 				["localHistory"] = appliedIds, ["friends"] = friends(p), ["messages"] = messages(p) }.ToJsonString(relaxed);

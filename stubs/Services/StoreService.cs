@@ -11,7 +11,7 @@ public class StoreService {
 		this.store = store;
 	}
 
-	public bool answerPaid;
+	internal bool answerPaid;
 	private bool loaded;
 
 	public bool IsEnabled() {

@@ -67,6 +67,12 @@ public class FriendsTests : IDisposable
 		Assert.Equal(coins, GameManager.Instance.Coins);
 		Assert.Equal("fb100", Json.Deserializer.SafeString(TestGame.ServerData(server), "fbuid", ""));
 
+		// The session outlives the run: in a new run, the plug-in given the profile afresh, the friends'
+		// scores are shown.
+		Prime31.FacebookCombo.SetProfile(null, null, null, null);
+		Prime31.FacebookCombo.SetProfile(server.FacebookId, server.FacebookFirstName, server.FacebookLastName, "", server.FacebookInvitable);
+		TestGame.Start(Path.Combine(dir, "prefs.json"));
+		Assert.True(InitFacebookScript.IsFacebookEnabled());
 		GUIUtils.ShowSelectLevel(101, true, false, false);
 		EngineHost.RunFrames(30);
 		Assert.Equal(new[] { "Ann 5 200", "Bob 2 100", "Pat 0", "Cy 0" }, Rows<FacebookFriendItem>("FacebookFriends").Select(r => r.nameText.Text + " " + r.scoreText.Text));
@@ -93,17 +99,30 @@ public class FriendsTests : IDisposable
 		Assert.Single(GameManager.Instance.Messages);
 	}
 
+	// An accepted ask is only acknowledged: the server sends the life.
 	[Fact]
-	public void AcceptingAnAskSendsALifeBack()
+	public void AcceptingAnAskIsAcknowledgedAndTheServerSendsTheLife()
 	{
 		TestGame.Click(FirstMessage + "button2Cont");
 		TestGame.Click(FirstMessage + "button2Cont");
-		Assert.Equal(0, GameManager.Instance.Stats.FriendLivesSent);
 		TestGame.Click(FirstMessage + "buttonCont");
-		Assert.Equal(1, GameManager.Instance.Stats.FriendLivesSent);
+		Assert.Equal(0, GameManager.Instance.Stats.FriendLivesSent);
 		RefreshFriends();
 		Assert.True(GameManager.Instance.GetFriendById(503).HasMessageValue(Constants.MESSAGE_TYPE_LIFE_SEND));
 		Assert.False(GameManager.Instance.GetFriendById(501).HasMessageValue(Constants.MESSAGE_TYPE_LIFE_SEND));
+	}
+
+	[Fact]
+	public void LogOutUnlinksTheProfileAndDropsItsMessages()
+	{
+		TestGame.Click("FacebookConnectDialog/OK");
+		TestGame.Click("LivesCoinsBar/Settings");
+		TestGame.Click("SettingsWindow/FacebookOn/LogOutFacebook");
+		Assert.Equal("Disconnected", TestGame.Text("FacebookConnectDialog/titleText"));
+		Assert.False(InitFacebookScript.IsFacebookEnabled());
+		Assert.Empty(Rows<MessageItem>("MessagesWindow"));
+		Assert.Empty(GameManager.Instance.Messages);
+		Assert.True(TestGame.RunUntil(() => "".Equals(TestGame.ServerData(server)["fbuid"]), 10));
 	}
 
 	[Fact]

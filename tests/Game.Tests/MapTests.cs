@@ -28,6 +28,7 @@ public class MapTests : IDisposable, IEventListener
 		EngineHost.Reset();
 		server.Stop();
 		System.IO.File.Delete(prefs);
+		System.IO.File.Delete(prefs + "2");
 	}
 
 	void IEventListener.HandleEvent(IEvent e)
@@ -74,5 +75,34 @@ public class MapTests : IDisposable, IEventListener
 		TestGame.RunUntil(() => ((List<object>)TestGame.ServerData(server)["unlockedSections"]).Count > 0, 10);
 		Assert.Equal((long)coins, Convert.ToInt64(TestGame.ServerData(server)["coins"]));
 		Assert.Equal(new long[] { 104 }, ((List<object>)TestGame.ServerData(server)["mapRescueLevels"]).Select(Convert.ToInt64));
+	}
+
+	// The server draws the reward after each rescue; the one it answered is the next rescue's after a
+	// restart, and the two sides credit the same.
+	[Fact]
+	public void NextRescueRewardIsTheServersAfterARestart()
+	{
+		GameData d = GameData.Default();
+		d.tutorials.Add(Constants.FIRST_LEVEL);
+		foreach (int id in new[] { 101, 102, 103, 104, 105, 106, 201, 202, 203 }) d.levels.Add(new LevelData(id, 3, 1000, 1));
+		d.unlockedSections.Add(2);
+		// A new player on a prefs file of its own, with levels 101-203 won.
+		TestGame.Start(prefs + "2", d);
+		EngineHost.Click("Map/Level104/MapRescue(Clone)");
+		EngineHost.RunFrames(2);
+		EngineHost.Click("MapRescueWindow/OnButton");
+		Assert.True(TestGame.RunUntil(() => MobilePrefs.Instance.LocalHistory.Count == 0, 10));
+		(int, int) next = (GameManager.Instance.MapRescueRewardType, GameManager.Instance.MapRescueRewardParam);
+
+		TestGame.Start(prefs + "2");
+		Assert.Equal(next, (GameManager.Instance.MapRescueRewardType, GameManager.Instance.MapRescueRewardParam));
+		EngineHost.Click("Map/Level204/MapRescue(Clone)");
+		EngineHost.RunFrames(2);
+		EngineHost.Click("MapRescueWindow/OnButton");
+		Assert.True(TestGame.RunUntil(() => MobilePrefs.Instance.LocalHistory.Count == 0, 10));
+		Dictionary<string, object> server = TestGame.ServerData(this.server);
+		Assert.Equal((long)GameManager.Instance.Coins, Convert.ToInt64(server["coins"]));
+		Assert.Equal(GameManager.Instance.GetSyncData().powerups.Sum(x => (long)x.amount),
+			((List<object>)server["powerups"]).Sum(x => Convert.ToInt64(((Dictionary<string, object>)x)["amount"])));
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -63,6 +64,10 @@ public class SettingsTests : IDisposable
 		TestGame.Click("NormalGame/BoardTopBar/Settings");
 		Assert.True(TestGame.Shown("SettingsWindow"));
 
+		// In a level only the quit and restart texts of the settings are on screen.
+		string[] texts = EngineHost.Screen().Split('\n').Where(l => l.StartsWith("SettingsWindow/") && l.Contains("/text ")).ToArray();
+		Assert.Equal(new[] { "Quit Level 1", "Restart Level 1" }, texts.Select(l => l.Substring(l.IndexOf("text: ") + 6)));
+
 		TestGame.Click("SettingsWindow/Game/QuitGame");
 		Assert.False(TestGame.Shown("SettingsWindow"));
 		Assert.False(GameUtils.GameActive);
@@ -77,6 +82,7 @@ public class SettingsTests : IDisposable
 		// Level 103 reached: the push question, not asked again at the same level.
 		TestGame.Win(102);
 		Assert.True(TestGame.Shown("PushNotificationsWindow"));
+		Assert.All(new[] { "titleText", "descriptionText", "buttonText" }, t => Assert.NotEmpty(TestGame.Text("PushNotificationsWindow/" + t)));
 		Assert.False(TestGame.Shown("ModalRateDialog"));
 		TestGame.Click("PushNotificationsWindow/CloseForNow");
 		TestGame.Win(102);
