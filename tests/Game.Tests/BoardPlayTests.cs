@@ -9,25 +9,16 @@ using Xunit;
 // Playing a level by pointer: the first start's board (level 101, a collect level with its scripted
 // first chain), and free play on a level without a tutorial.
 [Collection("Player state")]
-public class BoardPlayTests : IDisposable
+public class BoardPlayTests : GameTest
 {
-	readonly string prefs = Path.Combine(Path.GetTempPath(), "play-" + Path.GetRandomFileName() + ".json");
-	readonly GameServer.Server server = TestGame.Serve();
 	GameBoard board;
 
 	public BoardPlayTests()
 	{
 		// The mobile start of a new player ends on the first level's board.
-		TestGame.Start(prefs);
+		TestGame.Start(Prefs);
 		EngineHost.RunFrames(120);
 		board = TestGame.Board;
-	}
-
-	public void Dispose()
-	{
-		EngineHost.Reset();
-		server.Stop();
-		File.Delete(prefs);
 	}
 
 	int Score { get { return (int)typeof(GameBoard).GetField("score", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(board); } }

@@ -8,18 +8,9 @@ using Xunit;
 // The daily challenge and the prize wheel on the real scene tables against the server stand-in:
 // progress from a played level up to the reward, expiry, and a spin after the ads stand-in's video.
 [Collection("Player state")]
-public class ChallengeWheelTests : IDisposable, IEventListener
+public class ChallengeWheelTests : GameTest, IEventListener
 {
-	readonly string prefs = Path.Combine(Path.GetTempPath(), "challenge-" + Path.GetRandomFileName() + ".json");
-	readonly GameServer.Server server = TestGame.Serve();
 	readonly List<WindowEvent> events = new List<WindowEvent>();
-
-	public void Dispose()
-	{
-		EngineHost.Reset();
-		server.Stop();
-		File.Delete(prefs);
-	}
 
 	void IEventListener.HandleEvent(IEvent e)
 	{
@@ -31,7 +22,7 @@ public class ChallengeWheelTests : IDisposable, IEventListener
 	{
 		GameData d = GameData.Default();
 		d.tutorials.Add(Constants.FIRST_LEVEL);
-		TestGame.Start(prefs, returning ? d : null);
+		TestGame.Start(Prefs, returning ? d : null);
 		EngineHost.RunFrames(120);
 		EventManager.Instance.AddListener(this, "WindowEvent");
 	}
@@ -91,7 +82,7 @@ public class ChallengeWheelTests : IDisposable, IEventListener
 		Assert.Equal(held + (c.rewardType == Constants.REWARD_POWERUPS ? 1 : c.rewardParam), Held(c.rewardType, c.rewardParam));
 		Assert.Contains(events, e => e.name == "DailyChallengeWindow" && e.action == "Hide");
 		// The server finishes it too, so the next sync keeps the reward.
-		Assert.True(TestGame.RunUntil(() => server.PlayerData(MobilePrefs.Instance.UserId).Contains("\"isDone\":true"), 10));
+		TestGame.RunUntil(() => server.PlayerData(MobilePrefs.Instance.UserId).Contains("\"isDone\":true"), 10);
 	}
 
 	[Fact]
@@ -119,7 +110,7 @@ public class ChallengeWheelTests : IDisposable, IEventListener
 	public void WheelSpinsAfterTheVideoCreditsTheServersRewardOnceAndCoolsDown()
 	{
 		Start(true);
-		Assert.True(TestGame.RunUntil(GUIUtils.IsWheelEnabled, 10));
+		TestGame.RunUntil(GUIUtils.IsWheelEnabled, 10);
 		GameManager.Instance.LastLifeTime = Utils.GetUnixTimestamp();
 		GameManager.Instance.Lives = 1;
 		GameDataWheel wheel = GameManager.Instance.Wheel;
@@ -144,7 +135,7 @@ public class ChallengeWheelTests : IDisposable, IEventListener
 	public void OutOfMovesSpinHandsItsExtraMovesBack()
 	{
 		Start(true);
-		Assert.True(TestGame.RunUntil(GUIUtils.IsWheelEnabled, 10));
+		TestGame.RunUntil(GUIUtils.IsWheelEnabled, 10);
 		// What the out-of-moves window's wheel button sends.
 		EventManager.Instance.QueueEvent(new WindowEvent("WheelWindow", "Show", 1) { category = "out_of_moves" });
 		EngineHost.RunFrames(2);

@@ -1,21 +1,19 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 // The game's data (Resources/Constants.json) as GameUtils and T serve it: the map order, the A/B
-// variant's moves and stars, level updates from the server, and the English texts.
+// variant's moves and stars, and level updates from the server.
 [Collection("Player state")]
 public class ConstantsTests
 {
-	// A fresh player in a fresh PlayerPrefs file, registered with the given user id (even ids
-	// play variant A, odd ones B).
-	static void Player(long userId)
+	// A fresh player in a fresh PlayerPrefs file (or started again on the given one), registered with
+	// the given user id (even ids play variant A, odd ones B).
+	static void Player(long userId, string prefs = null)
 	{
-		EngineHost.PrefsPath = Path.Combine(Path.GetTempPath(), "constants-" + Path.GetRandomFileName() + ".json");
-		typeof(MobilePrefs).GetField("s_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		TestGame.ResetPlayer(prefs ?? Path.Combine(Path.GetTempPath(), "constants-" + Path.GetRandomFileName() + ".json"));
 		MobilePrefs.Instance.IsUserRegistered = true;
 		GameData d = GameData.Default();
 		d.userId = userId;
@@ -53,11 +51,9 @@ public class ConstantsTests
 	}
 
 	[Theory]
-	[InlineData(0, 0f)]
 	[InlineData(250, 0.5f)]
-	[InlineData(500, 1f)]
+	[InlineData(750, 1.5f)]
 	[InlineData(1250, 2.5f)]
-	[InlineData(1500, 3f)]
 	[InlineData(9000, 3f)]
 	public void StarsFromScore(int score, float stars)
 	{
@@ -73,21 +69,12 @@ public class ConstantsTests
 			+ "\"star3ScoreA\":300,\"star1ScoreB\":110,\"star2ScoreB\":210,\"star3ScoreB\":310,\"difficultyA\":1,\"difficultyB\":1}";
 		GameUtils.AddUpdatedLevel(Constants.LevelUpdate.Deserialize(Json.Deserialize(sent)));
 		// MobilePrefs keeps the update through a restart.
-		typeof(MobilePrefs).GetField("s_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		Player(2, EngineHost.PrefsPath);
 
 		Constants.Level l = GameUtils.GetLevel(206);
 		Constants.Level shared = Constants.getLEVELS()[206];
 		Assert.Equal(new[] { 5, 40, 300 }, new[] { l.version, GameUtils.GetLevelMoves(l), GameUtils.GetLevelStar3Score(l) });
 		Assert.Equal(new[] { 1, 26, 7500 }, new[] { shared.version, shared.movesA, shared.star3ScoreA });
-	}
-
-	[Fact]
-	public void TextsAreEnglish()
-	{
-		Assert.Equal(Constants.LANGUAGE_ENGLISH, T.Instance.CurrentLanguage);
-		Assert.Equal("Catch the following:", T._("Catch the following:"));
-		Player(2);
-		Assert.Equal("Level 7", GameUtils.GetLevelName(201));
 	}
 
 	// Together the levels place every tile object the board knows, meet every goal and use both

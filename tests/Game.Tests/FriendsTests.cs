@@ -9,7 +9,7 @@ using Xunit;
 // from the messages window, friends' scores on the select-level window, lives and asks accepted, lives
 // sent, and the social window after a won level.
 [Collection("Player state")]
-public class FriendsTests : IDisposable
+public class FriendsTests : GameTest
 {
 	const string Seed = "{\"facebook\":{\"id\":\"fb100\",\"firstName\":\"Pat\",\"lastName\":\"Doe\",\"invitable\":[\"Dee Moss\"]},"
 		+ "\"friends\":[{\"userId\":501,\"name\":\"Ann Lee\",\"fbUid\":\"fb501\",\"levels\":[{\"id\":101,\"stars\":3,\"score\":5200}]},"
@@ -19,27 +19,15 @@ public class FriendsTests : IDisposable
 		+ "\"serverParams\":{\"openSocialWindowFromLevel\":[102]}}";
 	const string FirstMessage = "MessagesWindow/scrollableArea/contentContainer/MessageItem(Clone)/";
 
-	readonly string dir = Path.Combine(Path.GetTempPath(), "friends-" + Path.GetRandomFileName());
-	readonly GameServer.Server server;
-
 	// The first start up to the tutorial board; the player opens the messages and connects Facebook there.
-	public FriendsTests()
+	public FriendsTests() : base(Seed)
 	{
-		server = TestGame.Serve(dir, Seed);
 		Prime31.FacebookCombo.SetProfile(server.FacebookId, server.FacebookFirstName, server.FacebookLastName, "", server.FacebookInvitable);
-		TestGame.Start(Path.Combine(dir, "prefs.json"));
+		TestGame.Start(Prefs);
 
 		TestGame.Click("LivesCoinsBar/Messages");
 		TestGame.Click("MessagesWindow/noMessagesCont/ConnectFacebook");
-		Assert.True(TestGame.RunUntil(() => GameManager.Instance.Messages.Count == 3, 10));
-	}
-
-	public void Dispose()
-	{
-		Prime31.FacebookCombo.SetProfile(null, null, null, null);
-		EngineHost.Reset();
-		server.Stop();
-		Directory.Delete(dir, true);
+		TestGame.RunUntil(() => GameManager.Instance.Messages.Count == 3, 10);
 	}
 
 	static T[] Rows<T>(string window)
@@ -50,10 +38,10 @@ public class FriendsTests : IDisposable
 	// Waits until the server's actions have all been answered, then for its friends list.
 	static void RefreshFriends()
 	{
-		Assert.True(TestGame.RunUntil(() => MobilePrefs.Instance.LocalHistory.Count == 0, 10));
+		TestGame.RunUntil(() => MobilePrefs.Instance.LocalHistory.Count == 0, 10);
 		List<FriendData> before = GameManager.Instance.Friends;
 		ConnectionManager.Instance.RefreshMessages();
-		Assert.True(TestGame.RunUntil(() => GameManager.Instance.Friends != before, 5));
+		TestGame.RunUntil(() => GameManager.Instance.Friends != before, 5);
 	}
 
 	[Fact]
@@ -71,7 +59,7 @@ public class FriendsTests : IDisposable
 		// scores are shown.
 		Prime31.FacebookCombo.SetProfile(null, null, null, null);
 		Prime31.FacebookCombo.SetProfile(server.FacebookId, server.FacebookFirstName, server.FacebookLastName, "", server.FacebookInvitable);
-		TestGame.Start(Path.Combine(dir, "prefs.json"));
+		TestGame.Start(Prefs);
 		Assert.True(InitFacebookScript.IsFacebookEnabled());
 		GUIUtils.ShowSelectLevel(101, true, false, false);
 		EngineHost.RunFrames(30);
@@ -122,7 +110,7 @@ public class FriendsTests : IDisposable
 		Assert.False(InitFacebookScript.IsFacebookEnabled());
 		Assert.Empty(Rows<MessageItem>("MessagesWindow"));
 		Assert.Empty(GameManager.Instance.Messages);
-		Assert.True(TestGame.RunUntil(() => "".Equals(TestGame.ServerData(server)["fbuid"]), 10));
+		TestGame.RunUntil(() => "".Equals(TestGame.ServerData(server)["fbuid"]), 10);
 	}
 
 	[Fact]

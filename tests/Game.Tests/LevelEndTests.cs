@@ -8,26 +8,15 @@ using Xunit;
 // The end of a level played by pointer on the first start's board: the first level won through its
 // final splash and level-done window, kept on the map and by the server; running out of moves.
 [Collection("Player state")]
-public class LevelEndTests : IDisposable
+public class LevelEndTests : GameTest
 {
-	readonly string dir = Path.Combine(Path.GetTempPath(), "end-" + Path.GetRandomFileName());
-	GameServer.Server server;
 	GameBoard board;
 
-	public LevelEndTests()
+	public LevelEndTests() : base(keepState: true)
 	{
-		server = TestGame.Serve(dir, keepState: true);
-		TestGame.Start(Path.Combine(dir, "prefs.json"));
+		TestGame.Start(Prefs);
 		EngineHost.RunFrames(120);
 		board = TestGame.Board;
-	}
-
-	public void Dispose()
-	{
-		GoogleIAPMgr.Instance.answerPaid = false;
-		EngineHost.Reset();
-		server.Stop();
-		Directory.Delete(dir, true);
 	}
 
 	static bool Shown(string line)
@@ -55,9 +44,9 @@ public class LevelEndTests : IDisposable
 		Assert.True(turns > 0);
 
 		// The splash spends the moves left, then the win banner and the level-done window.
-		Assert.True(TestGame.RunUntil(() => Shown("NormalGame/LevelCompleted (0, 0)"), 60));
+		TestGame.RunUntil(() => Shown("NormalGame/LevelCompleted (0, 0)"), 60);
 		Assert.Equal("0", Text("BoardTopBar/turnsText"));
-		Assert.True(TestGame.RunUntil(() => Shown("NormalGame/LevelDone/Star3/lit (768, 0) sprite: big_star"), 10));
+		TestGame.RunUntil(() => Shown("NormalGame/LevelDone/Star3/lit (768, 0) sprite: big_star"), 10);
 		LevelData level = GameManager.Instance.GetLevel(Constants.FIRST_LEVEL);
 		Assert.Equal(3, level.stars);
 		Assert.Equal(Utils.FormatNumber(level.score), Text("LevelDone/scoreText"));
@@ -67,10 +56,10 @@ public class LevelEndTests : IDisposable
 		Assert.True(Shown("Map/Level101/MapLevel(Clone)/mainCont/star3 (0, 0) sprite: map_star"));
 
 		// Sent to the server, whose copy survives its restart.
-		Assert.True(TestGame.RunUntil(() => MobilePrefs.Instance.LocalHistory.Count == 0, 10));
+		TestGame.RunUntil(() => MobilePrefs.Instance.LocalHistory.Count == 0, 10);
 		server.Stop();
-		server = new GameServer.Server(null, null, Path.Combine(dir, "server.json"));
-		Dictionary<string, object> saved = ((List<object>)TestGame.ServerData(server)["levels"]).ConvertAll(l => (Dictionary<string, object>)l).Find(l => Utils.ParseInt(l["id"]) == Constants.FIRST_LEVEL);
+		GameServer.Server again = new GameServer.Server(null, null, Path.Combine(dir, "server.json"));
+		Dictionary<string, object> saved = ((List<object>)TestGame.ServerData(again)["levels"]).ConvertAll(l => (Dictionary<string, object>)l).Find(l => Utils.ParseInt(l["id"]) == Constants.FIRST_LEVEL);
 		Assert.Equal(3, Utils.ParseInt(saved["stars"]));
 		Assert.Equal(level.score, Utils.ParseInt(saved["score"]));
 	}
@@ -83,7 +72,7 @@ public class LevelEndTests : IDisposable
 		typeof(GameBoard).GetField("turnsLeft", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(board, 1);
 
 		TestGame.Drag(board, TestGame.Chain(board, 3));
-		Assert.True(TestGame.RunUntil(() => Shown("NormalGame/OutOfTurns/addMovesText (768, 0) text: +5 Moves"), 5));
+		TestGame.RunUntil(() => Shown("NormalGame/OutOfTurns/addMovesText (768, 0) text: +5 Moves"), 5);
 		Assert.Equal("0", Text("BoardTopBar/turnsText"));
 		Assert.Equal("90", Text("OutOfTurns/addMovesCost"));
 
@@ -95,7 +84,7 @@ public class LevelEndTests : IDisposable
 		Assert.Equal("0", Text("BoardTopBar/turnsText"));
 		GoogleIAPMgr.Instance.answerPaid = true;
 		EngineHost.Click("BuyCoinsWindow/Coins1");
-		Assert.True(TestGame.RunUntil(() => Text("BoardTopBar/turnsText") == "5", 5));
+		TestGame.RunUntil(() => Text("BoardTopBar/turnsText") == "5", 5);
 		Assert.Equal(50 + 100 - 90, GameManager.Instance.Coins);
 		Assert.Equal(0, GameManager.Instance.GetPowerup(Constants.POWERUP_TURNS5).amount);
 		Assert.False(Shown("NormalGame/OutOfTurns/addMovesText (768, 0)"));
@@ -105,7 +94,7 @@ public class LevelEndTests : IDisposable
 		TestGame.Drag(board, TestGame.Chain(board, 3));
 		Assert.Equal("4", Text("BoardTopBar/turnsText"));
 		// The server bought and spent the moves too.
-		Assert.True(TestGame.RunUntil(() => MobilePrefs.Instance.LocalHistory.Count == 0, 10));
+		TestGame.RunUntil(() => MobilePrefs.Instance.LocalHistory.Count == 0, 10);
 		Assert.Contains("{\"id\":6,\"amount\":0}", server.PlayerData(MobilePrefs.Instance.UserId));
 	}
 }

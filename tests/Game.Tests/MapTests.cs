@@ -7,10 +7,8 @@ using Xunit;
 // The map of a returning player on the real scene tables against the server stand-in: tutorial done,
 // section 1 completed with 9 stars (section 2 needs 12), level 104's fishie not yet rescued.
 [Collection("Player state")]
-public class MapTests : IDisposable, IEventListener
+public class MapTests : GameTest, IEventListener
 {
-	readonly string prefs = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "map-" + System.IO.Path.GetRandomFileName() + ".json");
-	readonly GameServer.Server server = TestGame.Serve();
 	readonly List<WindowEvent> shown = new List<WindowEvent>();
 
 	public MapTests()
@@ -19,16 +17,8 @@ public class MapTests : IDisposable, IEventListener
 		d.tutorials.Add(Constants.FIRST_LEVEL);
 		int[] stars = { 3, 2, 1, 1, 1, 1 };
 		for (int i = 0; i < stars.Length; i++) d.levels.Add(new LevelData(101 + i, stars[i], 1000, 1));
-		TestGame.Start(prefs, d);
+		TestGame.Start(Prefs, d);
 		EventManager.Instance.AddListener(this, "WindowEvent");
-	}
-
-	public void Dispose()
-	{
-		EngineHost.Reset();
-		server.Stop();
-		System.IO.File.Delete(prefs);
-		System.IO.File.Delete(prefs + "2");
 	}
 
 	void IEventListener.HandleEvent(IEvent e)
@@ -87,19 +77,19 @@ public class MapTests : IDisposable, IEventListener
 		foreach (int id in new[] { 101, 102, 103, 104, 105, 106, 201, 202, 203 }) d.levels.Add(new LevelData(id, 3, 1000, 1));
 		d.unlockedSections.Add(2);
 		// A new player on a prefs file of its own, with levels 101-203 won.
-		TestGame.Start(prefs + "2", d);
+		TestGame.Start(Prefs + "2", d);
 		EngineHost.Click("Map/Level104/MapRescue(Clone)");
 		EngineHost.RunFrames(2);
 		EngineHost.Click("MapRescueWindow/OnButton");
-		Assert.True(TestGame.RunUntil(() => MobilePrefs.Instance.LocalHistory.Count == 0, 10));
+		TestGame.RunUntil(() => MobilePrefs.Instance.LocalHistory.Count == 0, 10);
 		(int, int) next = (GameManager.Instance.MapRescueRewardType, GameManager.Instance.MapRescueRewardParam);
 
-		TestGame.Start(prefs + "2");
+		TestGame.Start(Prefs + "2");
 		Assert.Equal(next, (GameManager.Instance.MapRescueRewardType, GameManager.Instance.MapRescueRewardParam));
 		EngineHost.Click("Map/Level204/MapRescue(Clone)");
 		EngineHost.RunFrames(2);
 		EngineHost.Click("MapRescueWindow/OnButton");
-		Assert.True(TestGame.RunUntil(() => MobilePrefs.Instance.LocalHistory.Count == 0, 10));
+		TestGame.RunUntil(() => MobilePrefs.Instance.LocalHistory.Count == 0, 10);
 		Dictionary<string, object> server = TestGame.ServerData(this.server);
 		Assert.Equal((long)GameManager.Instance.Coins, Convert.ToInt64(server["coins"]));
 		Assert.Equal(GameManager.Instance.GetSyncData().powerups.Sum(x => (long)x.amount),

@@ -9,23 +9,13 @@ using Xunit;
 // opens as the transition opens it, with a fixed seed and, unless a test says otherwise, a booster
 // picked before it (a booster leaves the level's tutorial out).
 [Collection("Player state")]
-public class MobTests : IDisposable
+public class MobTests : GameTest
 {
-	readonly string prefs = Path.Combine(Path.GetTempPath(), "mobs-" + Path.GetRandomFileName() + ".json");
-	readonly GameServer.Server server = TestGame.Serve();
 	GameBoard board;
 
 	public MobTests()
 	{
-		TestGame.Start(prefs);
-	}
-
-	public void Dispose()
-	{
-		NormalBoardInit.POWERUPS = new List<int>();
-		EngineHost.Reset();
-		server.Stop();
-		File.Delete(prefs);
+		TestGame.Start(Prefs);
 	}
 
 	void Open(int level, bool booster = true)
@@ -81,7 +71,7 @@ public class MobTests : IDisposable
 	bool Play(Func<bool> met, Func<MainTile, bool> aim, int moves, int longest = 3)
 	{
 		for (int i = 0; i < moves && !met(); i++) {
-			TestGame.RunUntil(() => Field<object>("currentState").ToString() == "Play", 10);
+			TestGame.RunUntil(() => TestGame.Ready(board), 10);
 			TestGame.Drag(board, Chain(aim, longest));
 		}
 		Assert.Empty(EngineHost.Exceptions);

@@ -8,28 +8,17 @@ using Xunit;
 // bar, aiming and using it, the coin shop when coins run short, boosters at the start and the cancel
 // button of a long chain.
 [Collection("Player state")]
-public class PowerupTests : IDisposable
+public class PowerupTests : GameTest
 {
-	readonly string prefs = Path.Combine(Path.GetTempPath(), "powerup-" + Path.GetRandomFileName() + ".json");
 	GameBoard board;
 
-	public PowerupTests()
+	public PowerupTests() : base(offline: true)
 	{
-		TestGame.ResetPlayer(prefs);
 		GameData d = GameData.Default();
 		foreach (int id in new[] { 101, 102, 103, 104, 105, 106, 201, 202, 203, 204, 205 }) d.levels.Add(new LevelData(id, 3, 9000, 1));
 		d.tutorials.AddRange(new[] { 101, 102, 103, 104, 105, 106, 201, 202, 204 });
 		d.coins = 500;
-		GameManager.Instance.Init(d);
-		EngineHost.LoadScene("map2");
-		EngineHost.RunFrames(2);
-	}
-
-	public void Dispose()
-	{
-		GoogleIAPMgr.Instance.answerPaid = false;
-		EngineHost.Reset();
-		File.Delete(prefs);
+		TestGame.OnMap(Prefs, d);
 	}
 
 	// As the transition opens a level; the seed fixes its pieces.

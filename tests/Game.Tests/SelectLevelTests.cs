@@ -6,18 +6,9 @@ using Xunit;
 // Level 105 chosen on the map of a returning player (levels 101-104 done, two +3 moves boosters) and
 // the lives bar, on the real scene tables against the server stand-in on 127.0.0.1.
 [Collection("Player state")]
-public class SelectLevelTests : IDisposable, IEventListener
+public class SelectLevelTests : GameTest, IEventListener
 {
-	readonly string prefs = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "select-" + System.IO.Path.GetRandomFileName() + ".json");
-	readonly GameServer.Server server = TestGame.Serve();
 	readonly List<WindowEvent> shown = new List<WindowEvent>();
-
-	public void Dispose()
-	{
-		EngineHost.Reset();
-		server.Stop();
-		System.IO.File.Delete(prefs);
-	}
 
 	void IEventListener.HandleEvent(IEvent e)
 	{
@@ -33,7 +24,7 @@ public class SelectLevelTests : IDisposable, IEventListener
 		d.powerups.Add(new PowerupData(Constants.POWERUP_TURNS3_BOOSTER, 2));
 		d.lives = lives;
 		d.lastLifeTime = lastLifeTime;
-		TestGame.Start(prefs, d);
+		TestGame.Start(Prefs, d);
 		EventManager.Instance.AddListener(this, "WindowEvent");
 		EngineHost.Click("Map/Level105/MapLevel(Clone)");
 		EngineHost.RunFrames(30);
@@ -91,5 +82,10 @@ public class SelectLevelTests : IDisposable, IEventListener
 		EngineHost.RunFrames(61);
 		Assert.Equal("4", Bar("livesText"));
 		Assert.Equal(last, GameManager.Instance.LastLifeTime);
+
+		// Long away: one life a period, up to the maximum only.
+		GameManager.Instance.LastLifeTime = last - 100 * Constants.LIVES_UPDATE_TIME;
+		EngineHost.RunFrames(61);
+		Assert.Equal(("5", "Full"), (Bar("livesText"), Bar("timeText")));
 	}
 }

@@ -9,31 +9,20 @@ using Xunit;
 // The settings window on the first start's tutorial board, quitting a level from it, the push and rate
 // questions after won levels, and the new-levels e-mail, against the server stand-in on 127.0.0.1.
 [Collection("Player state")]
-public class SettingsTests : IDisposable
+public class SettingsTests : GameTest
 {
 	const string Seed = "{\"serverParams\":{\"showRateFromLevel\":[102],\"showRateLevelsWonSession\":[2],\"notificationsAskLevel\":[103]}}";
 
-	readonly string dir = Path.Combine(Path.GetTempPath(), "settings-" + Path.GetRandomFileName());
-	readonly GameServer.Server server;
-
-	public SettingsTests()
+	public SettingsTests() : base(Seed)
 	{
-		server = TestGame.Serve(dir, Seed);
 		typeof(GUIUtils).GetField("levelsWonSession", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
 		Start();
-	}
-
-	public void Dispose()
-	{
-		EngineHost.Reset();
-		server.Stop();
-		Directory.Delete(dir, true);
 	}
 
 	// A start of the game on the prefs file as it stands, up to the tutorial board in play.
 	void Start()
 	{
-		TestGame.Start(Path.Combine(dir, "prefs.json"));
+		TestGame.Start(Prefs);
 		EngineHost.RunFrames(30);
 	}
 
@@ -45,7 +34,7 @@ public class SettingsTests : IDisposable
 		TestGame.Click("SettingsWindow/Music", 0);
 		TestGame.Click("SettingsWindow/Close");
 		Assert.False(TestGame.Shown("SettingsWindow"));
-		Assert.True(TestGame.RunUntil(() => false.Equals(((Dictionary<string, object>)TestGame.ServerData(server)["settings"])["music"]), 10));
+		TestGame.RunUntil(() => false.Equals(((Dictionary<string, object>)TestGame.ServerData(server)["settings"])["music"]), 10);
 
 		Start();
 		GameDataSettings settings = GameManager.Instance.Settings;
@@ -123,6 +112,6 @@ public class SettingsTests : IDisposable
 		input.Text = "pat@example.com";
 		TestGame.Click("NewLevelsNotifyEmailWindow/Accept");
 		Assert.Equal("pat@example.com", GameManager.Instance.Email);
-		Assert.True(TestGame.RunUntil(() => "pat@example.com".Equals(TestGame.ServerData(server)["email"]), 10));
+		TestGame.RunUntil(() => "pat@example.com".Equals(TestGame.ServerData(server)["email"]), 10);
 	}
 }

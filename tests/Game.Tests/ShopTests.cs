@@ -6,42 +6,29 @@ using Xunit;
 // The coin shop, the starter pack offer and the free-coins video on the map scene's table, bought
 // through the billing stand-in.
 [Collection("Player state")]
-public class ShopTests : IDisposable
+public class ShopTests : GameTest
 {
-	readonly string prefs = Path.Combine(Path.GetTempPath(), "shop-" + Path.GetRandomFileName() + ".json");
-
-	public ShopTests()
+	public ShopTests() : base(offline: true)
 	{
-		TestGame.ResetPlayer(prefs);
-		GameManager.Instance.Init(GameData.Default());
-		EngineHost.LoadScene("map2");
-		EngineHost.RunFrames(2);
-	}
-
-	public void Dispose()
-	{
-		GoogleIAPMgr.Instance.answerPaid = false;
-		EngineHost.Reset();
-		File.Delete(prefs);
+		TestGame.OnMap(Prefs, GameData.Default());
 	}
 
 	[Fact]
-	public void PaidPackIsCreditedOnceAndRunsTheShopCallback()
+	public void OnlyAPaidPackIsCreditedOnceAndRunsTheShopCallback()
 	{
 		int coins = GameManager.Instance.Coins, closed = 0;
 		Constants.IapItem pack = GameUtils.GetIAP(3);
-		// What UnlockWindow does without enough coins.
-		EventManager.Instance.QueueEvent(new WindowEvent("BuyCoinsWindow", "Show", "unlock", (obj) => closed++));
-		EngineHost.RunFrames(2);
-		Assert.Equal("$4.99", TestGame.Text("BuyCoinsWindow/Coins3/costText"));
-
-		GoogleIAPMgr.Instance.answerPaid = true;
-		EngineHost.Click("BuyCoinsWindow/Coins3");
-		EngineHost.RunFrames(2);
-
-		Assert.Equal(coins + pack.amount + pack.free, GameManager.Instance.Coins);
+		// What UnlockWindow does without enough coins; the window closes as a pack is bought, paid or not.
+		for (int paid = 0; paid < 2; paid++) {
+			EventManager.Instance.QueueEvent(new WindowEvent("BuyCoinsWindow", "Show", "unlock", (obj) => closed++));
+			EngineHost.RunFrames(2);
+			Assert.Equal("$4.99", TestGame.Text("BuyCoinsWindow/Coins3/costText"));
+			GoogleIAPMgr.Instance.answerPaid = paid == 1;
+			TestGame.Click("BuyCoinsWindow/Coins3", 2);
+			Assert.Equal(paid + 1, closed);
+			Assert.Equal(coins + paid * (pack.amount + pack.free), GameManager.Instance.Coins);
+		}
 		Assert.Equal(pack.amount + pack.free, GameManager.Instance.Stats.coinsBought);
-		Assert.Equal(1, closed);
 		ActionData bought = Assert.Single(MobilePrefs.Instance.LocalHistory, a => a.stringParam1 == "IAPBought");
 		Assert.Contains("\"referrer\":\"unlock\"", bought.stringParam2);
 		Assert.Contains("\"firstPurchase\":true", bought.stringParam2);

@@ -23,9 +23,9 @@ static class TestGame
 
 	// The server stand-in started on 127.0.0.1 and the game pointed at it; with a directory, the seed
 	// is written there and the state is kept in its server.json if asked.
-	public static GameServer.Server Serve(string dir = null, string seed = null, bool keepState = false)
+	public static GameServer.Server Serve(string dir, string seed = null, bool keepState = false)
 	{
-		if (dir != null) Directory.CreateDirectory(dir);
+		Directory.CreateDirectory(dir);
 		if (seed != null) File.WriteAllText(Path.Combine(dir, "seed.json"), seed);
 		GameServer.Server server = new GameServer.Server(seed == null ? null : Path.Combine(dir, "seed.json"), null, keepState ? Path.Combine(dir, "server.json") : null);
 		server.Start();
@@ -34,8 +34,10 @@ static class TestGame
 	}
 
 	// A fresh engine; the player's state is read again from the prefs file, as a new process reads it.
+	// The engine's run so far must have gone without a script throwing.
 	public static void ResetPlayer(string prefsPath)
 	{
+		Assert.Empty(EngineHost.Exceptions);
 		EngineHost.Reset();
 		EngineHost.PrefsPath = prefsPath;
 		foreach (Type t in new[] { typeof(MobilePrefs), typeof(GameManager) })
@@ -52,10 +54,32 @@ static class TestGame
 		RunUntil(() => EngineHost.Find("InitScript") == null, 20);
 	}
 
-	public static bool RunUntil(Func<bool> done, float seconds)
+	// Runs frames until the condition holds; the test fails when it does not within the time.
+	public static void RunUntil(Func<bool> done, float seconds)
+	{
+		Assert.True(Wait(done, seconds), "still waiting after " + seconds + " s");
+	}
+
+	static bool Wait(Func<bool> done, float seconds)
 	{
 		for (int i = 0; i < seconds * 60 && !done(); i++) EngineHost.RunFrames(1);
 		return done();
+	}
+
+	// What the mobile start does first (InitScript.Start), as a new process: the saved player loaded.
+	public static void Restore(string prefsPath)
+	{
+		ResetPlayer(prefsPath);
+		GameManager.Instance.Init(GameData.Deserialize(Json.Deserialize(MobilePrefs.Instance.GameDataString)));
+	}
+
+	// On the map scene alone, without a start (the game offline): the given player, as a sync would load it.
+	public static void OnMap(string prefsPath, GameData d)
+	{
+		ResetPlayer(prefsPath);
+		GameManager.Instance.Init(d);
+		EngineHost.LoadScene("map2");
+		EngineHost.RunFrames(2);
 	}
 
 	// Clicks the object, which must be there, then runs the frames.
@@ -96,6 +120,12 @@ static class TestGame
 
 	public static GameBoard Board { get { return EngineHost.Find("NormalGame").GetComponent<GameBoard>(); } }
 
+	// Whether the board takes the player's input.
+	public static bool Ready(GameBoard board)
+	{
+		return typeof(GameBoard).GetField("currentState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(board).ToString() == "Play";
+	}
+
 	// A level opened as the transition opens it, its pieces fixed by the seed; the board after the frames.
 	public static GameBoard Open(int level, int frames)
 	{
@@ -132,7 +162,7 @@ static class TestGame
 			EngineHost.RunFrames(1);
 		}
 		EngineHost.SetPointer(0, 0, false);
-		RunUntil(() => EngineHost.Find("NormalGame/FinalSplash/text").active, 5);
+		Wait(() => EngineHost.Find("NormalGame/FinalSplash/text").active, 5);
 	}
 
 	// The same over the hexes at the x, y pairs.
@@ -170,5 +200,38 @@ static class TestGame
 	{
 		for (int n = 0; n < chains && Text("NormalGame/BoardTopBar/Goals/Goal1/amountText") != "0"; n++)
 			Drag(board, Chain(board, 5, 1) ?? Chain(board, 4, 1) ?? Chain(board, 3, 1) ?? Chain(board, 3, 0));
+	}
+}
+
+// A test of the game as it runs: a folder of its own for the prefs and the server stand-in's files, the
+// server started with the seed (or none, the game offline), and at the end no script may have thrown;
+// the engine and what a test may have set are reset.
+public abstract class GameTest : IDisposable
+{
+	protected readonly string dir = Path.Combine(Path.GetTempPath(), "game-" + Path.GetRandomFileName());
+	protected readonly GameServer.Server server;
+
+	protected GameTest(string seed = null, bool keepState = false, bool offline = false)
+	{
+		Directory.CreateDirectory(dir);
+		if (offline) TestGame.PointAtThisMachine();
+		else server = TestGame.Serve(dir, seed, keepState);
+	}
+
+	protected string Prefs { get { return Path.Combine(dir, "prefs.json"); } }
+
+	public void Dispose()
+	{
+		try {
+			Assert.Empty(EngineHost.Exceptions);
+		}
+		finally {
+			GoogleIAPMgr.Instance.answerPaid = false;
+			NormalBoardInit.POWERUPS = new List<int>();
+			Prime31.FacebookCombo.SetProfile(null, null, null, null);
+			EngineHost.Reset();
+			if (server != null) server.Stop();
+			Directory.Delete(dir, true);
+		}
 	}
 }

@@ -8,23 +8,13 @@ using Xunit;
 // start, the next start on the map; a powerup taught free on its level; a booster taught free on
 // its select-level window.
 [Collection("Player state")]
-public class TutorialTests : IDisposable
+public class TutorialTests : GameTest
 {
 	const string Creature = "NormalGame/TopLeft/BoardInit/Board/Shake/TutorialHighlights/TutorialCreature(Clone)/";
-	readonly string dir = Path.Combine(Path.GetTempPath(), "tut-" + Path.GetRandomFileName());
-	GameServer.Server server;
 	GameBoard board;
 
-	public TutorialTests()
+	public TutorialTests() : base(keepState: true)
 	{
-		Directory.CreateDirectory(dir);
-	}
-
-	public void Dispose()
-	{
-		EngineHost.Reset();
-		if (server != null) server.Stop();
-		Directory.Delete(dir, true);
 	}
 
 	static string Say { get { return TestGame.Text(Creature + "bubbleTextNormal"); } }
@@ -41,7 +31,7 @@ public class TutorialTests : IDisposable
 			d.tutorials.Add(l.id);
 		}
 		d.unlockedSections.Add(2);
-		TestGame.Start(Path.Combine(dir, "prefs.json"), d);
+		TestGame.Start(Prefs, d);
 	}
 
 	void Open(int level)
@@ -53,9 +43,8 @@ public class TutorialTests : IDisposable
 	[Fact]
 	public void FirstLevelTakesOnlyTheScriptedChainsAndOnceWonTheNextStartOpensTheMap()
 	{
-		server = TestGame.Serve(dir, keepState: true);
-		TestGame.Start(Path.Combine(dir, "prefs.json"));
-		TestGame.RunUntil(() => EngineHost.Find(Creature) != null, 5);
+		TestGame.Start(Prefs);
+		TestGame.RunUntil(() => Say != null, 5);
 		board = TestGame.Board;
 		Assert.Equal("Drag across the three Starfish to match them!", Say);
 		Assert.NotNull(EngineHost.Find("NormalGame/TopLeft/BoardInit/Board/Shake/TutorialHighlights/TutorialBoardHand(Clone)"));
@@ -79,10 +68,10 @@ public class TutorialTests : IDisposable
 		EngineHost.RunFrames(60);
 		Assert.False(GameManager.Instance.IsTutorialDone(Constants.FIRST_LEVEL));
 		TestGame.PlayTheGoal(board, 12);
-		Assert.True(TestGame.RunUntil(() => EngineHost.Screen().Contains("NormalGame/LevelDone/titleText (768, 0)"), 60));
+		TestGame.RunUntil(() => EngineHost.Screen().Contains("NormalGame/LevelDone/titleText (768, 0)"), 60);
 		Assert.True(GameManager.Instance.IsTutorialDone(Constants.FIRST_LEVEL));
 
-		TestGame.Start(Path.Combine(dir, "prefs.json"));
+		TestGame.Start(Prefs);
 		EngineHost.RunFrames(60);
 		Assert.NotNull(EngineHost.Find("Map/Level102"));
 		Assert.Null(EngineHost.Find("NormalGame"));
@@ -94,8 +83,9 @@ public class TutorialTests : IDisposable
 		Returning(101);
 		Open(102);
 		EngineHost.Click("SelectLevel/Play");
-		TestGame.RunUntil(() => EngineHost.Find(Creature) != null, 20);
+		TestGame.RunUntil(() => Say != null, 20);
 		board = TestGame.Board;
+		TestGame.RunUntil(() => TestGame.Ready(board), 10);
 		Assert.EndsWith("Tap the Trident below to try it for free!", Say);
 		Assert.Equal("1", TestGame.Text("NormalGame/PowerupsListBar/PowerupListItem4/numberText"));
 
