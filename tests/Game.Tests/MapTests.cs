@@ -5,13 +5,18 @@ using UnityEngine;
 using Xunit;
 
 // The map of a returning player on the real scene tables against the server stand-in: tutorial done,
-// section 1 completed with 9 stars (section 2 needs 12), level 104's fishie not yet rescued.
+// section 1 completed with 9 stars (section 2 needs 12), level 104's fishie not yet rescued; three
+// friends who play, once the player links Facebook.
 [Collection("Player state")]
 public class MapTests : GameTest, IEventListener
 {
+	const string Played = ",\"levels\":[{\"id\":101,\"stars\":1,\"score\":900}]}";
+	const string Seed = "{\"facebook\":{\"id\":\"fb100\",\"firstName\":\"Pat\",\"lastName\":\"Doe\"},\"friends\":["
+		+ "{\"userId\":501,\"name\":\"Ann Lee\",\"fbUid\":\"fb501\"" + Played + ",{\"userId\":502,\"name\":\"Bob Ray\",\"fbUid\":\"fb502\"" + Played
+		+ ",{\"userId\":503,\"name\":\"Cy Park\",\"fbUid\":\"fb503\"" + Played + "]}";
 	readonly List<WindowEvent> shown = new List<WindowEvent>();
 
-	public MapTests()
+	public MapTests() : base(Seed)
 	{
 		GameData d = GameData.Default();
 		d.tutorials.Add(Constants.FIRST_LEVEL);
@@ -65,6 +70,37 @@ public class MapTests : GameTest, IEventListener
 		TestGame.RunUntil(() => ((List<object>)TestGame.ServerData(server)["unlockedSections"]).Count > 0, 10);
 		Assert.Equal((long)coins, Convert.ToInt64(TestGame.ServerData(server)["coins"]));
 		Assert.Equal(new long[] { 104 }, ((List<object>)TestGame.ServerData(server)["mapRescueLevels"]).Select(Convert.ToInt64));
+	}
+
+	// Stars won up to the section's 12 open it; 11 do not.
+	[Fact]
+	public void SectionOpensWithItsStars()
+	{
+		TestGame.Open(103, 60);
+		TestGame.Win(103);
+		Assert.Equal(11, GameManager.Instance.GetAllStars());
+		Assert.Equal("UnlockWindow", Click("201/MapLevel(Clone)").name);
+		TestGame.Win(104);
+		Assert.Equal("SelectLevel", Click("201/MapLevel(Clone)").name);
+	}
+
+	// Asked from the unlock window, the three friends' help opens the section.
+	[Fact]
+	public void SectionOpensWithThreeFriendsHelp()
+	{
+		Prime31.FacebookCombo.SetProfile(server.FacebookId, server.FacebookFirstName, server.FacebookLastName, "");
+		TestGame.Click("LivesCoinsBar/Messages");
+		TestGame.Click("MessagesWindow/noMessagesCont/ConnectFacebook");
+		TestGame.Click("FacebookConnectDialog/OK");
+		TestGame.RunUntil(() => GameManager.Instance.Friends.Count == 3, 10);
+
+		Assert.Equal("UnlockWindow", Click("201/MapLevel(Clone)").name);
+		TestGame.Click("UnlockWindow/AskFriends");
+		TestGame.Click("SendMessageWindow/messagesCont/Send");
+		TestGame.RunUntil(() => MobilePrefs.Instance.LocalHistory.Count == 0, 10);
+		ConnectionManager.Instance.RefreshMessages();
+		TestGame.RunUntil(() => GameManager.Instance.GetNextSectionToUnlock() == null, 10);
+		Assert.Equal("SelectLevel", Click("201/MapLevel(Clone)").name);
 	}
 
 	// The server draws the reward after each rescue; the one it answered is the next rescue's after a
