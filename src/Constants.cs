@@ -237,8 +237,14 @@ public class Constants {
 		public List<int> direction;
 	}
 
-	public class MainTileObject {
+	/// <summary>
+	/// A row of a data table, kept by its id.
+	/// </summary>
+	public class Row {
 		public int id;
+	}
+
+	public class MainTileObject : Row {
 		public int objectType;
 		public int tileType;
 		public bool isStatic;
@@ -363,8 +369,7 @@ public class Constants {
 		}
 	}
 
-	public class DifficultyItem {
-		public int id;
+	public class DifficultyItem : Row {
 		public int tries;
 
 		public DifficultyItem Duplicate() {
@@ -372,8 +377,7 @@ public class Constants {
 		}
 	}
 
-	public class PowerupItem {
-		public int id;
+	public class PowerupItem : Row {
 		public string nameInternal;
 		public int cost;
 		public int buyAmount;
@@ -382,8 +386,7 @@ public class Constants {
 		public int param;
 	}
 
-	public class IapItem {
-		public int id;
+	public class IapItem : Row {
 		public int type;
 		public string googleName;
 		public float costUsd;
@@ -394,8 +397,7 @@ public class Constants {
 		public int salePercent;
 	}
 
-	public class Section {
-		public int id;
+	public class Section : Row {
 		public int unlockStars;
 	}
 
@@ -404,8 +406,7 @@ public class Constants {
 		public string translated;
 	}
 
-	public class ExportTranslation {
-		public int id;
+	public class ExportTranslation : Row {
 		public string codeAndroid;
 		public List<ExportTranslationItem> translations;
 	}
@@ -448,31 +449,18 @@ public class Constants {
 		backgroundTileObjects = readTileObjects(data, "backgroundTileObjects");
 		foregroundTileObjects = readTileObjects(data, "foregroundTileObjects");
 
-		powerups = new Dictionary<int, PowerupItem>();
-		foreach (Dictionary<string, object> d in rows(data, "powerups")) {
-			PowerupItem p = new PowerupItem();
-			p.id = Json.Deserializer.SafeInt(d, "id", 0);
+		powerups = table<PowerupItem>(data, "powerups", (d, p) => {
 			p.nameInternal = Json.Deserializer.SafeString(d, "nameInternal", string.Empty);
 			p.cost = Json.Deserializer.SafeInt(d, "cost", 0);
 			p.buyAmount = Json.Deserializer.SafeInt(d, "buyAmount", 0);
 			p.unlockLevel = Json.Deserializer.SafeInt(d, "unlockLevel", FIRST_LEVEL);
 			p.tutorialId = Json.Deserializer.SafeInt(d, "tutorialId", p.unlockLevel);
 			p.param = Json.Deserializer.SafeInt(d, "param", 0);
-			powerups[p.id] = p;
-		}
+		});
 
-		sections = new Dictionary<int, Section>();
-		foreach (Dictionary<string, object> d in rows(data, "sections")) {
-			Section s = new Section();
-			s.id = Json.Deserializer.SafeInt(d, "id", 0);
-			s.unlockStars = Json.Deserializer.SafeInt(d, "unlockStars", 0);
-			sections[s.id] = s;
-		}
+		sections = table<Section>(data, "sections", (d, s) => s.unlockStars = Json.Deserializer.SafeInt(d, "unlockStars", 0));
 
-		iapItems = new Dictionary<int, IapItem>();
-		foreach (Dictionary<string, object> d in rows(data, "iapItems")) {
-			IapItem i = new IapItem();
-			i.id = Json.Deserializer.SafeInt(d, "id", 0);
+		iapItems = table<IapItem>(data, "iapItems", (d, i) => {
 			i.type = Json.Deserializer.SafeInt(d, "type", IAP_TYPE_COINS);
 			i.googleName = Json.Deserializer.SafeString(d, "googleName", string.Empty);
 			i.costUsd = Convert.ToSingle(Json.Deserializer.SafeObject(d, "costUsd"), CultureInfo.InvariantCulture);
@@ -481,22 +469,12 @@ public class Constants {
 			i.amountSale = Json.Deserializer.SafeInt(d, "amountSale", i.amount);
 			i.freeSale = Json.Deserializer.SafeInt(d, "freeSale", i.free);
 			i.salePercent = Json.Deserializer.SafeInt(d, "salePercent", 0);
-			iapItems[i.id] = i;
-		}
+		});
 
-		difficulties = new Dictionary<int, DifficultyItem>();
-		foreach (Dictionary<string, object> d in rows(data, "difficulties")) {
-			DifficultyItem di = new DifficultyItem();
-			di.id = Json.Deserializer.SafeInt(d, "id", 0);
-			di.tries = Json.Deserializer.SafeInt(d, "tries", 0);
-			difficulties[di.id] = di;
-		}
+		difficulties = table<DifficultyItem>(data, "difficulties", (d, di) => di.tries = Json.Deserializer.SafeInt(d, "tries", 0));
 
-		translations = new Dictionary<int, ExportTranslation>();
 		translationsList = new List<ExportTranslation>();
-		foreach (Dictionary<string, object> d in rows(data, "translations")) {
-			ExportTranslation t = new ExportTranslation();
-			t.id = Json.Deserializer.SafeInt(d, "id", 0);
+		translations = table<ExportTranslation>(data, "translations", (d, t) => {
 			t.codeAndroid = Json.Deserializer.SafeString(d, "codeAndroid", string.Empty);
 			t.translations = new List<ExportTranslationItem>();
 			foreach (Dictionary<string, object> item in rows(d, "translations")) {
@@ -505,9 +483,8 @@ public class Constants {
 				ti.translated = Json.Deserializer.SafeString(item, "translated", ti.original);
 				t.translations.Add(ti);
 			}
-			translations[t.id] = t;
 			translationsList.Add(t);
-		}
+		});
 
 		levelsList = new List<Level>();
 		Dictionary<int, Level> levelsById = new Dictionary<int, Level>();
@@ -584,10 +561,7 @@ public class Constants {
 	}
 
 	private static Dictionary<int, MainTileObject> readTileObjects(Dictionary<string, object> data, string key) {
-		Dictionary<int, MainTileObject> result = new Dictionary<int, MainTileObject>();
-		foreach (Dictionary<string, object> d in rows(data, key)) {
-			MainTileObject t = new MainTileObject();
-			t.id = Json.Deserializer.SafeInt(d, "id", 0);
+		return table<MainTileObject>(data, key, (d, t) => {
 			t.objectType = Json.Deserializer.SafeInt(d, "objectType", TILE_OBJECT_TYPE_SINGLE);
 			t.tileType = Json.Deserializer.SafeInt(d, "tileType", 0);
 			t.isStatic = Json.Deserializer.SafeBool(d, "isStatic", false);
@@ -598,7 +572,19 @@ public class Constants {
 				tile.direction = ints(path);
 				t.otherTiles.Add(tile);
 			}
-			result[t.id] = t;
+		});
+	}
+
+	/// <summary>
+	/// A table's rows by their id, each filled in by fill.
+	/// </summary>
+	private static Dictionary<int, T> table<T>(Dictionary<string, object> data, string key, Action<Dictionary<string, object>, T> fill) where T : Row, new() {
+		Dictionary<int, T> result = new Dictionary<int, T>();
+		foreach (Dictionary<string, object> d in rows(data, key)) {
+			T row = new T();
+			row.id = Json.Deserializer.SafeInt(d, "id", 0);
+			fill(d, row);
+			result[row.id] = row;
 		}
 		return result;
 	}

@@ -25,7 +25,7 @@ public class EarnGiftsWindow : SafeEventListener
 	/// <summary>
 	/// Coins credited for each watched video.
 	/// </summary>
-	private int GIFT_COINS = 20;
+	private const int GIFT_COINS = 20;
 	
 	void Awake()
 	{

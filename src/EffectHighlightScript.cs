@@ -34,16 +34,6 @@ public class EffectHighlightScript : MonoBehaviour
 		if (val == alpha)
 			return;
 		alpha = val;
-		pTween.Stop(highlightSprite.gameObject);
-		if (animate)
-		{
-			pTween.AddTween(highlightSprite.gameObject, pTweenParams.BuildF(highlightSprite.color.a, val, ANIM_TIME, pEasing.EaseType.easeOutSine, "ptuSpriteAlpha"));
-		}
-		else
-		{
-			Color c = highlightSprite.color;
-			c.a = val;
-			highlightSprite.color = c;
-		}
+		SpriteFadeScript.Fade(highlightSprite, val, ANIM_TIME, animate);
 	}
 }

@@ -61,21 +61,21 @@ public class MobBase
 
 	public virtual void NeighborMatched(MainTile tile, List<MainTile> selected, List<MainTile> removed, bool preview)
 	{
-		if(!preview) {
-			onHit();
-		}
+		onHit(preview);
 	}
 
 	public virtual void TileInsideHit(HexTile hex, List<MainTile> selected, List<MainTile> removed, List<MainTile> hit, bool preview)
 	{
-		if(!preview) {
-			onHit();
-		}
+		onHit(preview);
 	}
 
-	protected void onHit()
+	/// <summary>
+	/// A neighbouring match or a hit on one of the mob's cells, nothing while the board previews. A
+	/// mob that counts its hits its own way overrides it.
+	/// </summary>
+	protected virtual void onHit(bool preview)
 	{
-		if(hitThisTurn || hits <= 0) {
+		if(preview || hitThisTurn || hits <= 0) {
 			return;
 		}
 		hitThisTurn = true;

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -10,25 +9,9 @@ public class MobBoss : MobBase
 {
 	protected bool defeated = false;
 
-	public override void NeighborMatched(MainTile tile, List<MainTile> selected, List<MainTile> removed, bool preview)
+	protected override void onHit(bool preview)
 	{
-		if (!preview)
-		{
-			damage();
-		}
-	}
-
-	public override void TileInsideHit(HexTile hex, List<MainTile> selected, List<MainTile> removed, List<MainTile> hit, bool preview)
-	{
-		if (!preview)
-		{
-			damage();
-		}
-	}
-
-	protected void damage()
-	{
-		if (defeated)
+		if (preview || defeated)
 		{
 			return;
 		}

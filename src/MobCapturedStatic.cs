@@ -15,21 +15,13 @@ public class MobCapturedStatic : MobBase
 	{
 		if (!preview && tile.Object.Id == Constants.MAIN_TILE_OBJECT_MATCHABLE && tile.Param == obj.Param2)
 		{
-			addWork();
+			onHit(preview);
 		}
 	}
 
-	public override void TileInsideHit(HexTile hex, List<MainTile> selected, List<MainTile> removed, List<MainTile> hit, bool preview)
+	protected override void onHit(bool preview)
 	{
-		if (!preview)
-		{
-			addWork();
-		}
-	}
-
-	protected void addWork()
-	{
-		if (freed)
+		if (preview || freed)
 		{
 			return;
 		}

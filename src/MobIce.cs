@@ -11,21 +11,17 @@ public class MobIce : MobBase
 
 	public override void TileInsideMatched(MainTile tile, List<MainTile> selected, List<MainTile> removed, bool preview)
 	{
-		if(!preview) {
-			melt();
-		}
+		melt(preview);
 	}
 
 	public override void TileInsideHitEffect(HexTile hex, List<MainTile> selected, List<MainTile> removed, List<MainTile> effectTiles, bool preview)
 	{
-		if(!preview) {
-			melt();
-		}
+		melt(preview);
 	}
 
-	protected void melt()
+	protected void melt(bool preview)
 	{
-		if(isRemoved) {
+		if(preview || isRemoved) {
 			return;
 		}
 		isRemoved = true;
