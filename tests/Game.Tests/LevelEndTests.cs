@@ -1,16 +1,21 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 // The end of a level played by pointer on the first start's board: the first level won through its
-// final splash and level-done window, kept on the map and by the server; running out of moves.
+// final splash and level-done window, kept on the map and by the server; running out of moves; a
+// returning player's level lost by giving up, its life spent; a board left with no possible chain
+// shuffled.
 [Collection("Player state")]
-public class LevelEndTests : GameTest
+public class LevelEndTests : GameTest, IEventListener
 {
 	GameBoard board;
+	// Where each piece was drawn when the shuffling notice came on screen.
+	Dictionary<MainObject, Vector2> drawnAtNotice;
 
 	public LevelEndTests() : base(keepState: true)
 	{
@@ -27,6 +32,22 @@ public class LevelEndTests : GameTest
 	static string Text(string path)
 	{
 		return TestGame.Text("NormalGame/" + path);
+	}
+
+	void IEventListener.HandleEvent(IEvent e)
+	{
+		if (((WindowEvent)e).name == "NoTurnsPossibleShuffling" && EngineHost.Find("NormalGame/NoTurnsPossibleShuffling/text").active)
+			drawnAtNotice = Pieces().ToDictionary(t => t.Object, Drawn);
+	}
+
+	List<MainTile> Pieces()
+	{
+		return TestGame.All(board).FindAll(t => t.Object.Id == Constants.MAIN_TILE_OBJECT_MATCHABLE);
+	}
+
+	static Vector2 Drawn(MainTile t)
+	{
+		return t.Object.BoardObj.transform.position;
 	}
 
 	[Fact]
@@ -96,5 +117,46 @@ public class LevelEndTests : GameTest
 		// The server bought and spent the moves too.
 		TestGame.RunUntil(() => MobilePrefs.Instance.LocalHistory.Count == 0, 10);
 		Assert.Contains("{\"id\":6,\"amount\":0}", server.PlayerData(MobilePrefs.Instance.UserId));
+	}
+
+	[Fact]
+	public void GivingUpOutOfMovesReopensTheLevelsSelectionWithTheLifeSpent()
+	{
+		// A returning player's level without a tutorial, played from the map with its last move left.
+		GameData d = GameData.Default();
+		foreach (int id in new[] { 101, 102, 103, 104, 105, 106, 201, 202, 203, 204, 205 }) d.levels.Add(new LevelData(id, 3, 9000, 1));
+		d.tutorials.AddRange(new[] { 101, 102, 103, 104, 105, 106, 201, 202, 204 });
+		TestGame.Start(Path.Combine(dir, "returning.json"), d);
+		int lives = GameManager.Instance.Lives;
+		TestGame.Click("Map/Level206/MapLevel(Clone)");
+		TestGame.Click("SelectLevel/Play");
+		TestGame.RunUntil(() => EngineHost.Find("NormalGame") != null && TestGame.Ready(TestGame.Board), 20);
+		board = TestGame.Board;
+		typeof(GameBoard).GetField("turnsLeft", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(board, 1);
+		TestGame.Drag(board, TestGame.Chain(board, 3));
+		Assert.True(Shown("NormalGame/OutOfTurns/giveUpText (768, 0) text: Give Up"));
+
+		TestGame.Click("NormalGame/OutOfTurns/GiveUp", 60);
+		Assert.True(Shown("SelectLevel/levelText (768, 0) text: Level 12"));
+		Assert.Equal(lives - 1, GameManager.Instance.Lives);
+		TestGame.RunUntil(() => MobilePrefs.Instance.LocalHistory.Count == 0, 10);
+		Assert.Equal(lives - 1, Utils.ParseInt(TestGame.ServerData(server)["lives"]));
+	}
+
+	[Fact]
+	public void NoPossibleChainShufflesThePiecesAndTheNextChainIsTaken()
+	{
+		// Level 205's pieces fixed by the seed, played by chains of three until none is left.
+		board = TestGame.Open(205, 120);
+		EventManager.Instance.AddListener(this, "WindowEvent");
+		for (int n = 0; n < 25 && drawnAtNotice == null; n++) TestGame.Drag(board, TestGame.Chain(board, 3));
+		Assert.NotNull(drawnAtNotice);
+
+		// Each piece ends up drawn on its new hex, the pieces away from where they were.
+		Assert.All(Pieces(), t => Assert.True(Drawn(t) == (Vector2)TestGame.WorldPosition(board, t)));
+		Assert.Contains(Pieces(), t => Drawn(t) != drawnAtNotice[t.Object]);
+		string turns = Text("BoardTopBar/turnsText");
+		TestGame.Drag(board, TestGame.Chain(board, 3));
+		Assert.Equal(int.Parse(turns) - 1, int.Parse(Text("BoardTopBar/turnsText")));
 	}
 }
