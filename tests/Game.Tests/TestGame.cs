@@ -21,18 +21,6 @@ static class TestGame
 		Config.FACEBOOK_IMAGE_URL = "http://127.0.0.1:1/%s";
 	}
 
-	// The server stand-in started on 127.0.0.1 and the game pointed at it; with a directory, the seed
-	// is written there and the state is kept in its server.json if asked.
-	public static GameServer.Server Serve(string dir, string seed = null, bool keepState = false)
-	{
-		Directory.CreateDirectory(dir);
-		if (seed != null) File.WriteAllText(Path.Combine(dir, "seed.json"), seed);
-		GameServer.Server server = new GameServer.Server(seed == null ? null : Path.Combine(dir, "seed.json"), null, keepState ? Path.Combine(dir, "server.json") : null);
-		server.Start();
-		Config.APP_URL = server.Url;
-		return server;
-	}
-
 	// A fresh engine; the player's state is read again from the prefs file, as a new process reads it.
 	// The engine's run so far must have gone without a script throwing.
 	public static void ResetPlayer(string prefsPath)
@@ -204,7 +192,8 @@ static class TestGame
 }
 
 // A test of the game as it runs: a folder of its own for the prefs and the server stand-in's files, the
-// server started with the seed (or none, the game offline), and at the end no script may have thrown;
+// server started on 127.0.0.1 with the seed (written there) and the game pointed at it, its state kept
+// in server.json if asked (or no server, the game offline); at the end no script may have thrown, and
 // the engine and what a test may have set are reset.
 public abstract class GameTest : IDisposable
 {
@@ -214,8 +203,14 @@ public abstract class GameTest : IDisposable
 	protected GameTest(string seed = null, bool keepState = false, bool offline = false)
 	{
 		Directory.CreateDirectory(dir);
-		if (offline) TestGame.PointAtThisMachine();
-		else server = TestGame.Serve(dir, seed, keepState);
+		if (offline) {
+			TestGame.PointAtThisMachine();
+			return;
+		}
+		if (seed != null) File.WriteAllText(Path.Combine(dir, "seed.json"), seed);
+		server = new GameServer.Server(seed == null ? null : Path.Combine(dir, "seed.json"), null, keepState ? Path.Combine(dir, "server.json") : null);
+		server.Start();
+		Config.APP_URL = server.Url;
 	}
 
 	protected string Prefs { get { return Path.Combine(dir, "prefs.json"); } }
