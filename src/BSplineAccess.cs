@@ -42,7 +42,7 @@ public class BSplineAccess {
 		// Example: segments of length 3 and 1 with param 0.5 give toTravel 2, which lands two
 		// thirds of the way along the first segment.
 		foreach(SplineLine line in lines) {
-			if (toTravel > line.distance) {
+			if (toTravel > line.distance || line.distance <= 0f) {
 				toTravel -= line.distance;
 			} else {
 				return line.lineFrom + line.diff * (toTravel / line.distance);

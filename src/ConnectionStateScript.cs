@@ -183,6 +183,7 @@ public class ConnectionStateScript : SafeEventListener
 	
 	public void Show(bool animate = true)
 	{
+		pQueue.Stop(this.gameObject);
 		pTween.Stop(this.gameObject);
 		pTween.Stop(this.cont);
 		

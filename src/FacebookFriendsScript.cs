@@ -108,10 +108,10 @@ public class FacebookFriendsScript : SafeEventListener
 				prefab.GetComponent<FacebookFriendItem>().Init( i, playerItem.userId, playerItem.fbUid, playerItem.firstName, playerItem.score );
 				
 				// With the player ranked fourth or lower, scroll so the player sits second in
-				// view, for example rank 6 scrolls by 4 item widths.
+				// view, for example rank 6 scrolls by 4 items.
 				if( playerItem.userId == GameManager.Instance.UserId && i > 3 )
 				{
-					diffPos = ( i - 2 ) * this.itemWidth;
+					diffPos = ( i - 2 ) * ( this.itemWidth > 0 ? this.itemWidth : this.itemHeight );
 				}
 				
 				i++;

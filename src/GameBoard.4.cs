@@ -337,11 +337,9 @@ public partial class GameBoard : GameBoardBase, IEventListener
 			for(int i = 0; i < height; i++)
 			{
 				TileRemoveInfo removeTile = getRemoveTile(j, i);
-				MainTile mainTile = GetMainTile(removeTile.pos.X, removeTile.pos.Y);
-				// removeTile is dereferenced on the line above before this null check takes
-				// effect.
 				if(removeTile != null)
 				{
+					MainTile mainTile = GetMainTile(removeTile.pos.X, removeTile.pos.Y);
 					if(removeTile.effectHit > 0 || removeTile.selectedTile)
 					{
 						EffectHighlightScript tile = effectHighlightTiles[getIndex(j, i)];

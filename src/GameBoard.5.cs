@@ -379,7 +379,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 				addTileIfExists(MainObject.ObjectEffect.TripleLineLeft, res, hex1, parentTile.param + 1, parentTile, triggerEffects);
 				addEffectLineLeft(res, hex1, parentTile, triggerEffects);
 			}
-			HexTile hex2 = origin.GetNeighbor(HexTile.Direction.Bot, triggerEffects);
+			HexTile hex2 = origin.GetNeighbor(HexTile.Direction.Bot, true);
 			if (hex2 != null)
 			{
 				addTileIfExists(MainObject.ObjectEffect.TripleLineLeft, res, hex2, parentTile.param + 1, parentTile, triggerEffects);
@@ -932,11 +932,13 @@ public partial class GameBoard : GameBoardBase, IEventListener
 	/// </summary>
 	protected bool moveMobDirect(MainObject mob, int x, int y)
 	{
+		int baseX = mob.BaseTile.X;
+		int baseY = mob.BaseTile.Y;
 		foreach (var tile in mob.OccupiedTiles)
 		{
 			//get destination tile
-			int dX = tile.X - mob.BaseTile.X;
-			int dY = tile.Y - mob.BaseTile.Y;
+			int dX = tile.X - baseX;
+			int dY = tile.Y - baseY;
 			int toX = x + dX;
 			int toY = y + dY;
 

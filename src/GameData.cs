@@ -630,7 +630,7 @@ public class GameDataStats : JSerializable {
             flashyUsed = value;
             AchievementsMgr.Instance.SetAchievementProgress("flash_10", value, 10);
             AchievementsMgr.Instance.SetAchievementProgress("flash_100", value, 100);
-            AchievementsMgr.Instance.SetAchievementProgress("flash_100", value, 100);
+            AchievementsMgr.Instance.SetAchievementProgress("flash_1000", value, 1000);
 
         }
     }

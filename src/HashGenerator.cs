@@ -75,7 +75,7 @@ public class HashGenerator
 		if(toAdd < 0)
 			toAdd = -toAdd;
 		int maxInt = 2147483640;
-		return (existing + toAdd) % maxInt;
+		return (int)(((long)existing + toAdd) % maxInt);
 	}
 	
 	// add each letter's ASCII value

@@ -180,8 +180,8 @@ public class HexTile {
 	public HexTile GetNeighborGravityTop(Direction direction, bool checkVisibility = true)
 	{
 		bool isEven = (x % 2) == 0;
-		// This ignores the board's gravity for even columns but reads it for odd columns.
-		int[] offset = isEven ? neighborhoodByGravityEven[0][(int)direction] : neighborhoodByGravityOdd[(int)Board.Gravity][(int)direction];
+		// The offsets of Top gravity, whatever the board's gravity.
+		int[] offset = isEven ? neighborhoodByGravityEven[0][(int)direction] : neighborhoodByGravityOdd[0][(int)direction];
 		return Board.GetTile(x + offset[0], y + offset[1], checkVisibility);
 	}
 
@@ -271,7 +271,7 @@ public class HexTile {
 
 		foreach(Direction direction in DIRECTIONS)
 		{
-			if(fromTile.GetNeighbor(direction) == neighbor) return direction;
+			if(neighbor != null && fromTile.GetNeighbor(direction) == neighbor) return direction;
 		}
 		return Direction.Bot;
 	}

@@ -58,6 +58,7 @@ public class InitDesktopScript : MonoBehaviour {
     EventManager.Instance.QueueEvent(new BoardEvent("Start", 0, null));
     AudioMgr.Instance.PlayLevel(true, false);
     // The loader object is destroyed only after the board scene is loaded.
+    INITIALIZING = false;
     Destroy(gameObject);
     FlashManager.Instance.LoadingDone();
   }
@@ -84,6 +85,7 @@ public class InitDesktopScript : MonoBehaviour {
     }
     else {
       AudioMgr.Instance.PlayMenu();    
+      INITIALIZING = false;
       Destroy(gameObject);
       FlashManager.Instance.LoadingDone();
     }

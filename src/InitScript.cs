@@ -16,9 +16,9 @@ public class InitScript : SafeEventListener {
     // adjust the orthographic size if screen is too tall to fit the level width
     float aspectRatio = (float)Screen.width / (float)Screen.height;
     float targetAspect = 3f / 4f;
-    // Screens wider than 3:4 shrink the orthographic size, e.g. 9:16 landscape aspect 1.78 scales
-    // by 0.75/1.78, about 0.42.
-    if (aspectRatio > targetAspect) {
+    // Screens narrower than 3:4 grow the orthographic size, e.g. a 9:16 portrait screen, aspect
+    // 0.5625, scales by 0.75/0.5625, about 1.33.
+    if (aspectRatio < targetAspect) {
       cam.orthographicSize *= targetAspect / aspectRatio;
     }
   }

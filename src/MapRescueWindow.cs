@@ -16,6 +16,7 @@ public class MapRescueWindow : SafeEventListener
 	protected int rewardType;
 	protected int rewardParam;
 	protected bool wasRewardShown;
+	protected System.Action<object> removeLater;
  
  
 	private void Awake()
@@ -116,11 +117,12 @@ public class MapRescueWindow : SafeEventListener
 				levelId = we.param4;
  
 				wasRewardShown = false;
+				ThreadsafeTimer.Instance.FireAll(removeLater);
 				initCont();
 			}
 			else if(we.action.Equals("Hide"))
 			{
-				ThreadsafeTimer.Instance.Later(0.5f, delegate(object obj){
+				ThreadsafeTimer.Instance.Later(0.5f, removeLater = delegate(object obj){
 					removeContent();
 				});
 			}

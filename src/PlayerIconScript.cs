@@ -77,6 +77,9 @@ public class PlayerIconScript : MonoBehaviour
 	{
 		// url is cleared once queued, so calling this again does not queue a duplicate request.
 		if (url != null && url.Length > 1) {
+			if (queueId > 0) {
+				HttpManager.Instance.RemoveQueueItem(queueId);
+			}
 			queueId = HttpManager.Instance.QueueRequestTexture(url, textureCallback, 60.0f);
 			url = null;
 		}

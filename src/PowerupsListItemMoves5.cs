@@ -47,7 +47,7 @@ public class PowerupsListItemMoves5 : SafeEventListener {
 
     protected void highlightEnabled (bool enable) {
         if (enable) {
-            ThreadsafeTimer.Instance.Later(0.3f, delegate (object obj) { 
+            ThreadsafeTimer.Add(gameObject).Later(0.3f, delegate (object obj) { 
                 highlightPS.enableEmission = true;
                 highlightPS.Play();
             });

@@ -37,9 +37,7 @@ public class RefreshMessagesResult
 			var sectionUnlockFriendsList = d["sectionUnlockFriends"] as List<object>;
 			foreach (var o in sectionUnlockFriendsList)
 			{
-				// ParseInt returns an int that is widened to long, so ids above the int range are
-				// not kept.
-				result.sectionUnlockFriends.Add(Utils.ParseInt(o));
+				result.sectionUnlockFriends.Add(Utils.ParseLong(o));
 			}
 
 			var unlockedSectionsList = d["unlockedSections"] as List<object>;

@@ -123,6 +123,7 @@ public class SendMessageWindow : SafeEventListener
 	protected List<SendMessageItem> listFriendsShown = new List<SendMessageItem>();
 	protected List<SendMessageItem> listFriendsDefault = new List<SendMessageItem>();
 	protected List<SendMessageItem> listFriendsRest = new List<SendMessageItem>();
+	protected System.Action<object> removeLater;
 
 	// Use this for initialization
 	void Start ()
@@ -150,14 +151,15 @@ public class SendMessageWindow : SafeEventListener
 					// The Show event's int param is cast straight to MessageType, so senders must
 					// pass one of the enum's values.
 					this.type = (MessageType) we.param;
+					ThreadsafeTimer.Instance.FireAll(removeLater);
 					initContent();
 				}
 				else
 				if (we.action.Equals("Hide")) 
 				{
 					// Rows are destroyed half a second after hiding, presumably so they stay
-					// visible while the window closes.
-					ThreadsafeTimer.Instance.Later(0.5f, (obj) => {
+					// visible while the window closes; a Show before then removes them at once.
+					ThreadsafeTimer.Instance.Later(0.5f, removeLater = (obj) => {
 						removeContent();
 					});
 				}

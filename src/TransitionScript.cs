@@ -102,6 +102,8 @@ public class TransitionScript : SafeEventListener {
 			pTween.Stop(gameObject);
 
 			isShown = true;
+			levelLoaded = false;
+			loadingLevel = false;
 
 			if(animate) {
 				pTween.AddTween(gameObject,
@@ -124,8 +126,6 @@ public class TransitionScript : SafeEventListener {
 			}
 
 			updateContent(true, sectionId);
-			levelLoaded = false;
-			loadingLevel = false;
 			GUIWindowHorizontal.OnWindowOpen(null);
 		}
 	}

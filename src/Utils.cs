@@ -125,7 +125,7 @@ public class Utils {
 	public static string FormatNumber(int val) {
 		string strNumber = Sprintf.s("%d", val);
 		int length = strNumber.Length;
-		for (int i = length - 3; i > 0; i -= 3) {
+		for (int i = length - 3; i > (val < 0 ? 1 : 0); i -= 3) {
 			strNumber = strNumber.Substring(0, i) + " " + strNumber.Substring(i);
 		}
 		return strNumber;

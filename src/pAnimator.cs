@@ -486,7 +486,7 @@ public class pAnimator : MonoBehaviour
                 return;
             }
         }
-        if (crossfade > 0f) 
+        if (crossfade > 0f && !this.animationCollection.data.doNotBatch) 
 		{
             // The crossfade starts from whatever mesh was last shown; before any batch exists it
             // falls back to reading the current mesh, which carries vertices and uvs only.
@@ -1060,8 +1060,11 @@ public class pAnimator : MonoBehaviour
             // factor moves, from 0 at the start to 1 when crossfadeLeft reaches 0.
             int frame = Mathf.RoundToInt(this.animCrossfadeTime * (float)this.animationCollection.data.fps);
             pAnimationBatch batch = this.getCachedBatch(this.anim, frame);
-            this.updateBatchedMesh(this.interpolateBatches(this.crossfadeOrigin, batch,
-            (this.animCrossfadeTime - this.animCrossfadeLeft) / this.animCrossfadeTime));
+            if (!this.animationCollection.data.doNotBatch) 
+			{
+                this.updateBatchedMesh(this.interpolateBatches(this.crossfadeOrigin, batch,
+                (this.animCrossfadeTime - this.animCrossfadeLeft) / this.animCrossfadeTime));
+            }
             foreach (pAnimator.CrossfadeItem crossfadeItem in this.crossfadeItems) 
 			{
                 pAnimationBakedFrame baked = this.interpolateFrames(crossfadeItem.type, crossfadeItem.frameFrom, crossfadeItem.frameTo,

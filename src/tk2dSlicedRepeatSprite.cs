@@ -246,9 +246,12 @@ public class tk2dSlicedRepeatSprite : tk2dBaseSprite {
 		ind.Add(10);	ind.Add(14);	ind.Add(11);
 		ind.Add(11);	ind.Add(14);	ind.Add(15);
 
-		// The centre cell (vertices 5, 6, 9, 10) is stretched once rather than tiled.
-		ind.Add(5);		ind.Add(9);  	ind.Add(6);
-		ind.Add(6);		ind.Add(9);  	ind.Add(10);
+		// The centre cell (vertices 5, 6, 9, 10) is stretched once rather than tiled, and left out
+		// when only the border is drawn.
+		if (!_borderOnly) {
+			ind.Add(5);		ind.Add(9);  	ind.Add(6);
+			ind.Add(6);		ind.Add(9);  	ind.Add(10);
+		}
 		
 
 		// new centre quads
@@ -259,8 +262,8 @@ public class tk2dSlicedRepeatSprite : tk2dBaseSprite {
 		// Walks the middle strip in steps of one unscaled texture middle-width; the last step is
 		// clipped and its UV width shrunk by the same ratio, so the texture repeats instead of
 		// stretching. Example: middle 1.0 wide, source middle 0.4, gives pieces 0.4, 0.4 and 0.2,
-		// the last sampling half the UV span. A zero or negative step never ends this loop.
-		for (float currentX=0; currentX < totalWidth; currentX += step) {
+		// the last sampling half the UV span. A zero or negative step adds no tiles.
+		for (float currentX=0; step > 0 && currentX < totalWidth; currentX += step) {
 			int thisPart;
 			float stepX = currentX + step;
 			if (stepX > totalWidth) stepX=totalWidth;
@@ -306,7 +309,7 @@ public class tk2dSlicedRepeatSprite : tk2dBaseSprite {
 		
 		// Same tiling as the horizontal pass, along the vertical middle, filling the left and
 		// right border columns between the corner rows.
-		for (float currentY=0; currentY < totalWidth; currentY += step) {
+		for (float currentY=0; step > 0 && currentY < totalWidth; currentY += step) {
 			int thisPart;
 			float stepY = currentY + step;
 			if (stepY > totalWidth) stepY=totalWidth;
@@ -567,7 +570,13 @@ public class tk2dSlicedRepeatSprite : tk2dBaseSprite {
         	Build();
         } else {
 			SetGeometry();
+            // The tile count may have changed: colours follow the vertex count, and the old
+            // triangles go before the new arrays are assigned.
+            meshColors = new Color32[meshVertices.Length];
+            SetColors(meshColors);
+            mesh.Clear();
             mesh.vertices = meshVertices;
+            mesh.colors32 = meshColors;
             mesh.uv = meshUvs;
             mesh.triangles = meshIndices;
             mesh.normals = meshNormals;

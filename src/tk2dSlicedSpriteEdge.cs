@@ -211,18 +211,18 @@ public class tk2dSlicedSpriteEdge : tk2dBaseSprite
 			}
 			
 			switch (anchor) {
-				case Anchor.UpperLeft:
-				case Anchor.UpperCenter:
-				case Anchor.UpperRight:
+				case Anchor.LowerLeft:
+				case Anchor.LowerCenter:
+				case Anchor.LowerRight:
 					break;
 				case Anchor.MiddleLeft:
 				case Anchor.MiddleCenter:
 				case Anchor.MiddleRight:
 					ay = -(int)(dimensions.y / 2.0f);
 					break;
-				case Anchor.LowerLeft:
-				case Anchor.LowerCenter:
-				case Anchor.LowerRight:
+				case Anchor.UpperLeft:
+				case Anchor.UpperCenter:
+				case Anchor.UpperRight:
 					ay = -(int)(dimensions.y);
 					break;
 			}

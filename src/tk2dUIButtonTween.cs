@@ -47,7 +47,7 @@ public class tk2dUIButtonTween : tk2dUIBaseItemControl
 
 		// Not applied while pressed, so a pressed button keeps its down scale.
 		if(!isDown) { 
-			this.gameObject.transform.localScale = getCurrentIdleValue(); 
+			this.gameObject.transform.localScale = targetScaleUp(); 
 		}
 	} }
 

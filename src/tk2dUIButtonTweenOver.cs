@@ -122,6 +122,7 @@ public class tk2dUIButtonTweenOver : tk2dUIBaseItemControl
 	{
 		if (uiItem)
 		{
+			uiItem.OnDown += ButtonDown;
 			if (useOnReleaseInsteadOfOnUp)
 			{
 				uiItem.OnRelease += ButtonUp;
@@ -146,6 +147,7 @@ public class tk2dUIButtonTweenOver : tk2dUIBaseItemControl
 		
 		if (uiItem)
 		{
+			uiItem.OnDown -= ButtonDown;
 			if (useOnReleaseInsteadOfOnUp)
 			{
 				uiItem.OnRelease -= ButtonUp;

@@ -69,4 +69,23 @@ public class AnimationTests
 			Assert.Equal(7f, pEasing.GetEasingMethod(ease, true).GetValue(3, 7, 1), 4);
 		}
 	}
+
+	// A crossfade on an animator whose collection is not batched moves its objects and builds no mesh.
+	[Fact]
+	public void CrossfadeWithoutBatchingPlaysToTheEnd()
+	{
+		GameObject fish = (GameObject)Object.Instantiate(Resources.Load("MobBlank"));
+		pAnimator animator = fish.GetComponent<pAnimator>();
+		pAnimationCollectionDefinition data = new pAnimationCollectionDefinition();
+		data.doNotBatch = true;
+		data.anims = new[] { new pAnimationData { name = "Swim", length = 1f } };
+		animator.animationCollection = fish.AddComponent<pAnimationCollection>();
+		animator.animationCollection.data = data;
+
+		animator.Play("Swim", 0.2f);
+		EngineHost.RunFrames(30);
+		Assert.Equal("Swim", animator.CurrentAnimation);
+		Assert.Empty(EngineHost.Exceptions);
+		Object.DestroyImmediate(fish);
+	}
 }

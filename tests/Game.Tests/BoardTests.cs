@@ -19,4 +19,16 @@ public class BoardTests
 		Assert.Equal(z, piece.BoardObj.transform.localPosition.z);
 		Object.DestroyImmediate(par);
 	}
+
+	// Composite pieces lay out their cells by Top gravity's neighbours, in odd and even columns alike.
+	[Fact]
+	public void GravityTopNeighboursIgnoreTheBoardsGravity()
+	{
+		HexBoard top = new HexBoard(4, 4, HexTile.Gravity.Top), bottom = new HexBoard(4, 4, HexTile.Gravity.Bottom);
+		foreach (int x in new[] { 1, 2 })
+			foreach (HexTile.Direction d in HexTile.DIRECTIONS) {
+				HexTile expected = top.GetTile(x, 1).GetNeighbor(d), n = bottom.GetTile(x, 1).GetNeighborGravityTop(d);
+				Assert.Equal(expected.X + "," + expected.Y, n.X + "," + n.Y);
+			}
+	}
 }

@@ -56,6 +56,11 @@ public class CoreTests
 		Assert.Equal(new List<long> { 5, 6 }, r.localHistory);
 		Assert.Equal(98765432100L, r.messages[0].senderId);
 		Assert.Equal("Ann", r.messages[0].senderName);
+
+		RefreshMessagesResult m = RefreshMessagesResult.Deserialize(Json.Deserialize(
+			"{\"messages\":[],\"friends\":[],\"sectionUnlockFriends\":[100000000001,7],\"unlockedSections\":[2]}"));
+		Assert.Equal(new List<long> { 100000000001L, 7 }, m.sectionUnlockFriends);
+		Assert.Equal(new List<int> { 2 }, m.unlockedSections);
 	}
 
 	[Fact]
@@ -93,6 +98,25 @@ public class CoreTests
 		EngineHost.RunFrames(1);
 
 		Assert.Null(isShown("LivesCoinsBar"));
+	}
+
+	// Each of the flashy milestones, 10, 100 and 1000, is reported once to the signed-in game service.
+	[Fact]
+	public void FlashyMilestonesAreEachReportedOnce()
+	{
+		System.IO.TextWriter console = System.Console.Out;
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		GPSMgr.Instance.LogIn();
+		try {
+			System.Console.SetOut(log);
+			new GameDataStats().FlashyUsed = 1000;
+		}
+		finally {
+			System.Console.SetOut(console);
+			GPSMgr.Instance.LogOut();
+		}
+		string[] lines = log.ToString().Split('\n');
+		Assert.All(new[] { "flash_10", "flash_100", "flash_1000" }, id => Assert.Single(lines, l => l.TrimEnd().EndsWith("achievement " + id)));
 	}
 
 	// The panel's answer to a triggered IsShown, which arrives before TriggerEvent returns; null if none.

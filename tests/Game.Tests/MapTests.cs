@@ -131,4 +131,17 @@ public class MapTests : GameTest, IEventListener
 		Assert.Equal(GameManager.Instance.GetSyncData().powerups.Sum(x => (long)x.amount),
 			((List<object>)server["powerups"]).Sum(x => Convert.ToInt64(((Dictionary<string, object>)x)["amount"])));
 	}
+
+	// The link back and lost again before the connected badge has gone: the connecting badge stays.
+	[Fact]
+	public void ConnectingBadgeStaysWhenTheLinkDropsAgain()
+	{
+		Transform badge = EngineHost.Find("ConnectionState/cont").transform;
+		foreach (int state in new[] { ConnectionStateEvent.STATE_CONNECTING, ConnectionStateEvent.STATE_CONNECTED, ConnectionStateEvent.STATE_CONNECTING }) {
+			EventManager.Instance.TriggerEvent(new ConnectionStateEvent(state));
+			EngineHost.RunFrames(30);
+		}
+		EngineHost.RunFrames(120);
+		Assert.Equal(1f, badge.localScale.x, 3);
+	}
 }

@@ -87,4 +87,14 @@ public class SelectLevelTests : GameTest, IEventListener
 		EngineHost.RunFrames(61);
 		Assert.Equal(("5", "Full"), (Bar("livesText"), Bar("timeText")));
 	}
+
+	// A transition shown at once, without its slide, still loads the level and starts the board.
+	[Fact]
+	public void TransitionWithoutAnimationStartsTheLevel()
+	{
+		Start(Constants.MAX_LIVES, 0);
+		NormalBoardInit.LEVEL = 105;
+		EventManager.Instance.TriggerEvent(new WindowEvent("Transition", "Show", false, 1, 0));
+		TestGame.RunUntil(() => EngineHost.Find("NormalGame") != null && TestGame.Ready(TestGame.Board), 20);
+	}
 }
