@@ -137,7 +137,7 @@ public class FriendData
     /// </summary>
     public int GetHighestLevel() {
 
-        int highestLevelId = 101;
+        int highestLevelId = Constants.FIRST_LEVEL;
 
         foreach (FriendLevelData level in levels) {
             // Strictly more than MIN_STARS counts as completed.
