@@ -23,7 +23,7 @@ public sealed class HttpManager : SafeDestroyScript {
     get {
       if (_instance == null) {
         GameObject go = new GameObject("HttpManager");
-        _instance = go.AddComponent<HttpManager>() as HttpManager;
+        _instance = go.AddComponent<HttpManager>();
         _instance.initParams(); 
       }
       return _instance;
