@@ -195,8 +195,8 @@ public class GameUtils {
         return string.Empty;
       }
       int area = levelId / 100;
-      int l2 = levelId % 100;
-      return Sprintf.s(T._("Level %d"), (area - 1) * 20 + l2);
+      int levelInArea = levelId % 100;
+      return Sprintf.s(T._("Level %d"), (area - 1) * 20 + levelInArea);
     }
     return Sprintf.s(T._("Level %s"), l.name);
   }
@@ -447,16 +447,16 @@ public class GameUtils {
     FriendData friend = new FriendData();
     string name = string.Empty;
     if (friendId == Constants.USER_RANDOM1) {
-      List<string> m = new List<string>() { "Michael", "Jason" };
-      name = Utils.GetRandomItem(m);
+      List<string> names = new List<string>() { "Michael", "Jason" };
+      name = Utils.GetRandomItem(names);
     }
     else if (friendId == Constants.USER_RANDOM2) {
-      List<string> f = new List<string>() { "Amy", "Lisa" };
-      name = Utils.GetRandomItem(f);
+      List<string> names = new List<string>() { "Amy", "Lisa" };
+      name = Utils.GetRandomItem(names);
     }
     else if (friendId == Constants.USER_RANDOM3) {
-      List<string> g = new List<string>() { "Jennifer", "Kimberly" };
-      name = Utils.GetRandomItem(g);
+      List<string> names = new List<string>() { "Jennifer", "Kimberly" };
+      name = Utils.GetRandomItem(names);
     }
     friend.userId = friendId;
     friend.firstName = friend.fullName = name;
