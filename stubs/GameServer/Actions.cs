@@ -171,9 +171,9 @@ namespace GameServer
 					if (fresh) {
 						addToList(d, "mapRescueLevels", i1);
 						reward(d, p.rescueType, p.rescueParam);
-						int[] next2 = prizes[random.Next(prizes.Length)];
-						p.rescueType = next2[0];
-						p.rescueParam = next2[1];
+						int[] nextPrize = prizes[random.Next(prizes.Length)];
+						p.rescueType = nextPrize[0];
+						p.rescueParam = nextPrize[1];
 					}
 					r["intParam1"] = p.rescueType;
 					r["intParam2"] = p.rescueParam;
