@@ -21,9 +21,9 @@ public class ThreadsafeTimer : MonoBehaviour {
         {
             if (_instance == null)
             {
-                GameObject tmp = new GameObject("ThreadsafeTimer");
-                _instance = tmp.AddComponent<ThreadsafeTimer>();
-                GameObject.DontDestroyOnLoad(tmp); // keep alive across scenes
+                GameObject go = new GameObject("ThreadsafeTimer");
+                _instance = go.AddComponent<ThreadsafeTimer>();
+                GameObject.DontDestroyOnLoad(go); // keep alive across scenes
             }
             return _instance;
         }

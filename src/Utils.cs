@@ -206,8 +206,8 @@ public class Utils {
 		for (int i = 0; i < digits; ++i) {
 			order *= 10;	
 		}
-		int weHave = Mathf.RoundToInt((float)val / (float)order);
-		return weHave * order;
+		int multiples = Mathf.RoundToInt((float)val / (float)order);
+		return multiples * order;
 	}
 
 	//
