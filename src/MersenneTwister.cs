@@ -104,8 +104,7 @@ public class MersenneTwister
 		y ^= TEMPERING_SHIFT_T(y) & TEMPERING_MASK_C;
 		y ^= TEMPERING_SHIFT_L(y);
 		
-		UInt64 buffer = y & 0xffffffffUL;
-		return buffer;
+		return y & 0xffffffffUL;
 	}
 	
 	/// <summary>
