@@ -204,6 +204,6 @@ public class FacebookFriendsScript : SafeEventListener
 	public void InviteFriends()
 	{
 		AnalyticsManager.Instance.SendEvent( "InviteFriendsBottomFriends" );
-		EventManager.Instance.QueueEvent( new WindowEvent( "SendMessageWindow", "Show", 2, 0, 0, 0 ) );
+		EventManager.Instance.QueueEvent( new WindowEvent( "SendMessageWindow", "Show", (int)SendMessageWindow.MessageType.Invite, 0, 0, 0 ) );
 	}
 }

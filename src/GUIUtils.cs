@@ -37,8 +37,7 @@ public class GUIUtils {
 			EventManager.Instance.QueueEvent(new WindowEvent("StarterPackWindow", "Show", 0, 0, 0, 0));
 		}
 		else {
-			// 0 is SendMessageWindow.MessageType.AskLives.
-			EventManager.Instance.QueueEvent(new WindowEvent("SendMessageWindow", "Show", 0, 0, 0, 0));
+			EventManager.Instance.QueueEvent(new WindowEvent("SendMessageWindow", "Show", (int)SendMessageWindow.MessageType.AskLives, 0, 0, 0));
 		}
 		return false;
 	}

@@ -201,7 +201,7 @@ public class MessagesWindow : SafeEventListener
  
 	public void SendLives()
 	{
-		EventManager.Instance.QueueEvent(new WindowEvent("SendMessageWindow", "Show", 3, 0, 0, 0));
+		EventManager.Instance.QueueEvent(new WindowEvent("SendMessageWindow", "Show", (int)SendMessageWindow.MessageType.SendLives, 0, 0, 0));
 	}
  
 	public void ConnectFacebook()

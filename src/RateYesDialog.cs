@@ -56,7 +56,7 @@ public class RateYesDialog : SafeEventListener
 		actionTaken = true;
 		AnalyticsManager.Instance.RateDialogYes("InviteFriends", referrer, ConnectionManager.Instance.ServerParams.ShowRateFromLevel, ConnectionManager.Instance.ServerParams.ShowRateLevelsWonSession);
 		// The SendMessageWindow is opened with parameter 2.
-		EventManager.Instance.QueueEvent(new WindowEvent("SendMessageWindow", "Show", 2, 0, 0, 0));
+		EventManager.Instance.QueueEvent(new WindowEvent("SendMessageWindow", "Show", (int)SendMessageWindow.MessageType.Invite, 0, 0, 0));
 	}
 	
 	public void CloseCallback()

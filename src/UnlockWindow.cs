@@ -95,7 +95,7 @@ public class UnlockWindow : SafeEventListener {
 	public void AskFriends() {
 		AnalyticsManager.Instance.SendEvent("SectionUnlockAskFriends");
 
-		EventManager.Instance.QueueEvent(new WindowEvent("SendMessageWindow", "Show", 1, 0, 0, 0));
+		EventManager.Instance.QueueEvent(new WindowEvent("SendMessageWindow", "Show", (int)SendMessageWindow.MessageType.AskUnlock, 0, 0, 0));
 		EventManager.Instance.QueueEvent(new WindowEvent("UnlockWindow", "Hide"));
 	}
 
