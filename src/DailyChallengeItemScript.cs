@@ -61,15 +61,15 @@ public class DailyChallengeItemScript : SafeEventListener
 			float scale = 0.85f;
 			// The fish icon is a live matchable prefab, so its game logic component is removed and
 			// its animator frozen on the first frame of "Default".
-			GameObject m = Instantiate( Resources.Load( "Matchable"+ paramType ) ) as GameObject;
-			m.transform.parent = bubbleCont.transform;
-			m.transform.localPosition = new Vector3( 0, 0, 0 );
-			m.transform.localScale = new Vector3( scale, scale, scale );
-			Destroy( m.GetComponent<MatchableScript>() );
-			pAnimator pa = m.GetComponent<pAnimator>();
-			pa.Play( "Default", 0, false );
-			pa.Sample();
-			pa.Stop();
+			GameObject matchable = Instantiate( Resources.Load( "Matchable"+ paramType ) ) as GameObject;
+			matchable.transform.parent = bubbleCont.transform;
+			matchable.transform.localPosition = new Vector3( 0, 0, 0 );
+			matchable.transform.localScale = new Vector3( scale, scale, scale );
+			Destroy( matchable.GetComponent<MatchableScript>() );
+			pAnimator animator = matchable.GetComponent<pAnimator>();
+			animator.Play( "Default", 0, false );
+			animator.Sample();
+			animator.Stop();
 			
 			titleText.Text = Sprintf.s( T._("Collect %d %s"), paramProgress, GameUtils.GetMatchableNameById( paramType ) );
 		}

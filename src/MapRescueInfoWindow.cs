@@ -29,16 +29,16 @@ public class MapRescueInfoWindow : SafeEventListener
 		float scale = 2f;
 		// The prefab is loaded by id, so "Matchable" plus 4 must exist in Resources as
 		// "Matchable4".
-		GameObject matcObj = Instantiate(Resources.Load("Matchable"+matchableId)) as GameObject;
-		matcObj.transform.parent = matchableCont.transform;
-		matcObj.transform.localPosition = new Vector3(0, 0, 50);
-		matcObj.transform.localScale = new Vector3(scale, scale, scale);
+		GameObject matchable = Instantiate(Resources.Load("Matchable"+matchableId)) as GameObject;
+		matchable.transform.parent = matchableCont.transform;
+		matchable.transform.localPosition = new Vector3(0, 0, 50);
+		matchable.transform.localScale = new Vector3(scale, scale, scale);
 		// The gameplay script is removed so the copy only plays its animation and takes no part in
 		// board logic.
-		Destroy(matcObj.GetComponent<MatchableScript>());
+		Destroy(matchable.GetComponent<MatchableScript>());
  
-		pAnimatorPlay animPlay = matcObj.AddComponent<pAnimatorPlay>();
-		animPlay.animator = matcObj.GetComponent<pAnimator>();
+		pAnimatorPlay animPlay = matchable.AddComponent<pAnimatorPlay>();
+		animPlay.animator = matchable.GetComponent<pAnimator>();
 		animPlay.Play("MapRescue", false, true);
 	}
  

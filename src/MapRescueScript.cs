@@ -16,12 +16,12 @@ public class MapRescueScript : MonoBehaviour
 	public void Init (int matchableId)
 	{
 		Utils.DestroyChildren(matchableCont);
-		GameObject matcObj = Instantiate(Resources.Load("Matchable" + matchableId)) as GameObject;
-		matcObj.transform.parent = matchableCont.transform;
-		matcObj.transform.localPosition = Vector3.zero;
-		Destroy(matcObj.GetComponent<MatchableScript>());
-		animPlay = matcObj.AddComponent<pAnimatorPlay>();
-		animPlay.animator = matcObj.GetComponent<pAnimator>();
+		GameObject matchable = Instantiate(Resources.Load("Matchable" + matchableId)) as GameObject;
+		matchable.transform.parent = matchableCont.transform;
+		matchable.transform.localPosition = Vector3.zero;
+		Destroy(matchable.GetComponent<MatchableScript>());
+		animPlay = matchable.AddComponent<pAnimatorPlay>();
+		animPlay.animator = matchable.GetComponent<pAnimator>();
 	}
 
 	public void PlayAnim (bool previousLevelCompleted)

@@ -50,14 +50,14 @@ public class MapRescueWindow : SafeEventListener
  
 		Utils.DestroyChildren(matchableCont);
 		float scale = 1.35f;
-		GameObject matcObj = Instantiate(Resources.Load("Matchable"+matchableId)) as GameObject;
-		matcObj.transform.parent = matchableCont.transform;
-		matcObj.transform.localPosition = new Vector3(0, 0, 50);
-		matcObj.transform.localScale = new Vector3(scale, scale, scale);
-		Destroy(matcObj.GetComponent<MatchableScript>());
+		GameObject matchable = Instantiate(Resources.Load("Matchable"+matchableId)) as GameObject;
+		matchable.transform.parent = matchableCont.transform;
+		matchable.transform.localPosition = new Vector3(0, 0, 50);
+		matchable.transform.localScale = new Vector3(scale, scale, scale);
+		Destroy(matchable.GetComponent<MatchableScript>());
  
-		pAnimatorPlay animPlay = matcObj.AddComponent<pAnimatorPlay>();
-		animPlay.animator = matcObj.GetComponent<pAnimator>();
+		pAnimatorPlay animPlay = matchable.AddComponent<pAnimatorPlay>();
+		animPlay.animator = matchable.GetComponent<pAnimator>();
 		animPlay.Play("Default", false, true);
 	}
  

@@ -124,9 +124,9 @@ public class MessageItem : MonoBehaviour
 						// character.
 						if (fData.fbUid != null && fData.fbUid.Length > 1)
 						{
-							List<string> array = new List<string>();
-							array.Add(fData.fbUid);
-							InitFacebookScript.SendLife(array);
+							List<string> fbFriendUids = new List<string>();
+							fbFriendUids.Add(fData.fbUid);
+							InitFacebookScript.SendLife(fbFriendUids);
 						}
  
 						GameManager.Instance.Stats.FriendLivesSent++;
@@ -218,10 +218,10 @@ public class MessagesWindow : SafeEventListener
 		float yPos = diffY;
 		Utils.DestroyChildren(scrollableArea.contentContainer);
  
-		List<MessageData> list = GameManager.Instance.Messages;
+		List<MessageData> messages = GameManager.Instance.Messages;
  
 		// With no messages, the hint and button depend on whether Facebook is connected.
-		if(list.Count <= 0)
+		if(messages.Count <= 0)
 		{
 			Utils.ObjectActive(noMessagesCont, true);
  
@@ -244,14 +244,14 @@ public class MessagesWindow : SafeEventListener
 		{
 			Utils.ObjectActive(noMessagesCont, false);
  
-			for(int i=0; i < list.Count; ++i)
+			for(int i=0; i < messages.Count; ++i)
 			{
 				GameObject item = Instantiate(Resources.Load("MessageItem")) as GameObject;
 				item.transform.parent = scrollableArea.contentContainer.transform;
 				item.transform.localPosition = new Vector3(0, yPos, 0);
 				item.transform.localScale = Vector3.one;
  
-				MessageData md = list[i];
+				MessageData md = messages[i];
 				item.GetComponent<MessageItem>().Init(md);
  
 				// Rows stack downwards; with 3 rows of height 100 and diffY 0 the content length

@@ -44,13 +44,13 @@ public class PowerupContScript : MonoBehaviour
 		queue.AddTween(bgSprite.gameObject, pTweenParams.BuildF(0, 360, time, pEasing.EaseType.linear, "ptuLocalRotationZ", null), time);
 		
 		bgSprite.transform.localScale = Vector3.zero;
-		float time0 = 0.4f;
+		float scaleTime = 0.4f;
 		
 		// cont shrinks from 5x to 1x while the background grows from 0; the background tween waits
 		// 0.2 s, so the impact lands about 0.2 s after the shrink starts.
 		queue = pQueue.AddQueue(gameObject, false);
-		queue.AddTween(cont, pTweenParams.BuildF(5, 1, time0, pEasing.EaseType.easeOutSine, "ptuLocalScale", null), 0);
-		queue.AddTween(bgSprite.gameObject, pTweenParams.BuildF(0, 1, time0, pEasing.EaseType.easeOutSine, "ptuLocalScale", null), time0 - 0.2f);
+		queue.AddTween(cont, pTweenParams.BuildF(5, 1, scaleTime, pEasing.EaseType.easeOutSine, "ptuLocalScale", null), 0);
+		queue.AddTween(bgSprite.gameObject, pTweenParams.BuildF(0, 1, scaleTime, pEasing.EaseType.easeOutSine, "ptuLocalScale", null), scaleTime - 0.2f);
 		
 		queue.AddFunction(()=>{
 			particleSystem.Play();
@@ -114,9 +114,9 @@ public class PowerupContScript : MonoBehaviour
 			clones.Add(gui);
 		}
 		
-		float time0 = 0.5f;
+		float bgTime = 0.5f;
 		
-		pTween.AddTween(bgSprite.gameObject, pTweenParams.BuildF(1, 0, time0, pEasing.EaseType.easeOutSine, "ptuLocalScale", null));
+		pTween.AddTween(bgSprite.gameObject, pTweenParams.BuildF(1, 0, bgTime, pEasing.EaseType.easeOutSine, "ptuLocalScale", null));
 		
 		for (int i = 0; i < targetPos.Count; i++) {
 			

@@ -32,10 +32,10 @@ public class PowerupsListItem : SafeEventListener {
         } else {
             lockedSprite.SetSprite("game_bot_bar_unlocked");
 
-            GameObject s = Instantiate(Resources.Load(powerupFile)) as GameObject;
-            s.transform.parent = imageCont.transform;
-            s.transform.localPosition = new Vector3(0, 0, -100);
-            s.transform.localScale = new Vector3(imageScale, imageScale, imageScale);
+            GameObject image = Instantiate(Resources.Load(powerupFile)) as GameObject;
+            image.transform.parent = imageCont.transform;
+            image.transform.localPosition = new Vector3(0, 0, -100);
+            image.transform.localScale = new Vector3(imageScale, imageScale, imageScale);
         }
         updatePowerup();
 	}

@@ -81,12 +81,12 @@ public class RewardContScript : SafeEventListener
 		// in and then pulses for as long as the object lives.
 		if (oneTimeAnimate) {
 			float time = 0.4f;
-			float time0 = 0.6f;
+			float pulseTime = 0.6f;
 			
 			pQueue queue = pQueue.AddQueue(rewardCont, false);
 			queue.AddTween(rewardCont, pTweenParams.BuildF(0, 1.1f, time, pEasing.EaseType.easeOutBounce5Small, "ptuLocalScale"), time);
-			queue.AddTween(rewardCont, pTweenParams.BuildF(1.1f, 1f, time0, pEasing.EaseType.easeInOutSine, "ptuLocalScale"), time0);
-			queue.AddTween(rewardCont, pTweenParams.BuildF(1, 1.1f, time0, pEasing.EaseType.easeInOutSine, "ptuLocalScale"), time0);
+			queue.AddTween(rewardCont, pTweenParams.BuildF(1.1f, 1f, pulseTime, pEasing.EaseType.easeInOutSine, "ptuLocalScale"), pulseTime);
+			queue.AddTween(rewardCont, pTweenParams.BuildF(1, 1.1f, pulseTime, pEasing.EaseType.easeInOutSine, "ptuLocalScale"), pulseTime);
 			queue.AddTween(rewardCont, pTweenParams.BuildF(1.1f, 0, time, pEasing.EaseType.easeInOutSine, "ptuLocalScale"), 0);
 		}
 		else {

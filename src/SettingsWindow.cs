@@ -129,8 +129,8 @@ public class SettingsWindow : SafeEventListener
 		else
 		if (e is ValueUpdateEvent) 
 		{
-			ValueUpdateEvent get = e as ValueUpdateEvent;
-			if (get.type == ValueUpdateEvent.GPS || get.type == ValueUpdateEvent.FACEBOOK || get.type == ValueUpdateEvent.ALL)
+			ValueUpdateEvent ve = e as ValueUpdateEvent;
+			if (ve.type == ValueUpdateEvent.GPS || ve.type == ValueUpdateEvent.FACEBOOK || ve.type == ValueUpdateEvent.ALL)
 			{
 				// Sign-in updates redraw the menu only outside a level, so the quit and restart
 				// buttons are not replaced.

@@ -111,29 +111,29 @@ public class VictoryConditionsScript : MonoBehaviour {
 			Utils.ObjectActive(collectItemsCont, true);
 			Utils.ObjectActive(progressCont, false);
 
-			List<Constants.VictoryConditionParam> vcp = new List<Constants.VictoryConditionParam>(level.victoryConditionParams);
+			List<Constants.VictoryConditionParam> conditionParams = new List<Constants.VictoryConditionParam>(level.victoryConditionParams);
 
 			//Centrar items
-			float centerXOffset = (collectItems.Length - vcp.Count) * collectItemWidth / 2;
+			float centerXOffset = (collectItems.Length - conditionParams.Count) * collectItemWidth / 2;
 			Vector2 pos = collectItemsContInner.transform.localPosition;
 			pos.x = centerXOffset;
 			collectItemsContInner.transform.localPosition = pos;
 
-			Utils.ForeachIndexed(vcp, delegate(Constants.VictoryConditionParam item, int index) {
+			Utils.ForeachIndexed(conditionParams, delegate(Constants.VictoryConditionParam item, int index) {
 				collectItems[index].Init(item.id, item.type, item.param, level);
 				collectItems[index].UpdateValueDirect(item.param);
 			});
 
-			if(vcp.Count == 0) {
+			if(conditionParams.Count == 0) {
 				setBgDimensions(0);
 			}
 			else {
 				// Background width fits the used items plus 24 units of padding.
-				setBgDimensions(collectItemWidth * vcp.Count + 24);
+				setBgDimensions(collectItemWidth * conditionParams.Count + 24);
 			}
 
 			//Esconder los que no se usan
-			for(int i = vcp.Count; i < collectItems.Length; ++i) {
+			for(int i = conditionParams.Count; i < collectItems.Length; ++i) {
 				collectItems[i].Hide();
 			}
 		}
