@@ -139,10 +139,10 @@ public class BuyPowerupWindow : SafeEventListener
 			
 			ConnectionManager.Instance.QueueAction(action);
 			
-			PowerupData recentPowerup = GameManager.Instance.GetPowerup(this.powerupId);
+			PowerupData owned = GameManager.Instance.GetPowerup(this.powerupId);
 			// Adds buyAmount, so buying 3 units when holding 2 leaves 5.
-			recentPowerup.amount += powerup.buyAmount;
-			GameManager.Instance.UpdatePowerup(recentPowerup);
+			owned.amount += powerup.buyAmount;
+			GameManager.Instance.UpdatePowerup(owned);
 			// Sub coins
 			GameManager.Instance.Coins -= powerup.cost;
 			

@@ -195,8 +195,8 @@ public class DailyChallengeWindow : SafeEventListener
 			ConnectionManager.Instance.QueueAction( action );
 			
 			// Calculate hours left
-			int timeLeft = Mathf.Max( ( GameManager.Instance.Challenge.validTo - Utils.GetUnixTimestamp() ) / 3600, 0 );
-			AnalyticsManager.Instance.ChallengeDone( timeLeft );
+			int hoursLeft = Mathf.Max( ( GameManager.Instance.Challenge.validTo - Utils.GetUnixTimestamp() ) / 3600, 0 );
+			AnalyticsManager.Instance.ChallengeDone( hoursLeft );
 		}
 	}
 }

@@ -90,22 +90,22 @@ public class FacebookFriendsScript : SafeEventListener
 			
 			foreach( FriendDataScore playerItem in playerList )
 			{
-				GameObject prefab = Instantiate( Resources.Load( "FacebookFriendItem" ) ) as GameObject;
-				prefab.transform.parent = this.scrollableArea.contentContainer.transform;
+				GameObject row = Instantiate( Resources.Load( "FacebookFriendItem" ) ) as GameObject;
+				row.transform.parent = this.scrollableArea.contentContainer.transform;
 				
 				// Init item
 				if( this.itemWidth > 0 )
 				{
-					prefab.transform.localPosition = new Vector3( pos, 0, 0 );
+					row.transform.localPosition = new Vector3( pos, 0, 0 );
 					pos += this.itemWidth;
 				}
 				else
 				{
-					prefab.transform.localPosition = new Vector3( 0, this.diffY - pos, 0 );
+					row.transform.localPosition = new Vector3( 0, this.diffY - pos, 0 );
 					pos += this.itemHeight;
 				}
 				
-				prefab.GetComponent<FacebookFriendItem>().Init( i, playerItem.userId, playerItem.fbUid, playerItem.firstName, playerItem.score );
+				row.GetComponent<FacebookFriendItem>().Init( i, playerItem.userId, playerItem.fbUid, playerItem.firstName, playerItem.score );
 				
 				// With the player ranked fourth or lower, scroll so the player sits second in
 				// view, for example rank 6 scrolls by 4 items.
@@ -147,22 +147,22 @@ public class FacebookFriendsScript : SafeEventListener
 				
 				foreach( FriendDataScore playerItem in itemList )
 				{
-					GameObject prefab = Instantiate( Resources.Load( isIPhone4 ? "FacebookFriendItemFake" : "FacebookFriendItem" ) ) as GameObject;
-					prefab.transform.parent = this.scrollableArea.contentContainer.transform;
+					GameObject row = Instantiate( Resources.Load( isIPhone4 ? "FacebookFriendItemFake" : "FacebookFriendItem" ) ) as GameObject;
+					row.transform.parent = this.scrollableArea.contentContainer.transform;
 					
 					// Init item
 					if( this.itemWidth > 0 )
 					{
-						prefab.transform.localPosition = new Vector3( pos, 0, 0 );
+						row.transform.localPosition = new Vector3( pos, 0, 0 );
 						pos += this.itemWidth;
 					}
 					else
 					{
-						prefab.transform.localPosition = new Vector3( 0, this.diffY - pos, 0 );
+						row.transform.localPosition = new Vector3( 0, this.diffY - pos, 0 );
 						pos += this.itemHeight;
 					}
 					
-					prefab.GetComponent<FacebookFriendItem>().Init( i, playerItem.userId, playerItem.fbUid, playerItem.firstName, playerItem.score );
+					row.GetComponent<FacebookFriendItem>().Init( i, playerItem.userId, playerItem.fbUid, playerItem.firstName, playerItem.score );
 					
 					i++;
 				}

@@ -49,16 +49,16 @@ public class SelectLevelWindow : SafeEventListener
 		
 		// Only selected boosters that are still owned are spent: each is queued to the server,
 		// taken from the count and added to the board's list.
-		foreach (SelectLevelBooster bo in boosters) {
-			if (bo.IsSelected) {
+		foreach (SelectLevelBooster booster in boosters) {
+			if (booster.IsSelected) {
 				
-				PowerupData pd = GameManager.Instance.GetPowerup(bo.BoosterId);
+				PowerupData pd = GameManager.Instance.GetPowerup(booster.BoosterId);
 				
 				if (pd.amount > 0) {
-					ActionData a = new ActionData();
-					a.action = Constants.ACTION_POWERUP_USED;
-					a.intParam1 = bo.BoosterId;
-					ConnectionManager.Instance.QueueAction(a);
+					ActionData action = new ActionData();
+					action.action = Constants.ACTION_POWERUP_USED;
+					action.intParam1 = booster.BoosterId;
+					ConnectionManager.Instance.QueueAction(action);
 					
 					pd.amount--;
 					GameManager.Instance.UpdatePowerup(pd);
@@ -67,7 +67,7 @@ public class SelectLevelWindow : SafeEventListener
 					GameManager.Instance.Stats.PowerupsUsed++;
 					GameManager.Instance.Challenge.BoosterUsed();
 					
-					powerups.Add(bo.BoosterId);
+					powerups.Add(booster.BoosterId);
 				}
 			}
 		}
@@ -96,10 +96,10 @@ public class SelectLevelWindow : SafeEventListener
 	
 	private void decrementLives()
 	{
-		ActionData a = new ActionData();
-		a.action = Constants.ACTION_LEVEL_STARTED;
-		a.intParam1 = levelId;
-		ConnectionManager.Instance.QueueAction(a);
+		ActionData action = new ActionData();
+		action.action = Constants.ACTION_LEVEL_STARTED;
+		action.intParam1 = levelId;
+		ConnectionManager.Instance.QueueAction(action);
 		
 		// At full lives, the regeneration clock starts from now, because this start uses up the
 		// first life.
@@ -141,9 +141,9 @@ public class SelectLevelWindow : SafeEventListener
 				else if (we.action.Equals("Call")) {
 					// Call selects a booster as if tapped; a booster already selected is left as
 					// it is.
-					foreach (SelectLevelBooster a in boosters) {
-						if (a.BoosterId == we.param && !a.IsSelected) {
-							a.OnClick();
+					foreach (SelectLevelBooster booster in boosters) {
+						if (booster.BoosterId == we.param && !booster.IsSelected) {
+							booster.OnClick();
 						}
 					}
 				}
@@ -164,18 +164,18 @@ public class SelectLevelWindow : SafeEventListener
 	{
 		levelText.Text = GameUtils.GetLevelName(levelId);
 		
-		// Despite its name, tutorialMode is false when there is an unfinished tutorial, and then
-		// every booster is disabled.
-		bool tutorialMode = true;
+		// boostersAllowed is false when there is an unfinished tutorial, and then every booster is
+		// disabled.
+		bool boostersAllowed = true;
 		if (LevelTutorials.Instance.GetTutorial(levelId) != null && !GameManager.Instance.IsTutorialDone(levelId)) {
-			tutorialMode = false;
+			boostersAllowed = false;
 		}
 		
-		foreach (SelectLevelBooster bo in boosters) {
-			bo.IsEnabled = GameUtils.IsPowerupEnabled(bo.BoosterId, levelId) && tutorialMode;
-			bo.IsSelected = false;
-			bo.Amount = GameManager.Instance.GetPowerup(bo.BoosterId).amount;
-			bo.UpdateIdleEffect(levelId);
+		foreach (SelectLevelBooster booster in boosters) {
+			booster.IsEnabled = GameUtils.IsPowerupEnabled(booster.BoosterId, levelId) && boostersAllowed;
+			booster.IsSelected = false;
+			booster.Amount = GameManager.Instance.GetPowerup(booster.BoosterId).amount;
+			booster.UpdateIdleEffect(levelId);
 		}
 		
 		LevelData ld = GameManager.Instance.GetLevel(levelId);
@@ -188,8 +188,8 @@ public class SelectLevelWindow : SafeEventListener
 	
 	private void updateBoosters()
 	{
-		foreach (SelectLevelBooster bo in boosters) {
-			bo.Amount = GameManager.Instance.GetPowerup(bo.BoosterId).amount;
+		foreach (SelectLevelBooster booster in boosters) {
+			booster.Amount = GameManager.Instance.GetPowerup(booster.BoosterId).amount;
 		}
 	}
 	
@@ -199,10 +199,10 @@ public class SelectLevelWindow : SafeEventListener
 	private void updateBoosters(int boosterId, int amount)
 	{
 		Utils.DebugLog("Updating booster %d = %d", boosterId, amount);
-		foreach (SelectLevelBooster bo in boosters) {
-			if (bo.BoosterId == boosterId) {
-				bo.Amount = amount;
-				bo.UpdateIdleEffect(levelId);
+		foreach (SelectLevelBooster booster in boosters) {
+			if (booster.BoosterId == boosterId) {
+				booster.Amount = amount;
+				booster.UpdateIdleEffect(levelId);
 			}
 		}
 	}

@@ -96,24 +96,24 @@ public class WheelButton : SafeEventListener {
 			return;
 		}
 
-		bool newState = GUIUtils.IsWheelEnabled();
+		bool newEnabled = GUIUtils.IsWheelEnabled();
 		bool newActive = GUIUtils.IsWheelAvailable() && WheelWindow.IsVideoAvailable();
 
-		if(newState && !isEnabled) {
+		if(newEnabled && !isEnabled) {
 			Utils.ObjectActive(exclamationMark, true);
 			Utils.ObjectActive(mainCont, true);
 			// Inverting isActive makes the check below see a change and set the animation and mark
 			// to match.
 			isActive = !newActive;
 		}
-		else if(!newState && isEnabled)  {
+		else if(!newEnabled && isEnabled)  {
 			Utils.ObjectActive(exclamationMark, false);
 			Utils.ObjectActive(mainCont, false);
 
 			stopAnimation();
 			isActive = !newActive;
 		}
-		isEnabled = newState;
+		isEnabled = newEnabled;
 
 		// While disabled the animation state is not evaluated.
 		if(!isEnabled) {
