@@ -251,8 +251,7 @@ public class MessagesWindow : SafeEventListener
 				item.transform.localPosition = new Vector3(0, yPos, 0);
 				item.transform.localScale = Vector3.one;
  
-				MessageData md = messages[i];
-				item.GetComponent<MessageItem>().Init(md);
+				item.GetComponent<MessageItem>().Init(messages[i]);
  
 				// Rows stack downwards; with 3 rows of height 100 and diffY 0 the content length
 				// becomes 300.

@@ -73,9 +73,6 @@ public class NoPossibleTurnsWindow : SafeEventListener
 	/// </summary>
 	protected void addUnstuck(string analyticsType, string boardEvent)
 	{
-		// powerupData is looked up but the cost used here is the unstuck coin constant.
-		Constants.PowerupItem powerupData = GameUtils.GetPowerup(Constants.POWERUP_TURNS5);
- 
 		if(GameManager.Instance.Coins >= Constants.UNSTUCK_LEVEL_COINS)
 		{
 			ActionData action = new ActionData();

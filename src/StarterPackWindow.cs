@@ -114,7 +114,6 @@ public class StarterPackWindow : SafeEventListener {
 	}
 
 	protected void updatePrice() {
-		string price = GameUtils.GetIAPCost(Constants.IAP_ITEM_STARTER_PACK);
 		subtitleText.Text = Sprintf.s(T._("Now Only %s!"), GameUtils.GetIAPCost(Constants.IAP_ITEM_STARTER_PACK));
 	}
 

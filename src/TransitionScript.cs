@@ -213,8 +213,7 @@ public class TransitionScript : SafeEventListener {
     {
         Utils.DebugLog("LoadLevel Async");
 
-        AsyncOperation async = Application.LoadLevelAdditiveAsync("normal");
-        yield return async;
+        yield return Application.LoadLevelAdditiveAsync("normal");
     }
 
 	protected void ptcOnHide() {

@@ -29,11 +29,10 @@ public class TransitionTopScript : MonoBehaviour {
 			Vector3 pos = transform.localPosition;
 			pos -= new Vector3(Time.deltaTime * speed, 0f, 0f);
 
-			Vector3 tempPos = pos;
 			// The vertical offset is set from time rather than added, so it stays within plus or
 			// minus amplitude.
-			tempPos.y = Mathf.Sin(Mathf.PI * period * Time.time) * amplitude;
-			transform.localPosition = tempPos;
+			pos.y = Mathf.Sin(Mathf.PI * period * Time.time) * amplitude;
+			transform.localPosition = pos;
 		}
 	}
 
