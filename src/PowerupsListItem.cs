@@ -66,7 +66,7 @@ public class PowerupsListItem : SafeEventListener {
             numberSprite.Enabled = true;
             numberSprite.SetSprite("number");
             numberText.Enabled = true;
-            numberText.Text = Sprintf.s("%d", new object[] { powerup.amount });
+            numberText.Text = Sprintf.s("%d", powerup.amount);
         }
     }
 }

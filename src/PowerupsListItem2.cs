@@ -100,7 +100,7 @@ public class PowerupsListItem2 : SafeEventListener {
             numberSprite.Enabled = true;
             numberSprite.SetSprite("number");
             numberText.Enabled = true;
-            numberText.Text = Sprintf.s("%d", new object[] { powerup.amount });
+            numberText.Text = Sprintf.s("%d", powerup.amount);
         }
     }
 }

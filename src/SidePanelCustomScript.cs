@@ -36,7 +36,7 @@ public class SidePanelCustomScript : SafeEventListener
 				else
 				if (we.action.Equals("IsShown")) 
 				{
-					we.callback((object) isShown);
+					we.callback(isShown);
 				}
 			}
 		}

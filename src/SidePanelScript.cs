@@ -63,7 +63,7 @@ public class SidePanelScript : SafeEventListener
 			if (we.action.Equals("IsShown")) 
 			{
 				// Answers through the event's callback with the boxed isShown value.
-				we.callback((object) isShown);
+				we.callback(isShown);
 			}
 		}
 	}
