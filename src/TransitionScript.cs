@@ -187,7 +187,7 @@ public class TransitionScript : SafeEventListener {
 	}
 
 	//-------------------------------------------------
-	// Pq2Tween.Callbacks
+	// pTween.Callbacks
 	//-------------------------------------------------
 	protected void ptcOnShow() {
 		// Triggered immediately rather than queued, so the old game is destroyed before the new
