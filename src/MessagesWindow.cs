@@ -124,9 +124,9 @@ public class MessageItem : MonoBehaviour
 						// character.
 						if (fData.fbUid != null && fData.fbUid.Length > 1)
 						{
-							List<string> array = new List<string>();
-							array.Add(fData.fbUid);
-							InitFacebookScript.SendLife(array);
+							List<string> fbFriendUids = new List<string>();
+							fbFriendUids.Add(fData.fbUid);
+							InitFacebookScript.SendLife(fbFriendUids);
 						}
  
 						GameManager.Instance.Stats.FriendLivesSent++;
@@ -201,7 +201,7 @@ public class MessagesWindow : SafeEventListener
  
 	public void SendLives()
 	{
-		EventManager.Instance.QueueEvent(new WindowEvent("SendMessageWindow", "Show", 3, 0, 0, 0));
+		EventManager.Instance.QueueEvent(new WindowEvent("SendMessageWindow", "Show", (int)SendMessageWindow.MessageType.SendLives, 0, 0, 0));
 	}
  
 	public void ConnectFacebook()
@@ -218,10 +218,10 @@ public class MessagesWindow : SafeEventListener
 		float yPos = diffY;
 		Utils.DestroyChildren(scrollableArea.contentContainer);
  
-		List<MessageData> list = GameManager.Instance.Messages;
+		List<MessageData> messages = GameManager.Instance.Messages;
  
 		// With no messages, the hint and button depend on whether Facebook is connected.
-		if(list.Count <= 0)
+		if(messages.Count <= 0)
 		{
 			Utils.ObjectActive(noMessagesCont, true);
  
@@ -244,15 +244,14 @@ public class MessagesWindow : SafeEventListener
 		{
 			Utils.ObjectActive(noMessagesCont, false);
  
-			for(int i=0; i < list.Count; ++i)
+			for(int i=0; i < messages.Count; ++i)
 			{
 				GameObject item = Instantiate(Resources.Load("MessageItem")) as GameObject;
 				item.transform.parent = scrollableArea.contentContainer.transform;
 				item.transform.localPosition = new Vector3(0, yPos, 0);
 				item.transform.localScale = Vector3.one;
  
-				MessageData md = list[i];
-				item.GetComponent<MessageItem>().Init(md);
+				item.GetComponent<MessageItem>().Init(messages[i]);
  
 				// Rows stack downwards; with 3 rows of height 100 and diffY 0 the content length
 				// becomes 300.

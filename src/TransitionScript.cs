@@ -187,7 +187,7 @@ public class TransitionScript : SafeEventListener {
 	}
 
 	//-------------------------------------------------
-	// Pq2Tween.Callbacks
+	// pTween.Callbacks
 	//-------------------------------------------------
 	protected void ptcOnShow() {
 		// Triggered immediately rather than queued, so the old game is destroyed before the new
@@ -213,8 +213,7 @@ public class TransitionScript : SafeEventListener {
     {
         Utils.DebugLog("LoadLevel Async");
 
-        AsyncOperation async = Application.LoadLevelAdditiveAsync("normal");
-        yield return async;
+        yield return Application.LoadLevelAdditiveAsync("normal");
     }
 
 	protected void ptcOnHide() {
