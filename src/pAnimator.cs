@@ -140,12 +140,12 @@ public class pAnimator : MonoBehaviour
         this.animationAlwaysAnimateInitialStates = new Dictionary<pAnimationData, pAnimationInitialFrame[]>();
         this.crossfadeItems = new List<pAnimator.CrossfadeItem>();
         this.virtualObjectMapping = new Dictionary<string, pVirtualObject>();
-        foreach (GameObject gameObject in Utils.GetAllChildren(base.gameObject)) 
+        foreach (GameObject child in Utils.GetAllChildren(base.gameObject)) 
 		{
-            string gameObjectName = this.getGameObjectName(gameObject);
+            string gameObjectName = this.getGameObjectName(child);
             // The root is stored under pAnimationGameObject.ROOT instead of its own name; child
             // names must be unique because later ones overwrite earlier ones.
-            this.objectMapping[gameObjectName] = gameObject;
+            this.objectMapping[gameObjectName] = child;
         }
         this.animateAlways = new Dictionary<string, bool>();
         foreach (string name in this.animationCollection.data.animateAlways) 
@@ -155,22 +155,22 @@ public class pAnimator : MonoBehaviour
         this.getVirtualHierarchy();
         this.sortedObjects = new List<string>();
         this.sortedVirtualObjects = new List<pVirtualObject>();
-        List<GameObject> list = new List<GameObject>();
+        List<GameObject> initialObjects = new List<GameObject>();
         foreach (pAnimationInitialFrame frame in this.animationCollection.data.initialState) 
 		{
             GameObject objectByName = Utils.GetObjectByName(base.gameObject, frame.gameObjectName);
-            if (objectByName != null && !list.Contains(objectByName)) 
+            if (objectByName != null && !initialObjects.Contains(objectByName)) 
 			{
-                list.Add(objectByName);
+                initialObjects.Add(objectByName);
             }
         }
         // Objects with larger z come first, so farther sprites are drawn before nearer ones in the
         // merged mesh.
-        list.Sort((GameObject x, GameObject y) => (x.transform.position.z <= y.transform.position.z) ? 1 : -1);
-        foreach (GameObject gameObject2 in list) 
+        initialObjects.Sort((GameObject x, GameObject y) => (x.transform.position.z <= y.transform.position.z) ? 1 : -1);
+        foreach (GameObject initialObject in initialObjects) 
 		{
-            this.sortedObjects.Add(gameObject2.name);
-            pVirtualObject virtualObjectByName = this.getVirtualObjectByName(gameObject2.name);
+            this.sortedObjects.Add(initialObject.name);
+            pVirtualObject virtualObjectByName = this.getVirtualObjectByName(initialObject.name);
             if (virtualObjectByName != null) 
 			{
                 this.sortedVirtualObjects.Add(virtualObjectByName);
@@ -179,29 +179,29 @@ public class pAnimator : MonoBehaviour
             // of through the merged mesh.
             if (this.animationCollection.data.doNotBatch) 
 			{
-                this.animateAlways[gameObject2.name] = true;
+                this.animateAlways[initialObject.name] = true;
             }
         }
         if (!this.animationCollection.data.doNotBatch) 
 		{
             // The first animation's frame 0 is the initial merged mesh, built and cached if the
             // shared cache does not hold it yet.
-            pAnimatorCache.pAnimatorCachedAnimation pAnimatorCachedAnimation = this.getBatchedAnimation(this.animationCollection.data.anims[0]);
-            pAnimationBatch batchedFrame = pAnimatorCachedAnimation.GetBatchedFrame(0);
+            pAnimatorCache.pAnimatorCachedAnimation cachedAnimation = this.getBatchedAnimation(this.animationCollection.data.anims[0]);
+            pAnimationBatch batchedFrame = cachedAnimation.GetBatchedFrame(0);
             if (batchedFrame == null) 
 			{
                 batchedFrame = this.batchAnimation(this.animationCollection.data.anims[0], 0);
-                pAnimatorCachedAnimation.SetBatchedFrame(0, batchedFrame);
+                cachedAnimation.SetBatchedFrame(0, batchedFrame);
             }
             this.initBatchObject(batchedFrame);
-            foreach (GameObject gameObject3 in Utils.GetAllChildren(base.gameObject)) 
+            foreach (GameObject child in Utils.GetAllChildren(base.gameObject)) 
 			{
                 // Child sprites are hidden once merged, since the root mesh draws them; names
                 // ending in "XXX" are left active.
-                if (gameObject3 != base.gameObject && gameObject3.GetComponent<tk2dBaseSprite>() != null && !gameObject3.name.EndsWith("XXX")) 
+                if (child != base.gameObject && child.GetComponent<tk2dBaseSprite>() != null && !child.name.EndsWith("XXX")) 
 				{
-                    gameObject3.GetComponent<MeshRenderer>().enabled = false;
-                    Utils.ObjectActive(gameObject3, false);
+                    child.GetComponent<MeshRenderer>().enabled = false;
+                    Utils.ObjectActive(child, false);
                 }
             }
         }
@@ -229,9 +229,9 @@ public class pAnimator : MonoBehaviour
         this.meshColor = color;
         // The tint is pushed to every child sprite and to the merged mesh so both modes show it.
         tk2dBaseSprite[] componentsInChildren = base.gameObject.GetComponentsInChildren<tk2dBaseSprite>();
-        foreach (tk2dBaseSprite tk2dBaseSprite in componentsInChildren) 
+        foreach (tk2dBaseSprite sprite in componentsInChildren) 
 		{
-            tk2dBaseSprite.color = color;
+            sprite.color = color;
         }
         if (this.lastBatch != null) 
 		{
@@ -251,9 +251,9 @@ public class pAnimator : MonoBehaviour
 		{
             this.batchMesh = new Mesh();
         }
-        Color[] array = null;
+        Color[] oldColors = null;
         // Read before Clear, which discards the mesh's color array.
-        array = this.batchMesh.colors;
+        oldColors = this.batchMesh.colors;
         this.batchMesh.Clear();
         this.batchMesh.vertices = batch.vertices;
         this.batchMesh.uv = batch.uvs;
@@ -261,18 +261,18 @@ public class pAnimator : MonoBehaviour
         // Existing vertex colors are reused only when the vertex count matches and the first entry
         // already equals the tint; otherwise every vertex is refilled with meshColor. Colors are
         // read before Clear because Clear drops them.
-        if (array != null && array.Length == batch.vertices.Length && array.Length > 0 && array[0] == this.meshColor) 
+        if (oldColors != null && oldColors.Length == batch.vertices.Length && oldColors.Length > 0 && oldColors[0] == this.meshColor) 
 		{
-            this.batchMesh.colors = array;
+            this.batchMesh.colors = oldColors;
         }
         else 
 		{
-            Color[] array2 = new Color[this.batchMesh.vertices.Length];
-            for (int i = 0; i < array2.Length; i++) 
+            Color[] colors = new Color[this.batchMesh.vertices.Length];
+            for (int i = 0; i < colors.Length; i++) 
 			{
-                array2[i] = this.meshColor;
+                colors[i] = this.meshColor;
             }
-            this.batchMesh.colors = array2;
+            this.batchMesh.colors = colors;
         }
         this.meshFilter.mesh = this.batchMesh;
         this.lastBatch = batch;
@@ -280,10 +280,10 @@ public class pAnimator : MonoBehaviour
     
     protected void initBatchObject(pAnimationBatch batch) 
 	{
-        tk2dBaseSprite componentInChildren = base.gameObject.GetComponentInChildren<tk2dBaseSprite>();
+        tk2dBaseSprite sprite = base.gameObject.GetComponentInChildren<tk2dBaseSprite>();
         this.meshFilter = (MeshFilter)base.gameObject.AddComponent(typeof(MeshFilter));
         MeshRenderer meshRenderer = (MeshRenderer)base.gameObject.AddComponent(typeof(MeshRenderer));
-        meshRenderer.sharedMaterial = componentInChildren.GetComponent<MeshRenderer>().sharedMaterial;
+        meshRenderer.sharedMaterial = sprite.GetComponent<MeshRenderer>().sharedMaterial;
         this.updateBatchedMesh(batch);
     }
     
@@ -298,11 +298,11 @@ public class pAnimator : MonoBehaviour
     
     protected pAnimationData getAnimationByName(string name) 
 	{
-        foreach (pAnimationData pAnimationData in this.animationCollection.data.anims) 
+        foreach (pAnimationData animData in this.animationCollection.data.anims) 
 		{
-            if (pAnimationData.name.Equals(name)) 
+            if (animData.name.Equals(name)) 
 			{
-                return pAnimationData;
+                return animData;
             }
         }
         return null;
@@ -464,10 +464,10 @@ public class pAnimator : MonoBehaviour
         }
         // Crossfade is capped at half the animation length; with length 1.0 and crossfade 0.8 it
         // becomes 0.5.
-        float num = anim.length / 2f;
-        if (crossfade > num) 
+        float maxCrossfade = anim.length / 2f;
+        if (crossfade > maxCrossfade) 
 		{
-            crossfade = num;
+            crossfade = maxCrossfade;
         }
         this.animCrossfadeLeft = crossfade;
         this.animCrossfadeTime = crossfade;
@@ -502,41 +502,41 @@ public class pAnimator : MonoBehaviour
             // crossfade at 30 fps it blends towards frame 9.
             int frameIndex = Mathf.RoundToInt(this.animCrossfadeTime * (float)this.animationCollection.data.fps);
             this.crossfadeItems = new List<pAnimator.CrossfadeItem>();
-            Dictionary<string, bool> dictionary = new Dictionary<string, bool>();
+            Dictionary<string, bool> covered = new Dictionary<string, bool>();
             pAnimationTimeline[] animationTimelines = this.getAnimationTimelines(anim);
-            foreach (pAnimationTimeline pAnimationTimeline in animationTimelines) 
+            foreach (pAnimationTimeline timeline in animationTimelines) 
 			{
-                if (this.animateAlways.ContainsKey(pAnimationTimeline.gameObjectObj.name)) 
+                if (this.animateAlways.ContainsKey(timeline.gameObjectObj.name)) 
 				{
-                    pAnimationBakedFrame timelineFrame = this.getTimelineFrame(pAnimationTimeline, frameIndex);
+                    pAnimationBakedFrame timelineFrame = this.getTimelineFrame(timeline, frameIndex);
                     pAnimator.CrossfadeItem item = new pAnimator.CrossfadeItem();
-                    item.gameObject = pAnimationTimeline.gameObjectObj;
-                    item.type = pAnimationTimeline.type;
-                    item.frameFrom = this.getFrameFromObject(item.gameObject, pAnimationTimeline.type);
+                    item.gameObject = timeline.gameObjectObj;
+                    item.type = timeline.type;
+                    item.frameFrom = this.getFrameFromObject(item.gameObject, timeline.type);
                     item.frameTo = timelineFrame;
                     this.crossfadeItems.Add(item);
                 }
                 // The dictionary records every object#type already covered by a timeline so the
                 // initial-state pass below adds a crossfade item only for channels this animation
                 // does not animate.
-                dictionary.Add(pAnimationTimeline.gameObjectObj.name + "#" + pAnimationTimeline.type.ToString(), true);
+                covered.Add(timeline.gameObjectObj.name + "#" + timeline.type.ToString(), true);
             }
             pAnimationInitialFrame[] animationInitialStates = this.getAnimationInitialStates(anim);
-            foreach (pAnimationInitialFrame pAnimationInitialFrame in animationInitialStates) 
+            foreach (pAnimationInitialFrame initialFrame in animationInitialStates) 
 			{
-                if (this.animateAlways.ContainsKey(pAnimationInitialFrame.gameObjectName) && !dictionary.ContainsKey(pAnimationInitialFrame.gameObjectName + "#" + pAnimationInitialFrame.type.ToString())) 
+                if (this.animateAlways.ContainsKey(initialFrame.gameObjectName) && !covered.ContainsKey(initialFrame.gameObjectName + "#" + initialFrame.type.ToString())) 
 				{
-                    pAnimationBakedFrame pAnimationBakedFrame = this.initialFrameToBakedFrame(pAnimationInitialFrame);
-                    pAnimator.CrossfadeItem item2 = new pAnimator.CrossfadeItem();
-                    item2.gameObject = pAnimationInitialFrame.gameObjectObj;
-                    item2.type = pAnimationInitialFrame.type;
-                    item2.frameFrom = this.getFrameFromObject(item2.gameObject, pAnimationInitialFrame.type);
-                    item2.frameTo = pAnimationBakedFrame;
-                    this.crossfadeItems.Add(item2);
+                    pAnimationBakedFrame bakedFrame = this.initialFrameToBakedFrame(initialFrame);
+                    pAnimator.CrossfadeItem item = new pAnimator.CrossfadeItem();
+                    item.gameObject = initialFrame.gameObjectObj;
+                    item.type = initialFrame.type;
+                    item.frameFrom = this.getFrameFromObject(item.gameObject, initialFrame.type);
+                    item.frameTo = bakedFrame;
+                    this.crossfadeItems.Add(item);
                 }
                 // Dictionary.Add throws on a duplicate key, so each object#type may appear only
                 // once across the timelines and initial states.
-                dictionary.Add(pAnimationInitialFrame.gameObjectName + "#" + pAnimationInitialFrame.type.ToString(), true);
+                covered.Add(initialFrame.gameObjectName + "#" + initialFrame.type.ToString(), true);
             }
         }
         this.processAnim(0f);
@@ -548,25 +548,25 @@ public class pAnimator : MonoBehaviour
 		{
             return this.animationAlwaysAnimateTimelines[anim];
         }
-        List<pAnimationTimeline> list = new List<pAnimationTimeline>();
-        foreach (pAnimationGameObject pAnimationGameObject in anim.gameObjects) 
+        List<pAnimationTimeline> result = new List<pAnimationTimeline>();
+        foreach (pAnimationGameObject animObject in anim.gameObjects) 
 		{
-            GameObject gameObjectByName = this.getGameObjectByName(pAnimationGameObject.name);
-            if (this.animateAlways.ContainsKey(pAnimationGameObject.name)) 
+            GameObject gameObjectByName = this.getGameObjectByName(animObject.name);
+            if (this.animateAlways.ContainsKey(animObject.name)) 
 			{
-                foreach (pAnimationTimeline pAnimationTimeline in pAnimationGameObject.timelines) 
+                foreach (pAnimationTimeline timeline in animObject.timelines) 
 				{
-                    pAnimationTimeline pAnimationTimeline2 = new pAnimationTimeline();
-                    pAnimationTimeline2.type = pAnimationTimeline.type;
-                    pAnimationTimeline2.gameObjectObj = gameObjectByName;
-                    pAnimationTimeline2.gameObjectVirtual = this.getVirtualObjectByName(pAnimationGameObject.name);
-                    pAnimationTimeline2.keyframes = pAnimationTimeline.keyframes;
-                    pAnimationTimeline2.bakedFrames = pAnimationTimeline.bakedFrames;
-                    list.Add(pAnimationTimeline2);
+                    pAnimationTimeline copy = new pAnimationTimeline();
+                    copy.type = timeline.type;
+                    copy.gameObjectObj = gameObjectByName;
+                    copy.gameObjectVirtual = this.getVirtualObjectByName(animObject.name);
+                    copy.keyframes = timeline.keyframes;
+                    copy.bakedFrames = timeline.bakedFrames;
+                    result.Add(copy);
                 }
             }
         }
-        this.animationAlwaysAnimateTimelines[anim] = list.ToArray();
+        this.animationAlwaysAnimateTimelines[anim] = result.ToArray();
         return this.animationAlwaysAnimateTimelines[anim];
     }
     
@@ -576,19 +576,19 @@ public class pAnimator : MonoBehaviour
 		{
             return this.animationAlwaysAnimateInitialStates[anim];
         }
-        List<pAnimationInitialFrame> list = new List<pAnimationInitialFrame>();
-        foreach (pAnimationInitialFrame pAnimationInitialFrame in this.animationCollection.data.initialState) 
+        List<pAnimationInitialFrame> result = new List<pAnimationInitialFrame>();
+        foreach (pAnimationInitialFrame initialFrame in this.animationCollection.data.initialState) 
 		{
-            if (this.animateAlways.ContainsKey(pAnimationInitialFrame.gameObjectName)) 
+            if (this.animateAlways.ContainsKey(initialFrame.gameObjectName)) 
 			{
-                pAnimationInitialFrame pAnimationInitialFrame2 = new pAnimationInitialFrame();
-                pAnimationInitialFrame2.CopyFrom(pAnimationInitialFrame);
-                pAnimationInitialFrame2.gameObjectObj = this.getGameObjectByName(pAnimationInitialFrame2.gameObjectName);
-                pAnimationInitialFrame2.gameObjectVirtual = this.getVirtualObjectByName(pAnimationInitialFrame2.gameObjectName);
-                list.Add(pAnimationInitialFrame2);
+                pAnimationInitialFrame copy = new pAnimationInitialFrame();
+                copy.CopyFrom(initialFrame);
+                copy.gameObjectObj = this.getGameObjectByName(copy.gameObjectName);
+                copy.gameObjectVirtual = this.getVirtualObjectByName(copy.gameObjectName);
+                result.Add(copy);
             }
         }
-        this.animationAlwaysAnimateInitialStates[anim] = list.ToArray();
+        this.animationAlwaysAnimateInitialStates[anim] = result.ToArray();
         return this.animationAlwaysAnimateInitialStates[anim];
     }
     
@@ -600,27 +600,27 @@ public class pAnimator : MonoBehaviour
         }
         // Keys are object#type; initial states are kept only for channels the animation has no
         // timeline for, so the two sets never overlap.
-        Dictionary<string, bool> dictionary = new Dictionary<string, bool>();
-        foreach (pAnimationGameObject pAnimationGameObject in anim.gameObjects) 
+        Dictionary<string, bool> animated = new Dictionary<string, bool>();
+        foreach (pAnimationGameObject animObject in anim.gameObjects) 
 		{
-            foreach (pAnimationTimeline pAnimationTimeline in pAnimationGameObject.timelines) 
+            foreach (pAnimationTimeline timeline in animObject.timelines) 
 			{
-                dictionary.Add(pAnimationGameObject.name + "#" + pAnimationTimeline.type.ToString(), true);
+                animated.Add(animObject.name + "#" + timeline.type.ToString(), true);
             }
         }
-        List<pAnimationInitialFrame> list = new List<pAnimationInitialFrame>();
-        foreach (pAnimationInitialFrame pAnimationInitialFrame in this.animationCollection.data.initialState) 
+        List<pAnimationInitialFrame> result = new List<pAnimationInitialFrame>();
+        foreach (pAnimationInitialFrame initialFrame in this.animationCollection.data.initialState) 
 		{
-            if (!dictionary.ContainsKey(pAnimationInitialFrame.gameObjectName + "#" + pAnimationInitialFrame.type.ToString())) 
+            if (!animated.ContainsKey(initialFrame.gameObjectName + "#" + initialFrame.type.ToString())) 
 			{
-                pAnimationInitialFrame pAnimationInitialFrame2 = new pAnimationInitialFrame();
-                pAnimationInitialFrame2.CopyFrom(pAnimationInitialFrame);
-                pAnimationInitialFrame2.gameObjectObj = this.getGameObjectByName(pAnimationInitialFrame2.gameObjectName);
-                pAnimationInitialFrame2.gameObjectVirtual = this.getVirtualObjectByName(pAnimationInitialFrame2.gameObjectName);
-                list.Add(pAnimationInitialFrame2);
+                pAnimationInitialFrame copy = new pAnimationInitialFrame();
+                copy.CopyFrom(initialFrame);
+                copy.gameObjectObj = this.getGameObjectByName(copy.gameObjectName);
+                copy.gameObjectVirtual = this.getVirtualObjectByName(copy.gameObjectName);
+                result.Add(copy);
             }
         }
-        this.animationInitialStates[anim] = list.ToArray();
+        this.animationInitialStates[anim] = result.ToArray();
         return this.animationInitialStates[anim];
     }
     
@@ -630,22 +630,22 @@ public class pAnimator : MonoBehaviour
 		{
             return this.animationTimelines[anim];
         }
-        List<pAnimationTimeline> list = new List<pAnimationTimeline>();
-        foreach (pAnimationGameObject pAnimationGameObject in anim.gameObjects) 
+        List<pAnimationTimeline> result = new List<pAnimationTimeline>();
+        foreach (pAnimationGameObject animObject in anim.gameObjects) 
 		{
-            GameObject gameObjectByName = this.getGameObjectByName(pAnimationGameObject.name);
-            foreach (pAnimationTimeline pAnimationTimeline in pAnimationGameObject.timelines) 
+            GameObject gameObjectByName = this.getGameObjectByName(animObject.name);
+            foreach (pAnimationTimeline timeline in animObject.timelines) 
 			{
-                pAnimationTimeline pAnimationTimeline2 = new pAnimationTimeline();
-                pAnimationTimeline2.type = pAnimationTimeline.type;
-                pAnimationTimeline2.gameObjectObj = gameObjectByName;
-                pAnimationTimeline2.gameObjectVirtual = this.getVirtualObjectByName(pAnimationGameObject.name);
-                pAnimationTimeline2.keyframes = pAnimationTimeline.keyframes;
-                pAnimationTimeline2.bakedFrames = pAnimationTimeline.bakedFrames;
-                list.Add(pAnimationTimeline2);
+                pAnimationTimeline copy = new pAnimationTimeline();
+                copy.type = timeline.type;
+                copy.gameObjectObj = gameObjectByName;
+                copy.gameObjectVirtual = this.getVirtualObjectByName(animObject.name);
+                copy.keyframes = timeline.keyframes;
+                copy.bakedFrames = timeline.bakedFrames;
+                result.Add(copy);
             }
         }
-        this.animationTimelines[anim] = list.ToArray();
+        this.animationTimelines[anim] = result.ToArray();
         return this.animationTimelines[anim];
     }
     
@@ -657,19 +657,19 @@ public class pAnimator : MonoBehaviour
 	{
         pAnimationInitialFrame[] animationInitialStates = this.getAnimationInitialStates(anim);
         // Initial frames whose object is missing from the hierarchy are skipped.
-        foreach (pAnimationInitialFrame pAnimationInitialFrame in animationInitialStates) 
+        foreach (pAnimationInitialFrame initialFrame in animationInitialStates) 
 		{
-            if (pAnimationInitialFrame.gameObjectObj != null) 
+            if (initialFrame.gameObjectObj != null) 
 			{
-                pAnimationBakedFrame key = this.initialFrameToBakedFrame(pAnimationInitialFrame);
-                this.updateVirtualGameObjectState(pAnimationInitialFrame.gameObjectVirtual, pAnimationInitialFrame.type, key);
+                pAnimationBakedFrame key = this.initialFrameToBakedFrame(initialFrame);
+                this.updateVirtualGameObjectState(initialFrame.gameObjectVirtual, initialFrame.type, key);
             }
         }
         pAnimationTimeline[] animationTimelines = this.getAnimationTimelines(anim);
-        foreach (pAnimationTimeline pAnimationTimeline in animationTimelines) 
+        foreach (pAnimationTimeline timeline in animationTimelines) 
 		{
-            pAnimationBakedFrame timelineFrame = this.getTimelineFrame(pAnimationTimeline, frameIndex);
-            this.updateVirtualGameObjectState(pAnimationTimeline.gameObjectVirtual, pAnimationTimeline.type, timelineFrame);
+            pAnimationBakedFrame timelineFrame = this.getTimelineFrame(timeline, frameIndex);
+            this.updateVirtualGameObjectState(timeline.gameObjectVirtual, timeline.type, timelineFrame);
         }        
         return this.getBatchData();
     }
@@ -698,91 +698,91 @@ public class pAnimator : MonoBehaviour
     
     protected pVirtualObject getVirtualObjects(pVirtualObject parent, GameObject go) 
 	{
-        pVirtualObject pVirtualObject = this.objectToVirtual(go);
+        pVirtualObject virtualObject = this.objectToVirtual(go);
         // Virtual objects are keyed by name; duplicate names keep the last one visited.
-        this.virtualObjectMapping[pVirtualObject.name] = pVirtualObject;
-        pVirtualObject.parent = parent;
-        List<pVirtualObject> list = new List<pVirtualObject>();
+        this.virtualObjectMapping[virtualObject.name] = virtualObject;
+        virtualObject.parent = parent;
+        List<pVirtualObject> children = new List<pVirtualObject>();
         foreach (object obj in go.transform) 
 		{
             Transform transform = (Transform)obj;
-            list.Add(this.getVirtualObjects(pVirtualObject, transform.gameObject));
+            children.Add(this.getVirtualObjects(virtualObject, transform.gameObject));
         }
-        pVirtualObject.children = list.ToArray();
-        return pVirtualObject;
+        virtualObject.children = children.ToArray();
+        return virtualObject;
     }
     
     protected pAnimationBatch getBatchData() 
 	{
-        pAnimationBatch pAnimationBatch = new pAnimationBatch();
-        List<Vector3> list = new List<Vector3>();
-        List<Vector2> list2 = new List<Vector2>();
-        List<int> list3 = new List<int>();
+        pAnimationBatch batch = new pAnimationBatch();
+        List<Vector3> vertices = new List<Vector3>();
+        List<Vector2> uvs = new List<Vector2>();
+        List<int> indices = new List<int>();
         // Sprites are merged in sortedVirtualObjects order, which sets the draw order inside the
         // single mesh.
-        foreach (pVirtualObject pVirtualObject in this.sortedVirtualObjects) 
+        foreach (pVirtualObject virtualObject in this.sortedVirtualObjects) 
 		{
-            if (pVirtualObject.sprite != null) 
+            if (virtualObject.sprite != null) 
 			{
-                tk2dSpriteDefinition tk2dSpriteDefinition = pVirtualObject.sprite.Collection.spriteDefinitions[pVirtualObject.sprite.spriteId];
-                Vector3[] array = new Vector3[tk2dSpriteDefinition.positions.Length];
-                int[] array2 = new int[tk2dSpriteDefinition.indices.Length];
-                for (int i = 0; i < tk2dSpriteDefinition.positions.Length; i++) 
+                tk2dSpriteDefinition def = virtualObject.sprite.Collection.spriteDefinitions[virtualObject.sprite.spriteId];
+                Vector3[] positions = new Vector3[def.positions.Length];
+                int[] spriteIndices = new int[def.indices.Length];
+                for (int i = 0; i < def.positions.Length; i++) 
 				{
                     // The sprite's own scale is applied to its definition positions before the
                     // object transform.
-                    Vector3 item = new Vector3(tk2dSpriteDefinition.positions[i].x * pVirtualObject.sprite.scale.x, tk2dSpriteDefinition.positions[i].y * pVirtualObject.sprite.scale.y, tk2dSpriteDefinition.positions[i].z * pVirtualObject.sprite.scale.z);
-                    array[i] = item;
+                    Vector3 item = new Vector3(def.positions[i].x * virtualObject.sprite.scale.x, def.positions[i].y * virtualObject.sprite.scale.y, def.positions[i].z * virtualObject.sprite.scale.z);
+                    positions[i] = item;
                 }
-                foreach (var item2 in tk2dSpriteDefinition.uvs) 
+                foreach (var uv in def.uvs) 
 				{
-                    list2.Add(item2);
+                    uvs.Add(uv);
                 }
-                for (int j = 0; j < tk2dSpriteDefinition.indices.Length; j++) 
+                for (int j = 0; j < def.indices.Length; j++) 
 				{
                     // Sprite indices are shifted by the vertices already added, since all sprites
                     // share one vertex array.
-                    array2[j] = tk2dSpriteDefinition.indices[j] + list.Count;
+                    spriteIndices[j] = def.indices[j] + vertices.Count;
                 }
-                Matrix4x4 matrix4x = Matrix4x4.TRS(pVirtualObject.position, pVirtualObject.rotation, pVirtualObject.scale);
+                Matrix4x4 matrix = Matrix4x4.TRS(virtualObject.position, virtualObject.rotation, virtualObject.scale);
                 // The loop stops before multiplying the top object's transform, so vertices end up
                 // relative to the root, where the merged mesh is rendered.
-                pVirtualObject pVirtualObject2 = pVirtualObject;
-                while (pVirtualObject2.parent != null) 
+                pVirtualObject ancestor = virtualObject;
+                while (ancestor.parent != null) 
 				{
-                    pVirtualObject2 = pVirtualObject2.parent;
-                    if (pVirtualObject2.parent != null) 
+                    ancestor = ancestor.parent;
+                    if (ancestor.parent != null) 
 					{
-                        Matrix4x4 rhs = Matrix4x4.TRS(pVirtualObject2.position, pVirtualObject2.rotation, pVirtualObject2.scale);
-                        matrix4x = rhs * matrix4x;
+                        Matrix4x4 rhs = Matrix4x4.TRS(ancestor.position, ancestor.rotation, ancestor.scale);
+                        matrix = rhs * matrix;
                     }
                 }
-                foreach (Vector3 point in array) 
+                foreach (Vector3 point in positions) 
 				{
-                    list.Add(matrix4x.MultiplyPoint(point));
+                    vertices.Add(matrix.MultiplyPoint(point));
                 }
-                foreach (int item3 in array2) 
+                foreach (int index in spriteIndices) 
 				{
-                    list3.Add(item3);
+                    indices.Add(index);
                 }
             }
         }
-        pAnimationBatch.vertices = list.ToArray();
-        pAnimationBatch.uvs = list2.ToArray();
-        pAnimationBatch.indices = list3.ToArray();
-        return pAnimationBatch;
+        batch.vertices = vertices.ToArray();
+        batch.uvs = uvs.ToArray();
+        batch.indices = indices.ToArray();
+        return batch;
     }
     
     protected pAnimationBatch getBatchDataBatchedObject()
 	{
-        pAnimationBatch pAnimationBatch = new pAnimationBatch();
+        pAnimationBatch batch = new pAnimationBatch();
         Mesh mesh = this.meshFilter.mesh;
         if (mesh != null) 
 		{
-            pAnimationBatch.vertices = new List<Vector3>(mesh.vertices).ToArray();
-            pAnimationBatch.uvs = new List<Vector2>(mesh.uv).ToArray();
+            batch.vertices = new List<Vector3>(mesh.vertices).ToArray();
+            batch.uvs = new List<Vector2>(mesh.uv).ToArray();
         }
-        return pAnimationBatch;
+        return batch;
     }
     
     protected void processAnim(float deltaTime) 
@@ -880,37 +880,37 @@ public class pAnimator : MonoBehaviour
     
     protected pAnimationBakedFrame getFrameFromObject(GameObject go, pAnimationTimeline.TimelineType type) 
 	{
-        pAnimationBakedFrame pAnimationBakedFrame = new pAnimationBakedFrame();
+        pAnimationBakedFrame frame = new pAnimationBakedFrame();
         if (type == pAnimationTimeline.TimelineType.Position) 
 		{
-            pAnimationBakedFrame.vec3 = go.transform.localPosition;
+            frame.vec3 = go.transform.localPosition;
         }
         else if (type == pAnimationTimeline.TimelineType.Rotation) 
 		{
-            pAnimationBakedFrame.vec3 = go.transform.localRotation.eulerAngles;
+            frame.vec3 = go.transform.localRotation.eulerAngles;
         }
         else if (type == pAnimationTimeline.TimelineType.Scale) 
 		{
-            pAnimationBakedFrame.vec3 = go.transform.localScale;
+            frame.vec3 = go.transform.localScale;
         }
         else if (type == pAnimationTimeline.TimelineType.SpriteName) 
 		{
-            tk2dBaseSprite component = go.GetComponent<tk2dBaseSprite>();
-            if (component != null) 
+            tk2dBaseSprite sprite = go.GetComponent<tk2dBaseSprite>();
+            if (sprite != null) 
 			{
-                pAnimationBakedFrame.str = component.GetSpriteNameById(component.spriteId);
+                frame.str = sprite.GetSpriteNameById(sprite.spriteId);
             }
         }
-        return pAnimationBakedFrame;
+        return frame;
     }
     
     protected pAnimationBakedFrame interpolateFrames(pAnimationTimeline.TimelineType type, pAnimationBakedFrame left, pAnimationBakedFrame right, float val) 
 	{
         pEasing.EasingObject easingObject = new pEasing.EasingObject(pEasing.EaseType.linear, val);
-        pAnimationBakedFrame pAnimationBakedFrame = new pAnimationBakedFrame();
+        pAnimationBakedFrame frame = new pAnimationBakedFrame();
         if (type == pAnimationTimeline.TimelineType.Position || type == pAnimationTimeline.TimelineType.Scale) 
 		{
-            pAnimationBakedFrame.vec3 = new Vector3(easingObject.Get(left.vec3.x, right.vec3.x), easingObject.Get(left.vec3.y, right.vec3.y), easingObject.Get(left.vec3.z, right.vec3.z));
+            frame.vec3 = new Vector3(easingObject.Get(left.vec3.x, right.vec3.x), easingObject.Get(left.vec3.y, right.vec3.y), easingObject.Get(left.vec3.z, right.vec3.z));
         }
         else if (type == pAnimationTimeline.TimelineType.Rotation) 
 		{
@@ -919,14 +919,14 @@ public class pAnimator : MonoBehaviour
             // Rotation is blended as quaternions so the shortest path is taken rather than
             // blending Euler angles per axis.
             Quaternion quaternion = Quaternion.Slerp(a, b, val);
-            pAnimationBakedFrame.vec3 = quaternion.eulerAngles;
+            frame.vec3 = quaternion.eulerAngles;
         }
         else if (type == pAnimationTimeline.TimelineType.SpriteName) 
 		{
             // Sprite names cannot be blended, so the target sprite is used for the whole fade.
-            pAnimationBakedFrame.str = right.str;
+            frame.str = right.str;
         }
-        return pAnimationBakedFrame;
+        return frame;
     }
     
     protected void updateVirtualGameObjectState(pVirtualObject obj, pAnimationTimeline.TimelineType type, pAnimationBakedFrame key) 
@@ -969,10 +969,10 @@ public class pAnimator : MonoBehaviour
         }
         else if (type == pAnimationTimeline.TimelineType.SpriteName) 
 		{
-            tk2dBaseSprite component = go.GetComponent<tk2dBaseSprite>();
-            if (component != null) 
+            tk2dBaseSprite sprite = go.GetComponent<tk2dBaseSprite>();
+            if (sprite != null) 
 			{
-                component.SetSprite(key.str);
+                sprite.SetSprite(key.str);
             }
         }
     }
@@ -1003,11 +1003,11 @@ public class pAnimator : MonoBehaviour
         }
         else if (key.type == pAnimationTimeline.TimelineType.SpriteName) 
 		{
-            tk2dBaseSprite component = go.GetComponent<tk2dBaseSprite>();
-            if (component != null) 
+            tk2dBaseSprite sprite = go.GetComponent<tk2dBaseSprite>();
+            if (sprite != null) 
 			{
-                component.SetSprite(key.str);
-                component.Build();
+                sprite.SetSprite(key.str);
+                sprite.Build();
             }
         }
     }
@@ -1022,34 +1022,34 @@ public class pAnimator : MonoBehaviour
 
     protected pAnimationBatch interpolateBatches(pAnimationBatch left, pAnimationBatch right, float val) 
 	{
-        pAnimationBatch pAnimationBatch = new pAnimationBatch();
+        pAnimationBatch batch = new pAnimationBatch();
         pEasing.EasingObject easingObject = new pEasing.EasingObject(pEasing.EaseType.linear, val);
         // Vertices are blended only when both meshes have the same count; otherwise the result
         // jumps straight to the target vertices. Uvs and indices always come from the target.
         if (left.vertices.Length == right.vertices.Length) {
-            pAnimationBatch.vertices = new Vector3[left.vertices.Length];
-            for (int i = 0; i < pAnimationBatch.vertices.Length; i++) {
-                pAnimationBatch.vertices[i] = new Vector3(easingObject.Get(left.vertices[i].x, right.vertices[i].x), easingObject.Get(left.vertices[i].y, right.vertices[i].y), easingObject.Get(left.vertices[i].z, right.vertices[i].z));
+            batch.vertices = new Vector3[left.vertices.Length];
+            for (int i = 0; i < batch.vertices.Length; i++) {
+                batch.vertices[i] = new Vector3(easingObject.Get(left.vertices[i].x, right.vertices[i].x), easingObject.Get(left.vertices[i].y, right.vertices[i].y), easingObject.Get(left.vertices[i].z, right.vertices[i].z));
             }
         }
         else {
-            pAnimationBatch.vertices = right.vertices;
+            batch.vertices = right.vertices;
         }
-        pAnimationBatch.uvs = right.uvs;
-        pAnimationBatch.indices = right.indices;
-        return pAnimationBatch;
+        batch.uvs = right.uvs;
+        batch.indices = right.indices;
+        return batch;
     }
     
     protected pAnimationBatch getCachedBatch(pAnimationData anim, int frame) 
 	{
         // Frames are baked lazily on first request and stored in the cached animation for reuse.
-        pAnimationBatch pAnimationBatch = this.animBatched.GetBatchedFrame(frame);
-        if (pAnimationBatch == null) 
+        pAnimationBatch batch = this.animBatched.GetBatchedFrame(frame);
+        if (batch == null) 
 		{
-            pAnimationBatch = this.batchAnimation(anim, frame);
-            this.animBatched.SetBatchedFrame(frame, pAnimationBatch);
+            batch = this.batchAnimation(anim, frame);
+            this.animBatched.SetBatchedFrame(frame, batch);
         }
-        return pAnimationBatch;
+        return batch;
     }
     
     protected void updateAnim() 
@@ -1081,27 +1081,27 @@ public class pAnimator : MonoBehaviour
 			{
                 this.animCrossfadeEnded = false;
                 pAnimationInitialFrame[] array = this.getAnimationAlwaysAnimateInitialStates(this.anim);
-                foreach (pAnimationInitialFrame gameObj in array) 
+                foreach (pAnimationInitialFrame initialFrame in array) 
 				{
-                    this.updateGameObjectInitialState(gameObj.gameObjectObj, gameObj);
+                    this.updateGameObjectInitialState(initialFrame.gameObjectObj, initialFrame);
                 }
             }
             // Frame index is time times fps, rounded; 1.25 s at 24 fps gives frame 30.
-            int num = Mathf.RoundToInt(this.animTime * (float)this.animationCollection.data.fps);
+            int frame = Mathf.RoundToInt(this.animTime * (float)this.animationCollection.data.fps);
             // Mesh rebuilds and object updates happen only when the rounded frame index changes;
             // at 30 fps, times 0.51 and 0.52 both give frame 15 and reuse the mesh already set.
-            if (num != this.animLastFrameIndex) 
+            if (frame != this.animLastFrameIndex) 
 			{
-                this.animLastFrameIndex = num;
-                pAnimationBatch pAnimationBatch = this.getCachedBatch(this.anim, num);
+                this.animLastFrameIndex = frame;
+                pAnimationBatch batch = this.getCachedBatch(this.anim, frame);
                 if (!this.animationCollection.data.doNotBatch) 
 				{
-                    this.updateBatchedMesh(pAnimationBatch);
+                    this.updateBatchedMesh(batch);
                 }
-                foreach (pAnimationTimeline pAnimationTimeline in this.animAlwaysAnimateTimelines) 
+                foreach (pAnimationTimeline timeline in this.animAlwaysAnimateTimelines) 
 				{
-                    pAnimationBakedFrame timelineFrame = this.getTimelineFrame(pAnimationTimeline, num);
-                    this.updateGameObjectState(pAnimationTimeline.gameObjectObj, pAnimationTimeline.type, timelineFrame);
+                    pAnimationBakedFrame timelineFrame = this.getTimelineFrame(timeline, frame);
+                    this.updateGameObjectState(timeline.gameObjectObj, timeline.type, timelineFrame);
                 }
             }
         }
