@@ -228,8 +228,7 @@ public class pAnimator : MonoBehaviour
 	{
         this.meshColor = color;
         // The tint is pushed to every child sprite and to the merged mesh so both modes show it.
-        tk2dBaseSprite[] componentsInChildren = base.gameObject.GetComponentsInChildren<tk2dBaseSprite>();
-        foreach (tk2dBaseSprite sprite in componentsInChildren) 
+        foreach (tk2dBaseSprite sprite in base.gameObject.GetComponentsInChildren<tk2dBaseSprite>()) 
 		{
             sprite.color = color;
         }
@@ -503,8 +502,7 @@ public class pAnimator : MonoBehaviour
             int frameIndex = Mathf.RoundToInt(this.animCrossfadeTime * (float)this.animationCollection.data.fps);
             this.crossfadeItems = new List<pAnimator.CrossfadeItem>();
             Dictionary<string, bool> covered = new Dictionary<string, bool>();
-            pAnimationTimeline[] animationTimelines = this.getAnimationTimelines(anim);
-            foreach (pAnimationTimeline timeline in animationTimelines) 
+            foreach (pAnimationTimeline timeline in this.getAnimationTimelines(anim)) 
 			{
                 if (this.animateAlways.ContainsKey(timeline.gameObjectObj.name)) 
 				{
@@ -521,8 +519,7 @@ public class pAnimator : MonoBehaviour
                 // does not animate.
                 covered.Add(timeline.gameObjectObj.name + "#" + timeline.type.ToString(), true);
             }
-            pAnimationInitialFrame[] animationInitialStates = this.getAnimationInitialStates(anim);
-            foreach (pAnimationInitialFrame initialFrame in animationInitialStates) 
+            foreach (pAnimationInitialFrame initialFrame in this.getAnimationInitialStates(anim)) 
 			{
                 if (this.animateAlways.ContainsKey(initialFrame.gameObjectName) && !covered.ContainsKey(initialFrame.gameObjectName + "#" + initialFrame.type.ToString())) 
 				{
@@ -655,9 +652,9 @@ public class pAnimator : MonoBehaviour
     /// </summary>
     protected pAnimationBatch batchAnimation(pAnimationData anim, int frameIndex) 
 	{
-        pAnimationInitialFrame[] animationInitialStates = this.getAnimationInitialStates(anim);
         // Initial frames whose object is missing from the hierarchy are skipped.
-        foreach (pAnimationInitialFrame initialFrame in animationInitialStates) 
+        foreach (pAnimationInitialFrame initialFrame in this.getAnimationInitialStates(anim)) 
+
 		{
             if (initialFrame.gameObjectObj != null) 
 			{
@@ -665,8 +662,7 @@ public class pAnimator : MonoBehaviour
                 this.updateVirtualGameObjectState(initialFrame.gameObjectVirtual, initialFrame.type, key);
             }
         }
-        pAnimationTimeline[] animationTimelines = this.getAnimationTimelines(anim);
-        foreach (pAnimationTimeline timeline in animationTimelines) 
+        foreach (pAnimationTimeline timeline in this.getAnimationTimelines(anim)) 
 		{
             pAnimationBakedFrame timelineFrame = this.getTimelineFrame(timeline, frameIndex);
             this.updateVirtualGameObjectState(timeline.gameObjectVirtual, timeline.type, timelineFrame);
@@ -703,10 +699,9 @@ public class pAnimator : MonoBehaviour
         this.virtualObjectMapping[virtualObject.name] = virtualObject;
         virtualObject.parent = parent;
         List<pVirtualObject> children = new List<pVirtualObject>();
-        foreach (object obj in go.transform) 
+        foreach (Transform child in go.transform) 
 		{
-            Transform transform = (Transform)obj;
-            children.Add(this.getVirtualObjects(virtualObject, transform.gameObject));
+            children.Add(this.getVirtualObjects(virtualObject, child.gameObject));
         }
         virtualObject.children = children.ToArray();
         return virtualObject;
@@ -731,8 +726,7 @@ public class pAnimator : MonoBehaviour
 				{
                     // The sprite's own scale is applied to its definition positions before the
                     // object transform.
-                    Vector3 item = new Vector3(def.positions[i].x * virtualObject.sprite.scale.x, def.positions[i].y * virtualObject.sprite.scale.y, def.positions[i].z * virtualObject.sprite.scale.z);
-                    positions[i] = item;
+                    positions[i] = new Vector3(def.positions[i].x * virtualObject.sprite.scale.x, def.positions[i].y * virtualObject.sprite.scale.y, def.positions[i].z * virtualObject.sprite.scale.z);
                 }
                 foreach (var uv in def.uvs) 
 				{
@@ -918,8 +912,7 @@ public class pAnimator : MonoBehaviour
             Quaternion b = Quaternion.Euler(right.vec3);
             // Rotation is blended as quaternions so the shortest path is taken rather than
             // blending Euler angles per axis.
-            Quaternion quaternion = Quaternion.Slerp(a, b, val);
-            frame.vec3 = quaternion.eulerAngles;
+            frame.vec3 = Quaternion.Slerp(a, b, val).eulerAngles;
         }
         else if (type == pAnimationTimeline.TimelineType.SpriteName) 
 		{
@@ -960,8 +953,7 @@ public class pAnimator : MonoBehaviour
         }
         else if (type == pAnimationTimeline.TimelineType.Rotation) 
 		{
-            Quaternion rotation = Quaternion.Euler(key.vec3);
-            go.transform.localRotation = rotation;
+            go.transform.localRotation = Quaternion.Euler(key.vec3);
         }
         else if (type == pAnimationTimeline.TimelineType.Scale) 
 		{
@@ -994,8 +986,7 @@ public class pAnimator : MonoBehaviour
         }
         else if (key.type == pAnimationTimeline.TimelineType.Rotation) 
 		{
-            Quaternion localRotation = Quaternion.Euler(key.vec3);
-            go.transform.localRotation = localRotation;
+            go.transform.localRotation = Quaternion.Euler(key.vec3);
         }
         else if (key.type == pAnimationTimeline.TimelineType.Scale) 
 		{
@@ -1080,8 +1071,8 @@ public class pAnimator : MonoBehaviour
             if (this.animCrossfadeEnded)
 			{
                 this.animCrossfadeEnded = false;
-                pAnimationInitialFrame[] array = this.getAnimationAlwaysAnimateInitialStates(this.anim);
-                foreach (pAnimationInitialFrame initialFrame in array) 
+                foreach (pAnimationInitialFrame initialFrame in this.getAnimationAlwaysAnimateInitialStates(this.anim)) 
+
 				{
                     this.updateGameObjectInitialState(initialFrame.gameObjectObj, initialFrame);
                 }
