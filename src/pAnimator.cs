@@ -499,7 +499,7 @@ public class pAnimator : MonoBehaviour
 		{
             // The crossfade target is the frame at the end of the fade, not frame 0; with 0.3 s of
             // crossfade at 30 fps it blends towards frame 9.
-            int frameIndex = Mathf.RoundToInt(this.animCrossfadeTime * (float)this.animationCollection.data.fps);
+            int frameIndex = Mathf.RoundToInt(this.animCrossfadeTime * this.animationCollection.data.fps);
             this.crossfadeItems = new List<pAnimator.CrossfadeItem>();
             Dictionary<string, bool> covered = new Dictionary<string, bool>();
             foreach (pAnimationTimeline timeline in this.getAnimationTimelines(anim)) 
@@ -1049,7 +1049,7 @@ public class pAnimator : MonoBehaviour
 		{
             // During the fade the target frame stays fixed at the fade-end frame; only the blend
             // factor moves, from 0 at the start to 1 when crossfadeLeft reaches 0.
-            int frame = Mathf.RoundToInt(this.animCrossfadeTime * (float)this.animationCollection.data.fps);
+            int frame = Mathf.RoundToInt(this.animCrossfadeTime * this.animationCollection.data.fps);
             pAnimationBatch batch = this.getCachedBatch(this.anim, frame);
             if (!this.animationCollection.data.doNotBatch) 
 			{
@@ -1078,7 +1078,7 @@ public class pAnimator : MonoBehaviour
                 }
             }
             // Frame index is time times fps, rounded; 1.25 s at 24 fps gives frame 30.
-            int frame = Mathf.RoundToInt(this.animTime * (float)this.animationCollection.data.fps);
+            int frame = Mathf.RoundToInt(this.animTime * this.animationCollection.data.fps);
             // Mesh rebuilds and object updates happen only when the rounded frame index changes;
             // at 30 fps, times 0.51 and 0.52 both give frame 15 and reuse the mesh already set.
             if (frame != this.animLastFrameIndex) 
