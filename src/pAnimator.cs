@@ -48,7 +48,7 @@ public class pAnimator : MonoBehaviour
 	protected Color whiteColor = new Color(1f, 1f, 1f, 1f);
 	
 	// Sort by animation playing order
-    protected List<pAnimator.QueueItem> queue;
+    protected List<QueueItem> queue;
 	
 	// Current playing animation
     protected pAnimationData anim;
@@ -84,7 +84,7 @@ public class pAnimator : MonoBehaviour
     protected Dictionary<pAnimationData, pAnimationTimeline[]> animationTimelines;
     protected Dictionary<pAnimationData, pAnimationTimeline[]> animationAlwaysAnimateTimelines;
     protected Dictionary<pAnimationData, pAnimationInitialFrame[]> animationAlwaysAnimateInitialStates;
-    protected List<pAnimator.CrossfadeItem> crossfadeItems;
+    protected List<CrossfadeItem> crossfadeItems;
 	
     protected pVirtualObject virtualHierarchy;
     protected Dictionary<string, pVirtualObject> virtualObjectMapping;
@@ -130,7 +130,7 @@ public class pAnimator : MonoBehaviour
 		{
             return;
         }
-        this.queue = new List<pAnimator.QueueItem>();
+        this.queue = new List<QueueItem>();
         this.anim = null;
         this.animPaused = false;
         this.objectMapping = new Dictionary<string, GameObject>();
@@ -138,7 +138,7 @@ public class pAnimator : MonoBehaviour
         this.animationTimelines = new Dictionary<pAnimationData, pAnimationTimeline[]>();
         this.animationAlwaysAnimateTimelines = new Dictionary<pAnimationData, pAnimationTimeline[]>();
         this.animationAlwaysAnimateInitialStates = new Dictionary<pAnimationData, pAnimationInitialFrame[]>();
-        this.crossfadeItems = new List<pAnimator.CrossfadeItem>();
+        this.crossfadeItems = new List<CrossfadeItem>();
         this.virtualObjectMapping = new Dictionary<string, pVirtualObject>();
         foreach (GameObject child in Utils.GetAllChildren(base.gameObject)) 
 		{
@@ -330,13 +330,13 @@ public class pAnimator : MonoBehaviour
             this.playAnim(animationByName, crossfade, random);
             // The queue is cleared after playAnim, so anything queued earlier is discarded even if
             // the new animation fails to start because an object is missing.
-            this.queue = new List<pAnimator.QueueItem>();
+            this.queue = new List<QueueItem>();
         }
     }
     
     public void PlayQueued(string name, float crossfade = 0f, bool random = false)
 	{
-        this.queue.Add(new global::pAnimator.QueueItem(name, crossfade, random));
+        this.queue.Add(new QueueItem(name, crossfade, random));
         // Calling Update right away means an idle animator starts the queued item in the same
         // frame instead of waiting for the next tick.
         this.Update();
@@ -344,7 +344,7 @@ public class pAnimator : MonoBehaviour
     
     public void QueueCallback(Action callback)
 	{
-        this.queue.Add(new global::pAnimator.QueueItem(callback));
+        this.queue.Add(new QueueItem(callback));
         // Same immediate drain as PlayQueued, so a callback queued while idle runs before this
         // method returns.
         this.Update();
@@ -405,7 +405,7 @@ public class pAnimator : MonoBehaviour
             // Stop clears the animation and the queue but leaves the mesh on its last frame.
             this.anim = null;
         }
-        this.queue = new List<pAnimator.QueueItem>();
+        this.queue = new List<QueueItem>();
     }
     
     public string CurrentAnimation
@@ -500,14 +500,14 @@ public class pAnimator : MonoBehaviour
             // The crossfade target is the frame at the end of the fade, not frame 0; with 0.3 s of
             // crossfade at 30 fps it blends towards frame 9.
             int frameIndex = Mathf.RoundToInt(this.animCrossfadeTime * this.animationCollection.data.fps);
-            this.crossfadeItems = new List<pAnimator.CrossfadeItem>();
+            this.crossfadeItems = new List<CrossfadeItem>();
             Dictionary<string, bool> covered = new Dictionary<string, bool>();
             foreach (pAnimationTimeline timeline in this.getAnimationTimelines(anim)) 
 			{
                 if (this.animateAlways.ContainsKey(timeline.gameObjectObj.name)) 
 				{
                     pAnimationBakedFrame timelineFrame = this.getTimelineFrame(timeline, frameIndex);
-                    pAnimator.CrossfadeItem item = new pAnimator.CrossfadeItem();
+                    CrossfadeItem item = new CrossfadeItem();
                     item.gameObject = timeline.gameObjectObj;
                     item.type = timeline.type;
                     item.frameFrom = this.getFrameFromObject(item.gameObject, timeline.type);
@@ -524,7 +524,7 @@ public class pAnimator : MonoBehaviour
                 if (this.animateAlways.ContainsKey(initialFrame.gameObjectName) && !covered.ContainsKey(initialFrame.gameObjectName + "#" + initialFrame.type.ToString())) 
 				{
                     pAnimationBakedFrame bakedFrame = this.initialFrameToBakedFrame(initialFrame);
-                    pAnimator.CrossfadeItem item = new pAnimator.CrossfadeItem();
+                    CrossfadeItem item = new CrossfadeItem();
                     item.gameObject = initialFrame.gameObjectObj;
                     item.type = initialFrame.type;
                     item.frameFrom = this.getFrameFromObject(item.gameObject, initialFrame.type);
@@ -1056,7 +1056,7 @@ public class pAnimator : MonoBehaviour
                 this.updateBatchedMesh(this.interpolateBatches(this.crossfadeOrigin, batch,
                 (this.animCrossfadeTime - this.animCrossfadeLeft) / this.animCrossfadeTime));
             }
-            foreach (pAnimator.CrossfadeItem crossfadeItem in this.crossfadeItems) 
+            foreach (CrossfadeItem crossfadeItem in this.crossfadeItems) 
 			{
                 pAnimationBakedFrame baked = this.interpolateFrames(crossfadeItem.type, crossfadeItem.frameFrom, crossfadeItem.frameTo,
                 (this.animCrossfadeTime - this.animCrossfadeLeft) / this.animCrossfadeTime);
@@ -1111,7 +1111,7 @@ public class pAnimator : MonoBehaviour
         // starts so later items wait for it to finish.
         while (this.anim == null && this.queue.Count > 0)
 		{
-            global::pAnimator.QueueItem queueItem = this.queue[0];
+            QueueItem queueItem = this.queue[0];
             this.queue.RemoveAt(0);
             if (queueItem.callback != null) 
 			{
