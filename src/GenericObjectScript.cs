@@ -52,13 +52,13 @@ public void SetAlpha(float val) {
 /// as Idle1 and Idle3 present, still gives 2 and later picks only Idle1 or Idle2.
 /// </summary>
 protected void getNumIdle() {
-	int NUM_IDLE = 0;
+	int count = 0;
 	for (int i = 1; i <= 4; i++) {
 		if (animator.Contains(prefix + "Idle" + i)) {
-			NUM_IDLE++;
+			count++;
 		}
 	}
-	this.NUM_IDLE = NUM_IDLE;
+	this.NUM_IDLE = count;
 }
 
 /// <summary>
