@@ -11,7 +11,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 		// up to one progress ratio.
 		float valueFish = 2f;			// value for matchables collected  (from guide, 3)
 		float valueTurtle = 3f;			// value for 1 turtle  (from guide, 10)
-		float valueAnenome = 1.5f;			// value for 1 anemome
+		float valueAnemone = 1.5f;			// value for 1 anemome
 
 		float MATCHABLE_BOARD_LEFT_FACTOR = 0f;
 		float CAPTURED_MATCHABLE_FACTOR = 0f;
@@ -115,8 +115,8 @@ public partial class GameBoard : GameBoardBase, IEventListener
 				else if (item.id == Constants.MAIN_TILE_OBJECT_ANEMONE)
 				{
 					dynamicDifficulty.hasAnemones = true;
-					current += item.currentFuture * valueAnenome;
-					max += item.max * valueAnenome;
+					current += item.currentFuture * valueAnemone;
+					max += item.max * valueAnemone;
 				}
 			}
 		}

@@ -555,7 +555,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 		int maxParam = 0;
 		Dictionary<int, List<MainTile>> removeTilesHit = new Dictionary<int, List<MainTile>>();
 		Dictionary<int, List<HexTile>> enemyTilesHit = new Dictionary<int, List<HexTile>>();
-		Dictionary<int, List<HexTile>> effectTilsHit = new Dictionary<int, List<HexTile>>();
+		Dictionary<int, List<HexTile>> effectTilesHit = new Dictionary<int, List<HexTile>>();
 		List<MainTile> removedTiles = new List<MainTile>();
 		List<MainTile> hitTiles = new List<MainTile>();
 		List<MainTile> effectTiles = new List<MainTile>();
@@ -606,12 +606,12 @@ public partial class GameBoard : GameBoardBase, IEventListener
 
 				if (tile.effectHit > 0)
 				{
-					if (!effectTilsHit.ContainsKey(tile.effectHit))
+					if (!effectTilesHit.ContainsKey(tile.effectHit))
 					{
-						effectTilsHit.Add(tile.effectHit, new List<HexTile>());
+						effectTilesHit.Add(tile.effectHit, new List<HexTile>());
 					}
 					HexTile curTile = hexBoard.GetTile(tile.pos.X, tile.pos.Y, true);
-					effectTilsHit[tile.effectHit].Add(curTile);
+					effectTilesHit[tile.effectHit].Add(curTile);
 
 					MainTile mainTile = GetMainTile(tile.pos.X, tile.pos.Y);
 					if (mainTile != null)
@@ -641,13 +641,13 @@ public partial class GameBoard : GameBoardBase, IEventListener
 			AchievementsMgr.Instance.SetAchievementProgress("tiles_30", 1, 1);
 		}
 
-		//inku
-		bool hasInkuTiles = false;
+		//ink
+		bool hasInkTiles = false;
 		foreach (var tile in removedTilesListBase)
 		{
 			if (tile.Object.Id == Constants.MAIN_TILE_OBJECT_MATCHABLE_INK)
 			{
-				hasInkuTiles = true;
+				hasInkTiles = true;
 			}
 		}
 
@@ -689,7 +689,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 						trs.shouldAddLightningEffect = ri.lightningParam == ri.param;
 						bool isSelected = selectedTilesList.Contains(tile);
 						trs.score = ri.score;
-						trs.matchInfo = new MatchInfo(tile.Param, trs.score, isSelected, tex, bonus, hasInkuTiles && ri.selectedTile || tile.Object.Id == Constants.MAIN_TILE_OBJECT_MATCHABLE_INK);
+						trs.matchInfo = new MatchInfo(tile.Param, trs.score, isSelected, tex, bonus, hasInkTiles && ri.selectedTile || tile.Object.Id == Constants.MAIN_TILE_OBJECT_MATCHABLE_INK);
 
 						score += trs.score;
 
@@ -745,9 +745,9 @@ public partial class GameBoard : GameBoardBase, IEventListener
 				}
 			}
 
-			if (effectTilsHit.ContainsKey(i))
+			if (effectTilesHit.ContainsKey(i))
 			{
-				foreach (var tile in effectTilsHit[i])
+				foreach (var tile in effectTilesHit[i])
 				{
 					ThreadsafeTimer.Add(boardCont).Later(delay,
 						delegate(object obj)

@@ -716,10 +716,10 @@ public partial class GameBoard : GameBoardBase, IEventListener
 		triggerEffectStruct.toPos = toPos;
 		triggerEffectStruct.time = (toPos - fromPos).magnitude / velocity;
 
-		ThreadsafeTimer.Add(boardCont).Later(delay, triggerEffectFromToCalback, triggerEffectStruct);
+		ThreadsafeTimer.Add(boardCont).Later(delay, triggerEffectFromToCallback, triggerEffectStruct);
 	}
 
-	private void triggerEffectFromToCalback(object o)
+	private void triggerEffectFromToCallback(object o)
 	{
 		TriggerEffectStruct triggerEffectStruct = (TriggerEffectStruct)o;
 

@@ -933,7 +933,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 		}
 
 		var totalTime = 0.5f;
-		var parabollicPower = 0.3f;
+		var parabolicPower = 0.3f;
 
 		var posFrom = powerContScript.transform.position;
 		// The midpoint is offset at 126 degrees to give the flight path an arc.
@@ -945,7 +945,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 		{
 			posTo = ui.GetTurnsPosition();
 
-			parabollicPower = 0.3f;
+			parabolicPower = 0.3f;
 
 			ThreadsafeTimer.Add(boardCont).Later(totalTime / 2, delegate(object obj)
 			{
@@ -960,7 +960,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 
 			if (powerupId == Constants.POWERUP_POTION_BOOSTER)
 			{
-				parabollicPower = 0.3f;
+				parabolicPower = 0.3f;
 			}
 		}
 
@@ -989,7 +989,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 		}
 		else
 		{
-			powerContScript.Hide(totalTime, parabollicPower, new List<Vector3>(){ posFrom, posMid, posTo }, onPowerupDone);
+			powerContScript.Hide(totalTime, parabolicPower, new List<Vector3>(){ posFrom, posMid, posTo }, onPowerupDone);
 		}
 
 		// Stored for onPowerupDone. For turn power-ups with no selection, this stays null.

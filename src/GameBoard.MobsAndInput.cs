@@ -890,15 +890,15 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 		// Breadth-first flood fill over matching neighbours. Cells are marked when queued so no
 		// cell enters the queue twice. The start cell counts toward the three.
 		var visited = new Dictionary<HexTile, bool>();
-		var toVistit = new List<HexTile>() { originalTile.Hex };
-		while (toVistit.Count > 0) {
-			var hex = toVistit[0];
-			toVistit.RemoveAt(0);
+		var toVisit = new List<HexTile>() { originalTile.Hex };
+		while (toVisit.Count > 0) {
+			var hex = toVisit[0];
+			toVisit.RemoveAt(0);
 			visited[hex] = true;
 			foreach (HexTile hexN in hex.GetNeighbors()) {
 				var neighbor = GetMainTile(hexN.X, hexN.Y);
 				if (!visited.ContainsKey(hexN) && canTileBeMatched(neighbor) && doMatchTilesMatch(neighbor, originalTile)) {
-					toVistit.Add(hexN);
+					toVisit.Add(hexN);
 					visited[hexN] = true;
 				}
 			}

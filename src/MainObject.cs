@@ -1080,18 +1080,18 @@ public class MainObject
 	private float move(out bool isStable, float source, float target, float speed, float minDiff)
 	{
 		float diff = target - source;
-		float obsolDiff = Mathf.Abs(diff);
+		float absDiff = Mathf.Abs(diff);
 		
-		if(obsolDiff < minDiff)
+		if(absDiff < minDiff)
 		{
 			isStable = true;
 			return target;
 		}
 		
 		float dist = speed*Time.deltaTime;
-		if(dist > obsolDiff)
+		if(dist > absDiff)
 		{
-			dist = obsolDiff;
+			dist = absDiff;
 		}
 		isStable = false;
 		return source + (diff > 0 ? 1 : -1) * dist; 
