@@ -520,11 +520,11 @@ public partial class GameBoard : GameBoardBase, IEventListener
         {
             if (tutorial.effectsDisabled > 0)
             {
-                var num = tutorial.effectsDisabled;
+                var toRemove = tutorial.effectsDisabled;
                 // Removes the first effectsDisabled entries and stops early if the list empties.
-                while (num > 0 && addEffectsList.Count > 0)
+                while (toRemove > 0 && addEffectsList.Count > 0)
                 {
-                    num--;
+                    toRemove--;
                     addEffectsList.RemoveAt(0);
                 }
             }

@@ -178,12 +178,12 @@ public partial class GameBoard : GameBoardBase, IEventListener
 						}
 
 						//innerId y innerParam determine the goal type
-						VictoryConditionCollectParam vCPFf = getVictoryConditionCollect(innerId, innerParam);
+						VictoryConditionCollectParam fishbowlGoal = getVictoryConditionCollect(innerId, innerParam);
 
-						if (innerId == Constants.MAIN_TILE_OBJECT_MATCHABLE && vCPFf != null)
+						if (innerId == Constants.MAIN_TILE_OBJECT_MATCHABLE && fishbowlGoal != null)
 						{
 							float value = mtile.Object.Mob.GetValue() * CAGE_MATCHABLE_BOARD_FACTOR;
-							value = getGoalMatchableMaxOnBoard(vCPFf, value);
+							value = getGoalMatchableMaxOnBoard(fishbowlGoal, value);
 							current += value;
 						}
 
@@ -736,8 +736,8 @@ public partial class GameBoard : GameBoardBase, IEventListener
 				{
 					if (mainTile.Object.BonusType == MainObject.ObjectBonus.None || mainTile.Object.BonusType == MainObject.ObjectBonus.Plus)
 					{
-						VictoryConditionCollectParam vCPH = getVictoryConditionCollect(mainTile.Object.Id, mainTile.Param);
-						if (vCPH != null)
+						VictoryConditionCollectParam goal = getVictoryConditionCollect(mainTile.Object.Id, mainTile.Param);
+						if (goal != null)
 						{
 							MainTile bgTile = GetBgTile(mainTile.X, mainTile.Y);
 							if (bgTile != null && bgTile.Object.Id == Constants.BACKGROUND_TILE_OBJECT_SEAWEED)		// this bonus only matters for Matchable goals
@@ -870,15 +870,15 @@ public partial class GameBoard : GameBoardBase, IEventListener
 			MainTile bgTile = GetBgTile(hex.X, hex.Y);
 			if (bgTile != null && bgTile.Object.Id == Constants.BACKGROUND_TILE_OBJECT_SEAWEED)
 			{
-				MainTile optr = GetMainTile(hex.X, hex.Y);
-				if (optr != null && optr.Object.Id == Constants.MAIN_TILE_OBJECT_MATCHABLE_INK)
+				MainTile inkTile = GetMainTile(hex.X, hex.Y);
+				if (inkTile != null && inkTile.Object.Id == Constants.MAIN_TILE_OBJECT_MATCHABLE_INK)
 				{
 					// The type and id are reset before ClearOil and removeOilEffect, so the tile
 					// counts as a plain matchable from then on.
-					optr.Type = MainTile.TileType.Matchable;
-					optr.Object.Id = Constants.MAIN_TILE_OBJECT_MATCHABLE;
-					optr.Object.ClearOil();
-					removeOilEffect(optr.X, optr.Y);
+					inkTile.Type = MainTile.TileType.Matchable;
+					inkTile.Object.Id = Constants.MAIN_TILE_OBJECT_MATCHABLE;
+					inkTile.Object.ClearOil();
+					removeOilEffect(inkTile.X, inkTile.Y);
 					AudioMgr.Instance.PlaySound("unsticky");
 				}
 			}

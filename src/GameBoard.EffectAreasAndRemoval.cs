@@ -186,14 +186,14 @@ public partial class GameBoard : GameBoardBase, IEventListener
 
 		// When the columns below both lower diagonals are empty, the zigzag starts upward instead
 		// of downward, keeping the horizontal line on tiles that exist.
-		bool x = isEmptyInDirection(origin.GetNeighbor(HexTile.Direction.BotLeft, true), HexTile.Direction.Bot)
+		bool zigzagUpward = isEmptyInDirection(origin.GetNeighbor(HexTile.Direction.BotLeft, true), HexTile.Direction.Bot)
 				&& isEmptyInDirection(origin.GetNeighbor(HexTile.Direction.BotRight, true), HexTile.Direction.Bot);
 		HexTile.Direction[] left =
-			!x?
+			!zigzagUpward?
 			new HexTile.Direction[] { HexTile.Direction.BotLeft, HexTile.Direction.TopLeft }:
 			new HexTile.Direction[] { HexTile.Direction.TopLeft, HexTile.Direction.BotLeft };
 		HexTile.Direction[] right =
-			!x?
+			!zigzagUpward?
 			new HexTile.Direction[] { HexTile.Direction.BotRight, HexTile.Direction.TopRight }:
 			new HexTile.Direction[] { HexTile.Direction.TopRight, HexTile.Direction.BotRight };
 
@@ -659,7 +659,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 			{
 				foreach (var tile in removeTilesHit[i])
 				{
-					bool tex = false;
+					bool isRemoved = false;
 
 					int bonus = 0;
 					if (addPlusBonuses && (tile.Object.BonusType == MainObject.ObjectBonus.Plus))
@@ -673,7 +673,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 						// The board slot is emptied now; the visual removal happens later in
 						// tileRemoveCallback.
 						SetMainTile(tile.X, tile.Y, null);
-						tex = true;
+						isRemoved = true;
 
 						//plus
 						if (addPlusBonuses && (removedTilesListBase.Contains(tile)))
@@ -689,7 +689,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 						trs.shouldAddLightningEffect = ri.lightningParam == ri.param;
 						bool isSelected = selectedTilesList.Contains(tile);
 						trs.score = ri.score;
-						trs.matchInfo = new MatchInfo(tile.Param, trs.score, isSelected, tex, bonus, hasInkTiles && ri.selectedTile || tile.Object.Id == Constants.MAIN_TILE_OBJECT_MATCHABLE_INK);
+						trs.matchInfo = new MatchInfo(tile.Param, trs.score, isSelected, isRemoved, bonus, hasInkTiles && ri.selectedTile || tile.Object.Id == Constants.MAIN_TILE_OBJECT_MATCHABLE_INK);
 
 						score += trs.score;
 

@@ -161,8 +161,8 @@ public partial class GameBoard : GameBoardBase, IEventListener
     tile.Object.SwitchStateMatchable(MatchableScript.AnimState.Matched, false);
     tile.Object.SwitchStateGeneric(GenericObjectScript.AnimState.Matched, false);
 
-    float animTime1 = 1.4f;
-    float animTime2 = 0.3f;
+    float animScaleMax = 1.4f;
+    float animScaleTime = 0.3f;
 
     pQueue queue = pQueue.AddQueue(tile.Object.BoardObj, false);
 
@@ -189,7 +189,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
       // Balanced by the decrement in the final queued function, which is added only on this
       // branch.
       waitingAnimations++;
-      queue.AddTween(tile.Object.BoardObj, pTweenParams.BuildF(1.0f, animTime1, animTime2, pEasing.EaseType.easeOutSine, "ptuLocalScale", null, false), animTime2);
+      queue.AddTween(tile.Object.BoardObj, pTweenParams.BuildF(1.0f, animScaleMax, animScaleTime, pEasing.EaseType.easeOutSine, "ptuLocalScale", null, false), animScaleTime);
       AudioMgr.Instance.PlaySound("generic_match1", 1, 0.0f);
       
       if (addEffect)
@@ -237,7 +237,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
         queue.AddTween(tile.Object.BoardObj, pTweenParams.Build(new List<Vector3> { start, control, collectPos }, 10, time, pEasing.EaseType.easeInOutSine, "ptuPosition", null, false), 0.0f);
         // Shrinking starts tileDelay before the flight ends, so the tile has vanished as it
         // reaches the counter.
-        queue.AddTween(tile.Object.BoardObj, pTweenParams.BuildF(animTime1, 0.0f, time, pEasing.EaseType.easeInQuint, "ptuLocalScale", null, false), time - tileDelay);
+        queue.AddTween(tile.Object.BoardObj, pTweenParams.BuildF(animScaleMax, 0.0f, time, pEasing.EaseType.easeInQuint, "ptuLocalScale", null, false), time - tileDelay);
 
         queue.AddFunction((object obj) => {
           NormalBoardUIConditionCollect collectItem = (NormalBoardUIConditionCollect)obj;
@@ -265,7 +265,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 
         float time = 0.2f;
 
-        queue.AddTween(tile.Object.BoardObj, pTweenParams.BuildF(animTime1, 0.0f, time, pEasing.EaseType.easeInQuint, "ptuLocalScale", null, false), time);
+        queue.AddTween(tile.Object.BoardObj, pTweenParams.BuildF(animScaleMax, 0.0f, time, pEasing.EaseType.easeInQuint, "ptuLocalScale", null, false), time);
       }
     }
 
@@ -846,11 +846,11 @@ public partial class GameBoard : GameBoardBase, IEventListener
   protected float getGoalMatchableMaxOnBoard(VictoryConditionCollectParam item, float val)
   {
     // Caps the value at 80% of the goal's remaining future count, e.g. 10 left gives at most 8.
-    float maxJoke = (item.max - item.currentFuture) * 0.8f;
+    float maxOnBoard = (item.max - item.currentFuture) * 0.8f;
 
-    if (val > maxJoke)
+    if (val > maxOnBoard)
     {
-      val = maxJoke;
+      val = maxOnBoard;
     }
 
     return val;

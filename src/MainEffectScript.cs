@@ -25,10 +25,10 @@ public class MainEffectScript : MonoBehaviour {
         transform.localScale = Vector3.zero;
 
         if (effectCont != null) {
-            pQueue phumsq = pQueue.AddQueue(gameObject,true);
+            pQueue pulseQueue = pQueue.AddQueue(gameObject,true);
             // The two looped tweens pulse effectCont between 0.9 and 1.1, 1.5 s each way.
-            phumsq.AddTween(effectCont,pTweenParams.BuildF(_minScale,_maxScale,_animTime,pEasing.EaseType.easeInOutSine,"ptuLocalScale"),_animTime);
-            phumsq.AddTween(effectCont,pTweenParams.BuildF(_maxScale,_minScale,_animTime,pEasing.EaseType.easeInOutSine,"ptuLocalScale"),_animTime);
+            pulseQueue.AddTween(effectCont,pTweenParams.BuildF(_minScale,_maxScale,_animTime,pEasing.EaseType.easeInOutSine,"ptuLocalScale"),_animTime);
+            pulseQueue.AddTween(effectCont,pTweenParams.BuildF(_maxScale,_minScale,_animTime,pEasing.EaseType.easeInOutSine,"ptuLocalScale"),_animTime);
 
         }
 
