@@ -583,9 +583,9 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 			}
 
 			var worldPos = cam.ScreenToWorldPoint(new Vector3(mousepos.x, mousepos.y, cam.nearClipPlane));
-			Vector2 pos2 = new Vector2(worldPos.x - mainTileCont.transform.position.x, worldPos.y - mainTileCont.transform.position.y);
+			Vector2 localPos = new Vector2(worldPos.x - mainTileCont.transform.position.x, worldPos.y - mainTileCont.transform.position.y);
 			if (touchPower) {
-				var hexTile = GetHexTileFromLocalCoords(pos2);
+				var hexTile = GetHexTileFromLocalCoords(localPos);
 				if (hexTile != null) {
 					// Only a move to a different cell re-aims the power-up, so holding still does
 					// not replay the connect sound.
@@ -635,7 +635,7 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 			// removeHelpAction.
 			helpActionTime += Time.deltaTime;
 
-			MainTile originalMP = null;
+			MainTile pointerTile = null;
 			var touchPower = false;
 			Vector2 mousepos = Vector2.zero;
 			bool inputStart = false;
@@ -670,10 +670,10 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 			}
 
 			var worldPos = Vector3.zero;
-			Vector2 pos2 = Vector2.zero;
+			Vector2 localPos = Vector2.zero;
 			if (pointerIsDown || touchPower || pointerIsDownVirtual) {
 				worldPos = cam.ScreenToWorldPoint(new Vector3(mousepos.x, mousepos.y, cam.nearClipPlane));
-				pos2 = new Vector2(worldPos.x - mainTileCont.transform.position.x, worldPos.y - mainTileCont.transform.position.y);
+				localPos = new Vector2(worldPos.x - mainTileCont.transform.position.x, worldPos.y - mainTileCont.transform.position.y);
 			}
 
 			var wPos = cam.ScreenToWorldPoint(new Vector3(mousepos.x, mousepos.y, cam.nearClipPlane));
@@ -681,34 +681,34 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 			// Pointer just went down: try to start a chain on the tile under it. The touch sound
 			// plays only on the first frame of the press.
 			if (!pointerIsDown && touchPower) {
-				originalMP = GetTileFromLocalCoords(pos2);
+				pointerTile = GetTileFromLocalCoords(localPos);
 
-				if (touchPower && originalMP != null && inputStart) {
-					var fgTile = GetFgTile(originalMP.X, originalMP.Y);
+				if (touchPower && pointerTile != null && inputStart) {
+					var fgTile = GetFgTile(pointerTile.X, pointerTile.Y);
 					if (fgTile != null && fgTile.Object != null && fgTile.Type != MainTile.TileType.Empty) {
 						fgTile.Object.PlayTouchSound();
-					} else if (originalMP.Object != null) {
-						originalMP.Object.PlayTouchSound();
+					} else if (pointerTile.Object != null) {
+						pointerTile.Object.PlayTouchSound();
 					}
 				}
 
 				//check if mouse down on matchable tile
-				if (originalMP != null && !canTileBeMatched(originalMP)) {
-					originalMP = null;
+				if (pointerTile != null && !canTileBeMatched(pointerTile)) {
+					pointerTile = null;
 				}
 
-				if (originalMP != null) {
-					var fgTile = GetFgTile(originalMP.X, originalMP.Y);
+				if (pointerTile != null) {
+					var fgTile = GetFgTile(pointerTile.X, pointerTile.Y);
 					if (fgTile.Type == MainTile.TileType.PreventRemove) {
-						originalMP = null;
+						pointerTile = null;
 						cannotSelect = true; //will reset on input end
 					}
 				}
 
 				effectConnectSoundActivated = false;
-				if (originalMP != null && isTutorialTileEnabled(originalMP)) {
-					lastPointerPosition = pos2;
-					addSelectedTile(originalMP);
+				if (pointerTile != null && isTutorialTileEnabled(pointerTile)) {
+					lastPointerPosition = localPos;
+					addSelectedTile(pointerTile);
 					updateEffectHighlight(selectedTilesList, false);
 					pointerIsDown = true;
 
@@ -718,17 +718,17 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 				}
 			} else if (pointerIsDown) {
 				if (touchPower) {
-					originalMP = GetTileFromLocalCoords(pos2);
+					pointerTile = GetTileFromLocalCoords(localPos);
 					
 					// Extends the chain only with an unused, matching neighbour of the current
 					// tile that the tutorial allows.
-					if (originalMP != null && canTileBeMatched(originalMP) && AreTilesNeighbors(selectedTile, originalMP) && isTutorialTileEnabled(originalMP) && !selectedTilesList.Contains(originalMP) && doMatchTilesMatch(selectedTile, originalMP)) {
-						lastPointerPosition = pos2;
-						addSelectedTile(originalMP);
+					if (pointerTile != null && canTileBeMatched(pointerTile) && AreTilesNeighbors(selectedTile, pointerTile) && isTutorialTileEnabled(pointerTile) && !selectedTilesList.Contains(pointerTile) && doMatchTilesMatch(selectedTile, pointerTile)) {
+						lastPointerPosition = localPos;
+						addSelectedTile(pointerTile);
 						updateSelectedEffects();
 						updateEffectTriggers();
 						updateEffectHighlight(selectedTilesList, false);
-					} else if (originalMP != null && selectedTilesList.Count > 1 && selectedTilesList[selectedTilesList.Count - 2] == originalMP && GetTileDistanceFromMidFromMouseCoords(pos2) < 0.7f) {
+					} else if (pointerTile != null && selectedTilesList.Count > 1 && selectedTilesList[selectedTilesList.Count - 2] == pointerTile && GetTileDistanceFromMidFromMouseCoords(localPos) < 0.7f) {
 						MainTile last = selectedTilesList[selectedTilesList.Count - 1];
 						getTileObject(last).SwitchStateMatchable(MatchableScript.AnimState.Default, false);
 						getTileObject(last).Deselect();
@@ -749,8 +749,8 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 							last.Object.Mob.TileInsideMatched(last, new List<MainTile>(), new List<MainTile>(), true);
 						}
 
-						selectedTile = originalMP;
-						lastPointerPosition = pos2;
+						selectedTile = pointerTile;
+						lastPointerPosition = localPos;
 						updateSelectedEffects();
 						updateEffectTriggers();
 						updateEffectHighlight(selectedTilesList, false);
@@ -758,17 +758,17 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 						playCurrentConnectSound();
 					} else {
 						//the user may move the finger too fast so check the tiles in between
-						if (originalMP == null || originalMP != selectedTile) {
-							var pos4 = pos2 - lastPointerPosition;
-							float dist3 = HEX_X_OFFSET * 0.33f;
-							int count = Mathf.FloorToInt(pos4.magnitude / dist3);
+						if (pointerTile == null || pointerTile != selectedTile) {
+							var dragStep = localPos - lastPointerPosition;
+							float stepLength = HEX_X_OFFSET * 0.33f;
+							int count = Mathf.FloorToInt(dragStep.magnitude / stepLength);
 
-							pos4.Normalize();
-							for (int ii = 0; ii < count; ++ii) {
-								var pos5 = lastPointerPosition + pos4 * dist3 * ii;
-								originalMP = GetTileFromLocalCoords(pos5);
-								if (originalMP != null && canTileBeMatched(originalMP) && AreTilesNeighbors(selectedTile, originalMP) && isTutorialTileEnabled(originalMP) && !selectedTilesList.Contains(originalMP) && doMatchTilesMatch(selectedTile, originalMP)) {
-									addSelectedTile(originalMP);
+							dragStep.Normalize();
+							for (int i = 0; i < count; ++i) {
+								var probePos = lastPointerPosition + dragStep * stepLength * i;
+								pointerTile = GetTileFromLocalCoords(probePos);
+								if (pointerTile != null && canTileBeMatched(pointerTile) && AreTilesNeighbors(selectedTile, pointerTile) && isTutorialTileEnabled(pointerTile) && !selectedTilesList.Contains(pointerTile) && doMatchTilesMatch(selectedTile, pointerTile)) {
+									addSelectedTile(pointerTile);
 									updateSelectedEffects();
 									updateEffectTriggers();
 									updateEffectHighlight(selectedTilesList, false);
