@@ -788,7 +788,6 @@ public partial class GameBoard : GameBoardBase, IEventListener
         var hexes = hexBoard.GetAllTilesFromBottom();
         foreach (var hex in hexes)
         {
-            var hideTile = (hexBoard.GetTile(hex.X, hex.Y, true) != null);
             var mistScript = mistTiles[getIndex(hex.X, hex.Y)];
             if (mistScript != null)
             {

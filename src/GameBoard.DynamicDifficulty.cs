@@ -155,7 +155,6 @@ public partial class GameBoard : GameBoardBase, IEventListener
 					if (mtile.Object.Id == Constants.MAIN_TILE_OBJECT_CAGE)
 					{
 						int innerId = mtile.Object.Mob.GetInnerId();
-						int innerParam = mtile.Object.Mob.GetInnerParam();
 						current += mtile.Object.Mob.GetValue();
 						max += mtile.Object.Mob.GetMaxValue();
 
@@ -800,8 +799,6 @@ public partial class GameBoard : GameBoardBase, IEventListener
 								bonusParam += mainTile.Object.BonusParam;
 							}
 							
-							MainTile bgTile = GetBgTile(mainTile.X, mainTile.Y);
-
 							mainTile.Object.InitBonus(MainObject.ObjectBonus.Plus, bonusParam);
 						}
 					}

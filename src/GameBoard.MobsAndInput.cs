@@ -276,7 +276,6 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 		foreach (MainTile t in mob.OccupiedTiles) {
 			int d = 0; //temp dist
 			foreach (var hex in hexBoard.GetTile(t.X, t.Y, true).GetTilesInDirection(dir)) {
-				var tile = GetMainTile(hex.X, hex.Y);
 				// Counting stops at the first blocked cell, so d is the length of the free run
 				// from this cell.
 				if (canMoveToTile(GetMainTile(hex.X, hex.Y), mob, matchablesOnly)) {
@@ -295,7 +294,6 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 	/// Determines whether a mob can move towards target
 	/// </summary>
 	public bool CanMobMove(MainObject mob, List<HexTile.Direction> dirs, bool matchablesOnly = true) {
-		int dist = int.MaxValue;
 		foreach (MainTile t in mob.OccupiedTiles) {
 			// Each occupied cell follows the full direction path. Any cell that leaves the board
 			// or lands on a blocked tile rejects the whole move.
@@ -676,8 +674,6 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 				localPos = new Vector2(worldPos.x - mainTileCont.transform.position.x, worldPos.y - mainTileCont.transform.position.y);
 			}
 
-			var wPos = cam.ScreenToWorldPoint(new Vector3(mousepos.x, mousepos.y, cam.nearClipPlane));
-			var pos = new Vector2(worldPos.x - mainTileCont.transform.position.x, worldPos.y - mainTileCont.transform.position.y);
 			// Pointer just went down: try to start a chain on the tile under it. The touch sound
 			// plays only on the first frame of the press.
 			if (!pointerIsDown && touchPower) {

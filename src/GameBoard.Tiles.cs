@@ -9,8 +9,6 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 	
 	protected MainTile initBgTile(Constants.TileObject info, int x, int y)
 	{
-		Vector2 pos = GetCenterPositionFromCoordinates(x, y);
-		
 		// put empty here
 		if(info.id == Constants.BACKGROUND_TILE_OBJECT_EMPTY) {
 			// An empty layer tile gets a logical tile and object with no visual. Init is never
@@ -45,8 +43,6 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 	
 	protected MainTile initFgTile(Constants.TileObject info, int x, int y)
 	{
-		Vector2 pos = GetCenterPositionFromCoordinates(x, y);
-		
 		// put empty here
 		if(info.id == Constants.FOREGROUND_TILE_OBJECT_EMPTY) {
 			MainTile mTile = new MainTile(hexBoard);
@@ -571,8 +567,6 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 	
 	public Vector2 GetDirectionOffset(HexTile.Direction dir)
 	{
-		List<HexTile> orderedTiles = hexBoard.GetTilesFromBottom();
-		
 		HexTile tile = hexBoard.GetTile(width/2, height/2, false);
 		Vector2 basePos = GetCenterPositionFromCoordinates(tile.X, tile.Y);
 		tile = tile.GetNeighbor(dir, false);

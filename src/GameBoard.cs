@@ -440,11 +440,10 @@ public partial class GameBoard : GameBoardBase, IEventListener {
         // A board taller than Constants.MAX_BOARD_HEIGHT is marked tall.
         isBoardTall = height > Constants.MAX_BOARD_HEIGHT;
 
-        IList<int> ml = GetAllMatchableIds();
-        foreach (int mid in ml)
+        foreach (int matchableId in GetAllMatchableIds())
         {
             // Each matchable colour gets 20 pooled objects up front.
-            ObjectPool.Instance.PreinitItem(MainObject.GetObjectNameById(Constants.MAIN_TILE_OBJECT_MATCHABLE, mid), 20);
+            ObjectPool.Instance.PreinitItem(MainObject.GetObjectNameById(Constants.MAIN_TILE_OBJECT_MATCHABLE, matchableId), 20);
         }
 
         clear2dArrayMT(mainTiles, null);

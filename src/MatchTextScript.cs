@@ -44,7 +44,6 @@ public class MatchTextScript : SafeEventListener
 	protected float getSpriteWidth()
 	{
 		tk2dSpriteDefinition def = matchTextSprite.Collection.spriteDefinitions[matchTextSprite.spriteId];
-		var verts = new Vector3[def.positions.Length];
 		float minX = 0;
 		float maxX = 0;
 		for (int i = 0; i < def.positions.Length; i++)
