@@ -661,11 +661,11 @@ public partial class GameBoard : GameBoardBase, IEventListener
 					// Switching to the tk2d BlendVertexColor shader lets the mesh color tween fade
 					// alpha on tall boards. Short boards shrink toward the mesh bounds center
 					// instead.
-					var mat1 = ((Renderer)bgBatcher.GetComponent<MeshRenderer>()).material;
+					var mat1 = bgBatcher.GetComponent<MeshRenderer>().material;
 
 					var shader = Shader.Find("tk2d/BlendVertexColor");
 
-					((Renderer)bgBatcherBg.GetComponent<MeshRenderer>()).material.shader = shader;
+					bgBatcherBg.GetComponent<MeshRenderer>().material.shader = shader;
 					mat1.shader = shader;
 					
 					pTween.AddTween(bgBatcher.gameObject, pTweenParams.BuildC(new Color(1f, 1f, 1f, 1f), new Color(1f, 1f, 1f, 0f), animTime, pEasing.EaseType.easeOutSine, pTweenType.ptuMeshColor));

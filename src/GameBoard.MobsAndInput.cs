@@ -46,7 +46,7 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 
 		var tileObject = new Constants.TileObject(id, param, param2, generatedItem, new List<Constants.TileObjectParam>());
 		var tile = Constants.getMAIN_TILE_OBJECTS()[id];
-		var newTile = (MainTile)null;
+		MainTile newTile = null;
 		if (tile.objectType == Constants.TILE_OBJECT_TYPE_SINGLE) {
 			newTile = initTileSingle(tileObject, tile, x, y, mainTiles, mainTileCont, parent, existingObject);
 		} else if (tile.objectType == Constants.TILE_OBJECT_TYPE_COMPOSITE) {
@@ -408,7 +408,7 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 		var mid = GetCenterPositionFromCoordinates(p.x, p.y);
 		// Distance in units of HEX_X_OFFSET. 0 is the centre and about 1 is the edge of the hit
 		// circle.
-		return Vector2.Distance(mid, (Vector3) pos) / HEX_X_OFFSET;
+		return Vector2.Distance(mid, pos) / HEX_X_OFFSET;
 	}
 
 	/// <summary>

@@ -747,16 +747,16 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 			return new Color(234f/255f, 186f/255f, 20f/255f, 1.0f);
 		}
 		if(param == 2) {
-			return new Color32((byte)255, (byte)106, (byte)172, (byte)255);
+			return new Color32(255, 106, 172, 255);
 		}
 		if(param == 3) {
-			return new Color32((byte)62, (byte)152, (byte)166, (byte)255);
+			return new Color32(62, 152, 166, 255);
 		}
 		if(param == 4) {
-			return new Color32((byte)95, (byte)121, (byte)248, (byte)255);
+			return new Color32(95, 121, 248, 255);
 		}
 		if(param == 5) {
-			return new Color32((byte)255, (byte)89, (byte)34, (byte)255);
+			return new Color32(255, 89, 34, 255);
 		}
 		if(param == 6) {
 			return new Color(255f/255f, 124f/255f, 18f/255f);

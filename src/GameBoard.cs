@@ -394,8 +394,8 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 
         // Speeds are given in hex rows and scaled to pixels: acceleration 2 with hexYDiff 158
         // gives 316.
-        this.tileAcceleration = boardParams.acceleration * (float)boardParams.hexYDiff;
-        this.tileMaxSpeed = boardParams.maxSpeed * (float)boardParams.hexYDiff; 
+        this.tileAcceleration = boardParams.acceleration * boardParams.hexYDiff;
+        this.tileMaxSpeed = boardParams.maxSpeed * boardParams.hexYDiff; 
 
         this.level = level;
 

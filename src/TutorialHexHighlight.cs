@@ -10,7 +10,7 @@ public class TutorialHexHighlight : MonoBehaviour {
     }
 
     public void Remove () {
-        foreach (ParticleSystem ps in GetComponentsInChildren<ParticleSystem>() as ParticleSystem[]) {
+        foreach (ParticleSystem ps in GetComponentsInChildren<ParticleSystem>()) {
             ps.emissionRate = 0;
             ps.enableEmission = false;
         }
