@@ -187,7 +187,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
                 var showBg = false;
                 // A tile with fewer than 6 neighbors lies on the board edge and always gets the
                 // outline background.
-                if (neighbors.Count < 6)
+                if (neighbors.Count < HexTile.NUM_DIRECTIONS)
                 {
                     showBg = true;
                 }

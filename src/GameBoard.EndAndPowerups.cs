@@ -846,7 +846,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 
 					// A big-bang spot needs all 6 neighbors, at least 15 eligible tiles within
 					// radius 2, and board tiles 2 steps away in all four directions.
-					if (tile.GetNeighbors(null, true).Count == 6 &&
+					if (tile.GetNeighbors(null, true).Count == HexTile.NUM_DIRECTIONS &&
 						radiusTiles.Count >= minRadiusTilesForBigBang &&
 						tile.GetTileInDirection(HexTile.Direction.Top, radiusCheck) != null &&
 						tile.GetTileInDirection(HexTile.Direction.Bot, radiusCheck) != null &&

@@ -1279,6 +1279,6 @@ public partial class GameBoard : GameBoardBase, IEventListener
     /// </summary>
     public float GetDefaultMobVelocity()
     {
-        return HEX_X_DIFF * 2;
+        return HEX_X_DIFF * DEFAULT_MOB_VELOCITY;
     }
 }
