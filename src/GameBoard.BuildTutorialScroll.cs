@@ -640,10 +640,10 @@ public partial class GameBoard : GameBoardBase, IEventListener
         // tutorial enables hands.
         if (turn.matchHexes.Count >= 3 && tutorial.showHands)
         {
-            var obj1 = Instantiate(Resources.Load("TutorialBoardHand")) as GameObject;
-            obj1.transform.parent = tutorialHighlightCont.transform;
+            var handObj = Instantiate(Resources.Load("TutorialBoardHand")) as GameObject;
+            handObj.transform.parent = tutorialHighlightCont.transform;
 
-            var th1 = obj1.GetComponent<TutorialBoardHand>();
+            var hand = handObj.GetComponent<TutorialBoardHand>();
             var positions = new List<Vector3>();
             foreach (var hex in turn.matchHexes)
             {
@@ -653,10 +653,10 @@ public partial class GameBoard : GameBoardBase, IEventListener
                 objPos.z = tutorialHighlight.transform.position.z - 1000;
                 positions.Add(objPos);
             }
-            th1.Init(positions);
-            th1.Show(true);
+            hand.Init(positions);
+            hand.Show(true);
 
-            tutorialHand = th1;
+            tutorialHand = hand;
         }
 
         // The turn waits for a button while the creature shows a continue button or matching is
@@ -844,8 +844,8 @@ public partial class GameBoard : GameBoardBase, IEventListener
             if (bottomArrows.ContainsKey(hex.X))
             {
                 var arrow = bottomArrows[hex.X];
-                var pos1 = GetCenterPositionFromCoordinates(hex.X, hex.Y);
-                var posDest = new Vector3(pos1.x, pos1.y, arrow.transform.localPosition.z);
+                var center = GetCenterPositionFromCoordinates(hex.X, hex.Y);
+                var posDest = new Vector3(center.x, center.y, arrow.transform.localPosition.z);
 
                 // An arrow over a hex with nothing below it is hidden, except on move-down levels,
                 // where it always stays.

@@ -108,16 +108,14 @@ public partial class GameBoard : GameBoardBase, IEventListener
 		// Selected tiles stay at half alpha only when plus bonuses are on and any matchable can be
 		// collected. Every other highlight is hidden.
 		bool plusEnabled = addPlusBonusesInclTutorial() && collectAnyMatchables;
-		// y runs to width and x to height, matching getIndex(y, x) and getRemoveTile(y, x) in this
-		// loop.
-		for(int y = 0; y < width; y++)
+		for(int x = 0; x < width; x++)
 		{
-			for(int x = 0; x < height; x++)
+			for(int y = 0; y < height; y++)
 			{
-				EffectHighlightScript tile = effectHighlightTiles[getIndex(y, x)];
+				EffectHighlightScript tile = effectHighlightTiles[getIndex(x, y)];
 				if(tile != null)
 				{
-					TileRemoveInfo removeInfo = getRemoveTile(y, x);
+					TileRemoveInfo removeInfo = getRemoveTile(x, y);
 					if(plusEnabled && highlightSelected && removeInfo != null && removeInfo.selectedTile)
 					{
 						tile.HalfAlpha();

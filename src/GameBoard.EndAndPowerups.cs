@@ -445,11 +445,11 @@ public partial class GameBoard : GameBoardBase, IEventListener
 
 		trigger.SetColor(color, -1, -1);
 
-		var offset = (origin + target) * 0.5f;
+		var mid = (origin + target) * 0.5f;
 
 		var triggerAnim = pQueue.AddQueue(triggerObj, false);
 
-		triggerAnim.AddTween(triggerObj, pTweenParams.Build(new List<Vector3>(){origin, offset, target}, 10, time, pEasing.EaseType.easeInSine, pTweenType.ptuPosition), time);
+		triggerAnim.AddTween(triggerObj, pTweenParams.Build(new List<Vector3>(){origin, mid, target}, 10, time, pEasing.EaseType.easeInSine, pTweenType.ptuPosition), time);
 
 		triggerAnim.AddFunction(
 			delegate(object obj)
@@ -661,12 +661,12 @@ public partial class GameBoard : GameBoardBase, IEventListener
 					// Switching to the tk2d BlendVertexColor shader lets the mesh color tween fade
 					// alpha on tall boards. Short boards shrink toward the mesh bounds center
 					// instead.
-					var mat1 = bgBatcher.GetComponent<MeshRenderer>().material;
+					var bgMaterial = bgBatcher.GetComponent<MeshRenderer>().material;
 
 					var shader = Shader.Find("tk2d/BlendVertexColor");
 
 					bgBatcherBg.GetComponent<MeshRenderer>().material.shader = shader;
-					mat1.shader = shader;
+					bgMaterial.shader = shader;
 					
 					pTween.AddTween(bgBatcher.gameObject, pTweenParams.BuildC(new Color(1f, 1f, 1f, 1f), new Color(1f, 1f, 1f, 0f), animTime, pEasing.EaseType.easeOutSine, pTweenType.ptuMeshColor));
 					pTween.AddTween(bgBatcherBg.gameObject, pTweenParams.BuildC(new Color(1f, 1f, 1f, 1f), new Color(1f, 1f, 1f, 0f), animTime, pEasing.EaseType.easeOutSine, pTweenType.ptuMeshColor));
@@ -708,11 +708,11 @@ public partial class GameBoard : GameBoardBase, IEventListener
 						tile.Object.BoardObj.AddComponent<FinalSplashItem>().Init(pos, Utils.GetRandomFloat(acceleration, acceleration2), Utils.GetRandomFloat(maxVelocity, maxVelocity2));
 					}
 
-					var ms = get2dArrayMS(mistTiles, hex.X, hex.Y);
+					var mist = get2dArrayMS(mistTiles, hex.X, hex.Y);
 
-					if (ms != null)
+					if (mist != null)
 					{
-						ms.Hide(true);
+						mist.Hide(true);
 					}
 				}
 			}, splashPos);
@@ -746,7 +746,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 
 	protected void levelDoneWindow()
 	{
-		var eventString = new WindowEvent("LevelDone", "Show", true, level.id, 0);
+		var windowEvent = new WindowEvent("LevelDone", "Show", true, level.id, 0);
 
 		var levelDoneInfo = new LevelDoneWindowScript.LevelDoneInfo();
 		levelDoneInfo.levelId = level.id;
@@ -754,9 +754,9 @@ public partial class GameBoard : GameBoardBase, IEventListener
 		levelDoneInfo.percent = levelDoneGetPercent(score);
 		levelDoneInfo.stars = levelDoneGetStars(levelDoneInfo.percent);
 
-		eventString.obj = levelDoneInfo;
+		windowEvent.obj = levelDoneInfo;
 
-		EventManager.Instance.QueueEvent(eventString);
+		EventManager.Instance.QueueEvent(windowEvent);
 
 		sendAnalyticsLevelDone(levelDoneInfo);
 
@@ -823,7 +823,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 			var minRadiusTilesForBigBang = 15;
 
 			var possibleTiles = new List<HexTile>();
-			var possibleTiles2 = new List<HexTile>();
+			var bigBangTiles = new List<HexTile>();
 			var powerupTiles = new List<HexTile>();
 
 			foreach (HexTile tile in hexBoard.GetTilesFromBottom())
@@ -836,11 +836,11 @@ public partial class GameBoard : GameBoardBase, IEventListener
 
 					var radiusTiles = new List<HexTile>();
 
-					foreach(var tile2 in tile.GetNeighborsUpToDistance(radiusCheck, null))
+					foreach(var radiusTile in tile.GetNeighborsUpToDistance(radiusCheck, null))
 					{
-						if (initPowerupTileEligible(GetMainTile(tile2.X, tile2.Y)))
+						if (initPowerupTileEligible(GetMainTile(radiusTile.X, radiusTile.Y)))
 						{
-							radiusTiles.Add(tile2);
+							radiusTiles.Add(radiusTile);
 						}
 					}
 
@@ -853,7 +853,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 						tile.GetTileInVirtualDirection(HexTile.VirtualDirection.Left, radiusCheck) != null &&
 						tile.GetTileInVirtualDirection(HexTile.VirtualDirection.Right, radiusCheck) != null)
 					{
-						possibleTiles2.Add(tile);
+						bigBangTiles.Add(tile);
 					}
 
 					var numTilesInRadius = 0;
@@ -886,9 +886,9 @@ public partial class GameBoard : GameBoardBase, IEventListener
 
 					point = new Point(tile.X, tile.Y);
 				}
-				else if (possibleTiles2.Count > 0)
+				else if (bigBangTiles.Count > 0)
 				{
-					var tile = Utils.GetRandomItem(possibleTiles2);
+					var tile = Utils.GetRandomItem(bigBangTiles);
 
 					point = new Point(tile.X, tile.Y);
 				}
@@ -911,9 +911,9 @@ public partial class GameBoard : GameBoardBase, IEventListener
 			{
 				point = null;
 
-				if (possibleTiles2.Count > 0)
+				if (bigBangTiles.Count > 0)
 				{
-					var tile = Utils.GetRandomItem(possibleTiles2);
+					var tile = Utils.GetRandomItem(bigBangTiles);
 
 					point = new Point(tile.X, tile.Y);
 				}
@@ -967,7 +967,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 		if (powerupId == Constants.POWERUP_FISHHOOKS)
 		{
 			// Get all tiles with matching color
-			var center = GetMainTile(point.x, point.y);
+			var centerTile = GetMainTile(point.x, point.y);
 
 			var positions = new List<Vector3>();
 
@@ -975,7 +975,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 			{
 				var mainTile = GetMainTile(hex.X, hex.Y);
 
-				if (mainTile != null && canTileBeMatched(mainTile) && mainTile.Param == center.Param)
+				if (mainTile != null && canTileBeMatched(mainTile) && mainTile.Param == centerTile.Param)
 				{
 					var centerPos = GetCenterPositionFromCoordinates(hex.X, hex.Y);
 

@@ -45,12 +45,12 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 		}
 
 		var tileObject = new Constants.TileObject(id, param, param2, generatedItem, new List<Constants.TileObjectParam>());
-		var tile = Constants.getMAIN_TILE_OBJECTS()[id];
+		var objectInfo = Constants.getMAIN_TILE_OBJECTS()[id];
 		MainTile newTile = null;
-		if (tile.objectType == Constants.TILE_OBJECT_TYPE_SINGLE) {
-			newTile = initTileSingle(tileObject, tile, x, y, mainTiles, mainTileCont, parent, existingObject);
-		} else if (tile.objectType == Constants.TILE_OBJECT_TYPE_COMPOSITE) {
-			newTile = initTileComposite(tileObject, tile, x, y, mainTiles, mainTileCont, parent);
+		if (objectInfo.objectType == Constants.TILE_OBJECT_TYPE_SINGLE) {
+			newTile = initTileSingle(tileObject, objectInfo, x, y, mainTiles, mainTileCont, parent, existingObject);
+		} else if (objectInfo.objectType == Constants.TILE_OBJECT_TYPE_COMPOSITE) {
+			newTile = initTileComposite(tileObject, objectInfo, x, y, mainTiles, mainTileCont, parent);
 		}
 
 		if (newTile.Object.Mob != null) {
@@ -70,8 +70,8 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 	/// </summary>
 	public void ReplaceBgTile(int id, int param, int param2, int x, int y, MobBase parent = null, bool generatedItem = false) {
 		var tileObject = new Constants.TileObject(id, param, param2, generatedItem, new List<Constants.TileObjectParam>());
-		var tile       = Constants.getBACKGROUND_TILE_OBJECTS()[id];
-		var newTile    = initTileSingle(tileObject, tile, x, y, bgTiles, bgTileCont, parent);
+		var objectInfo = Constants.getBACKGROUND_TILE_OBJECTS()[id];
+		var newTile    = initTileSingle(tileObject, objectInfo, x, y, bgTiles, bgTileCont, parent);
 		if (newTile.Object.Mob != null) {
 			newTile.Object.Mob.SetUp();
 		}
@@ -84,8 +84,8 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 	/// </summary>
 	public void ReplaceFgTile(int id, int param, int param2, int x, int y, MobBase parent = null, bool generatedItem = false) {
 		var tileObject = new Constants.TileObject(id, param, param2, generatedItem, new List<Constants.TileObjectParam>());
-		var tile       = Constants.getFOREGROUND_TILE_OBJECTS()[id];
-		var newTile    = initTileSingle(tileObject, tile, x, y, fgTiles, fgTileCont, parent);
+		var objectInfo = Constants.getFOREGROUND_TILE_OBJECTS()[id];
+		var newTile    = initTileSingle(tileObject, objectInfo, x, y, fgTiles, fgTileCont, parent);
 		if (newTile.Object.Mob !=  null) {
 			newTile.Object.Mob.SetUp();
 		}
@@ -948,7 +948,7 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 			var hand = Instantiate(Resources.Load("TutorialBoardHand")) as GameObject;
 			hand.transform.parent = tutorialHighlightCont.transform;
 			var script = hand.GetComponent<TutorialBoardHand>();
-			var poss = new List<Vector3>();
+			var positions = new List<Vector3>();
 			foreach (HexTile hex in helpTiles) {
 				var mid = GetCenterPositionFromCoordinates(hex.X, hex.Y);
 				var pos = new Vector3(mid.x, mid.y, -1000); //set hand z to -1000
@@ -956,9 +956,9 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 				// The hand is pushed 1000 units in z relative to the highlight container, so it
 				// draws over the board.
 				pos.z = tutorialHighlightCont.transform.position.z - 1000;
-				poss.Add(pos);
+				positions.Add(pos);
 			}
-			script.Init(poss);
+			script.Init(positions);
 			script.Show(false);
 			helpHand = script;
 		}

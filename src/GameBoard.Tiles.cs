@@ -691,9 +691,9 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 		// A mob can expose a separate matchable object for a tile, such as one it holds. Selection
 		// visuals go to that object when it exists.
 		if(tile.Object.Mob != null) {
-			MainObject mob2 = tile.Object.Mob.GetMatchableObject(tile);
-			if(mob2 != null) {
-				return mob2;
+			MainObject matchable = tile.Object.Mob.GetMatchableObject(tile);
+			if(matchable != null) {
+				return matchable;
 			}
 		}
 		return tile.Object;
@@ -913,18 +913,18 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 
 		foreach(MainTile tileLast in hitTilesList) {
 			MainTile tl = tileLast;
-			forAllMobs(delegate(MainObject mob2) {
-				if(mob2.ContainsTile(tl.X, tl.Y)) {
-					mob2.Mob.TileInsideHit(tl.Hex, removedTilesListBase, removedTilesList, hitTilesList, true);	
+			forAllMobs(delegate(MainObject mob) {
+				if(mob.ContainsTile(tl.X, tl.Y)) {
+					mob.Mob.TileInsideHit(tl.Hex, removedTilesListBase, removedTilesList, hitTilesList, true);	
 				}
 			});
 		}
 		
 		foreach(MainTile tileLast in effectTilesList) {
 			MainTile tl = tileLast;
-			forAllMobs(delegate(MainObject mob2) {
-				if(mob2.ContainsTile(tl.X, tl.Y)) {
-					mob2.Mob.TileInsideHitEffect(tl.Hex, removedTilesListBase, removedTilesList, effectTilesList, true);	
+			forAllMobs(delegate(MainObject mob) {
+				if(mob.ContainsTile(tl.X, tl.Y)) {
+					mob.Mob.TileInsideHitEffect(tl.Hex, removedTilesListBase, removedTilesList, effectTilesList, true);	
 				}
 			});
 		}
@@ -1011,32 +1011,32 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 	protected void checkMatchText(int amount, float delay)
 	{
 		int textId = 0;
-		int level = 0;
+		int shakeLevel = 0;
 		// Thresholds are checked from the highest down, so each amount gets exactly one band.
 		// 9..12 shows text 1 with no shake, and under 9 shows nothing.
 		if(amount >= 30) {
 			textId = 6;
-			level = 5;
+			shakeLevel = 5;
 		}
 		else
 		if(amount >= 25) {
 			textId = 5;
-			level = 4;
+			shakeLevel = 4;
 		}
 		else
 		if(amount >= 20) {
 			textId = 4;
-			level = 3;
+			shakeLevel = 3;
 		}
 		else
 		if(amount >= 17) {
 			textId = 3;
-			level = 2;
+			shakeLevel = 2;
 		}
 		else
 		if(amount >= 13) {
 			textId = 2;
-			level = 1;
+			shakeLevel = 1;
 		}
 		else
 		if(amount >= 9) {
@@ -1048,15 +1048,15 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 				EventManager.Instance.QueueEvent(new WindowEvent("MatchText", "Show", textId, 0, 0, 0));
 			});
 		}
-		if(level > 0) {
+		if(shakeLevel > 0) {
 			float startTime = delay/4f;
 			// The shake starts a quarter of the way into the delay and runs for the rest, so it
 			// ends when the text appears. For example, a delay of 2.0 gives a start at 0.5 and a
 			// length of 1.5.
 			ThreadsafeTimer.Add(boardCont).Later(startTime, delegate(object o) {
 				float[] powers = {0.005f, 0.010f, 0.015f, 0.020f, 0.025f, 0.030f};
-				// level runs 1..5 here, so level-1 indexes 0..4 and the sixth power is never read.
-				ObjectShake.AddShake(shakeCont, powers[level-1], delay-startTime);
+				// shakeLevel runs 1..5 here, so shakeLevel-1 indexes 0..4 and the sixth power is never read.
+				ObjectShake.AddShake(shakeCont, powers[shakeLevel-1], delay-startTime);
 			});
 		}
 	}
