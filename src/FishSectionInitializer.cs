@@ -30,34 +30,34 @@ public class FishSectionInitializer : MonoBehaviour
 		generatorsFg[0].scaleX = generatorsBg[0].scaleX = generatorsSilhouette[0].scaleX = 1;
 		generatorsFg[1].scaleX = generatorsBg[1].scaleX = generatorsSilhouette[1].scaleX = -1;
 
-		foreach (FishGenerator fg in generatorsFg) {
+		foreach (FishGenerator generator in generatorsFg) {
 			// Each layer scales its offset and height by its own coefficient, giving foreground,
 			// background and silhouette depth bands.
-			fg.transform.localPosition = new Vector3(fg.transform.localPosition.x, - top * fgCoef, fg.transform.localPosition.z);
-			fg.height = height * fgCoef;
-			fg.fishNames = new List<string>(fishNamesBig);
-			fg.selfDestructMin = 0;
-			fg.selfDestructMax = selfDestruct;
-			updateGenerator(fg, 0);
-			allGenerators.Add(fg);
+			generator.transform.localPosition = new Vector3(generator.transform.localPosition.x, - top * fgCoef, generator.transform.localPosition.z);
+			generator.height = height * fgCoef;
+			generator.fishNames = new List<string>(fishNamesBig);
+			generator.selfDestructMin = 0;
+			generator.selfDestructMax = selfDestruct;
+			updateGenerator(generator, 0);
+			allGenerators.Add(generator);
 		}
-		foreach (FishGenerator fg in generatorsBg) {
-			fg.transform.localPosition = new Vector3(fg.transform.localPosition.x, - top * bgCoef, fg.transform.localPosition.z);
-			fg.height = height * bgCoef;
-			fg.fishNames = new List<string>(fishNamesBig);
-			fg.selfDestructMin = 0;
-			fg.selfDestructMax = selfDestruct;
-			updateGenerator(fg, 1);
-			allGenerators.Add(fg);
+		foreach (FishGenerator generator in generatorsBg) {
+			generator.transform.localPosition = new Vector3(generator.transform.localPosition.x, - top * bgCoef, generator.transform.localPosition.z);
+			generator.height = height * bgCoef;
+			generator.fishNames = new List<string>(fishNamesBig);
+			generator.selfDestructMin = 0;
+			generator.selfDestructMax = selfDestruct;
+			updateGenerator(generator, 1);
+			allGenerators.Add(generator);
 		}
-		foreach (FishGenerator fg in generatorsSilhouette) {
-			fg.transform.localPosition = new Vector3(fg.transform.localPosition.x, - top * silhouetteCoef, fg.transform.localPosition.z);
-			fg.height = height * silhouetteCoef;
-			fg.fishNames = new List<string>(fishNamesSmall);
-			fg.selfDestructMin = 0;
-			fg.selfDestructMax = selfDestruct;
-			updateGenerator(fg, 2);
-			allGenerators.Add(fg);
+		foreach (FishGenerator generator in generatorsSilhouette) {
+			generator.transform.localPosition = new Vector3(generator.transform.localPosition.x, - top * silhouetteCoef, generator.transform.localPosition.z);
+			generator.height = height * silhouetteCoef;
+			generator.fishNames = new List<string>(fishNamesSmall);
+			generator.selfDestructMin = 0;
+			generator.selfDestructMax = selfDestruct;
+			updateGenerator(generator, 2);
+			allGenerators.Add(generator);
 		}
 
 		// Left-moving generators are only checked against the negative bound, since a zero bound
@@ -84,6 +84,6 @@ public class FishSectionInitializer : MonoBehaviour
 
 	public bool Enabled
 	{
-		set {foreach (FishGenerator fg in allGenerators) {fg.Enabled = value;}}
+		set {foreach (FishGenerator generator in allGenerators) {generator.Enabled = value;}}
 	}
 }

@@ -24,9 +24,9 @@ public class GUITutorialCont {
 			return;
 		}
 		freeBooster = 0;
-		foreach (SelectLevelBooster bo in boosters()) {
-			if (GameUtils.GetPowerup(bo.BoosterId).tutorialId == param && bo.Amount == 0 && !GameManager.Instance.IsLevelCompleted(param)) {
-				freeBooster = bo.BoosterId;
+		foreach (SelectLevelBooster booster in boosters()) {
+			if (GameUtils.GetPowerup(booster.BoosterId).tutorialId == param && booster.Amount == 0 && !GameManager.Instance.IsLevelCompleted(param)) {
+				freeBooster = booster.BoosterId;
 				EventManager.Instance.QueueEvent(new ValueUpdateEvent(ValueUpdateEvent.VIRTUAL_POWERUPS, false, freeBooster, 1));
 			}
 		}
@@ -36,8 +36,8 @@ public class GUITutorialCont {
 		if (!id.Equals("SelectLevelPlay") || freeBooster == 0) {
 			return;
 		}
-		foreach (SelectLevelBooster bo in boosters()) {
-			if (bo.BoosterId == freeBooster && bo.IsSelected) {
+		foreach (SelectLevelBooster booster in boosters()) {
+			if (booster.BoosterId == freeBooster && booster.IsSelected) {
 				GameManager.Instance.InitInitialPowerup(freeBooster);
 			}
 		}

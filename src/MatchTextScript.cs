@@ -57,9 +57,9 @@ public class MatchTextScript : SafeEventListener
  
 	protected void initEffect(int effectId)
 	{
-		float time1 = 0.3f;
-		float time2 = 0.7f;
-		float time3 = 0.2f;
+		float growTime = 0.3f;
+		float holdTime = 0.7f;
+		float shrinkTime = 0.2f;
  
 		matchTextSprite.Enabled = true;
 		matchTextSprite.SetSprite("match_text"+effectId);
@@ -86,11 +86,11 @@ public class MatchTextScript : SafeEventListener
 		}, 3);
  
 		queue = pQueue.AddQueue (matchTextSprite.gameObject, false);
-		queue.AddTween(matchTextSprite.gameObject, pTweenParams.BuildF(0, 1, time1, pEasing.EaseType.easeOutSine, "ptuLocalScale"), time1);
-		queue.AddTween(matchTextSprite.gameObject, pTweenParams.BuildF(1, 1.1f, time2, pEasing.EaseType.linear, "ptuLocalScale"), time2);
+		queue.AddTween(matchTextSprite.gameObject, pTweenParams.BuildF(0, 1, growTime, pEasing.EaseType.easeOutSine, "ptuLocalScale"), growTime);
+		queue.AddTween(matchTextSprite.gameObject, pTweenParams.BuildF(1, 1.1f, holdTime, pEasing.EaseType.linear, "ptuLocalScale"), holdTime);
 		// Zero wait, so the function after this tween runs at once; the particle object is
 		// destroyed as the shrink starts.
-		queue.AddTween(matchTextSprite.gameObject, pTweenParams.BuildF(1.1f, 0, time3, pEasing.EaseType.easeInSine, "ptuLocalScale", "ptcSpriteHide"), 0);
+		queue.AddTween(matchTextSprite.gameObject, pTweenParams.BuildF(1.1f, 0, shrinkTime, pEasing.EaseType.easeInSine, "ptuLocalScale", "ptcSpriteHide"), 0);
 		queue.AddFunction(delegate {
 			Destroy(psObj);
 		}, 0);

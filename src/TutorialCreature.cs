@@ -44,9 +44,9 @@ public class TutorialCreature : MonoBehaviour {
     }
 
     public void Appear () {
-        float delay = 10f;
+        float rotationTime = 10f;
 		pQueue q = pQueue.AddQueue(bgSprite.gameObject, true);
-        q.AddTween(bgSprite.gameObject, pTweenParams.BuildF(0f, 360f, delay, pEasing.EaseType.linear, "ptuLocalRotationZ"), delay);
+        q.AddTween(bgSprite.gameObject, pTweenParams.BuildF(0f, 360f, rotationTime, pEasing.EaseType.linear, "ptuLocalRotationZ"), rotationTime);
 
         animateAlpha(0, 1, 0.2f, pEasing.EaseType.easeOutSine);
 
@@ -57,16 +57,16 @@ public class TutorialCreature : MonoBehaviour {
 
     public void animateAlpha (float from, float to, float time, pEasing.EaseType ease) {
         List<tk2dBaseSprite> sprites = new List<tk2dBaseSprite>(gameObject.GetComponentsInChildren<tk2dBaseSprite>());
-        foreach (tk2dBaseSprite tk in sprites) {
-            pTween.AddTween(tk.gameObject, pTweenParams.BuildF(from, to, time, ease, "ptuSpriteAlpha"));
+        foreach (tk2dBaseSprite sprite in sprites) {
+            pTween.AddTween(sprite.gameObject, pTweenParams.BuildF(from, to, time, ease, "ptuSpriteAlpha"));
         }
         List<tk2dTextMesh> text = new List<tk2dTextMesh>(gameObject.GetComponentsInChildren<tk2dTextMesh>());
-        foreach (tk2dTextMesh tk in text) {
-            pTween.AddTween(tk.gameObject, pTweenParams.BuildF(from, to, time, ease, "ptuTextAlpha"));
+        foreach (tk2dTextMesh mesh in text) {
+            pTween.AddTween(mesh.gameObject, pTweenParams.BuildF(from, to, time, ease, "ptuTextAlpha"));
         }
         List<pAnimator> animators = new List<pAnimator>(gameObject.GetComponentsInChildren<pAnimator>());
-        foreach (pAnimator tk in animators) {
-            pTween.AddTween(tk.gameObject, pTweenParams.BuildF(from, to, time, ease, "SetAlpha"));
+        foreach (pAnimator animator in animators) {
+            pTween.AddTween(animator.gameObject, pTweenParams.BuildF(from, to, time, ease, "SetAlpha"));
         }
     }
 
