@@ -197,30 +197,30 @@ public partial class GameBoard : GameBoardBase, IEventListener
 			new HexTile.Direction[] { HexTile.Direction.BotRight, HexTile.Direction.TopRight }:
 			new HexTile.Direction[] { HexTile.Direction.TopRight, HexTile.Direction.BotRight };
 
-		HexTile tile1 = origin;
-		HexTile tile2 = origin;
+		HexTile leftTile = origin;
+		HexTile rightTile = origin;
 		// Alternating two diagonals (i % 2) walks a horizontal row on a hex grid; both walkers
 		// share the same wave number per step.
 		for (int i = 0; i < max; i++)
 		{
 			hit++;
             
-			if (tile1 != null)
+			if (leftTile != null)
 			{
-				tile1 = tile1.GetNeighbor(left[i % 2], true);
+				leftTile = leftTile.GetNeighbor(left[i % 2], true);
 			}
-			if (tile2 != null)
+			if (rightTile != null)
 			{
-				tile2 = tile2.GetNeighbor(right[i % 2], true);
+				rightTile = rightTile.GetNeighbor(right[i % 2], true);
 			}
 
-			if (tile1 != null)
+			if (leftTile != null)
 			{
-				addTileIfExists(MainObject.ObjectEffect.LineLeft, res, tile1, hit, parentTile, triggerEffects);
+				addTileIfExists(MainObject.ObjectEffect.LineLeft, res, leftTile, hit, parentTile, triggerEffects);
 			}
-			if (tile2 != null)
+			if (rightTile != null)
 			{
-				addTileIfExists(MainObject.ObjectEffect.LineLeft, res, tile2, hit, parentTile, triggerEffects);
+				addTileIfExists(MainObject.ObjectEffect.LineLeft, res, rightTile, hit, parentTile, triggerEffects);
 			}
 		}
 	}
@@ -701,24 +701,24 @@ public partial class GameBoard : GameBoardBase, IEventListener
                     ThreadsafeTimer.Add(boardCont).Later(delay,
 						delegate(object obj)
 						{
-							MainTile tile2 = (MainTile)obj;
-							bool preventRemove = isPreventRemove(tile2.X, tile2.Y);
+							MainTile matchedTile = (MainTile)obj;
+							bool preventRemove = isPreventRemove(matchedTile.X, matchedTile.Y);
 
 							forAllMobs(
 								delegate (MainObject mob)
 								{
-									if (mob.ContainsTile(tile2.X, tile2.Y))
+									if (mob.ContainsTile(matchedTile.X, matchedTile.Y))
 									{
-										mob.Mob.TileInsideMatched(tile2, removedTilesListBase, removedTiles, false);
+										mob.Mob.TileInsideMatched(matchedTile, removedTilesListBase, removedTiles, false);
 									}
 								});
 
 							if (!preventRemove)
 							{
-								var objsToCallCallback = getMobsNeighborhood(tile2);
+								var objsToCallCallback = getMobsNeighborhood(matchedTile);
 								foreach (var mainObject in objsToCallCallback)
 								{
-									mainObject.Mob.NeighborMatched(tile2, removedTilesListBase, removedTiles, false);
+									mainObject.Mob.NeighborMatched(matchedTile, removedTilesListBase, removedTiles, false);
 								}
 							}
 						}, tile);
@@ -732,13 +732,13 @@ public partial class GameBoard : GameBoardBase, IEventListener
 					ThreadsafeTimer.Add(boardCont).Later(delay,
 						delegate(object obj)
 						{
-							HexTile tile2 = (HexTile)obj;
+							HexTile hitHex = (HexTile)obj;
 							forAllMobs(
 								delegate (MainObject mob)
 								{
-									if (mob.ContainsTile(tile2.X, tile2.Y))
+									if (mob.ContainsTile(hitHex.X, hitHex.Y))
 									{
-										mob.Mob.TileInsideHit(tile2, removedTilesListBase, removedTiles, hitTiles, false);
+										mob.Mob.TileInsideHit(hitHex, removedTilesListBase, removedTiles, hitTiles, false);
 									}
 								});
 						}, tile);
@@ -752,13 +752,13 @@ public partial class GameBoard : GameBoardBase, IEventListener
 					ThreadsafeTimer.Add(boardCont).Later(delay,
 						delegate(object obj)
 						{
-							HexTile tile2 = (HexTile)obj;
+							HexTile hitHex = (HexTile)obj;
 							forAllMobs(
 								delegate (MainObject mob)
 								{
-									if (mob.ContainsTile(tile2.X, tile2.Y))
+									if (mob.ContainsTile(hitHex.X, hitHex.Y))
 									{
-										mob.Mob.TileInsideHitEffect(tile2, removedTilesListBase, removedTiles, effectTiles, false);
+										mob.Mob.TileInsideHitEffect(hitHex, removedTilesListBase, removedTiles, effectTiles, false);
 									}
 								});
 						}, tile);

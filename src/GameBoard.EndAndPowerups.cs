@@ -573,7 +573,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 				triggerAnimQueue.AddFunction(
 					delegate(object obj)
 					{
-						var newTrigger2 = (FinalSplashTriggerStruct)obj;
+						var queuedTrigger = (FinalSplashTriggerStruct)obj;
 
 						// The turn is deducted inside the queued step, so the counter drops in
 						// step with each trigger leaving the turns display.
@@ -582,14 +582,14 @@ public partial class GameBoard : GameBoardBase, IEventListener
 
 						updateUI(true);
 
-						triggerObjects.Add(createFinalSplashTriggerAndMove(newTrigger2.origin, newTrigger2.target, newTrigger2.time, new Color(1f, 0.26f, 0.2f)));
+						triggerObjects.Add(createFinalSplashTriggerAndMove(queuedTrigger.origin, queuedTrigger.target, queuedTrigger.time, new Color(1f, 0.26f, 0.2f)));
 					}, newTrigger, numTriggerMoveTime / 2);
 
 				triggerAnimQueue.AddFunction(
 					delegate(object obj)
 					{
-						var mainTile2 = (MainTile)obj;						
-						initEffectDo(mainTile2, MainObject.ObjectEffect.Cross);
+						var splashTile = (MainTile)obj;						
+						initEffectDo(splashTile, MainObject.ObjectEffect.Cross);
 					}, mainTile, numTriggerMoveTime / 2);
 			}
 

@@ -147,20 +147,20 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 	
 	protected MainTile initTileComposite(Constants.TileObject tileInfo, Constants.MainTileObject info, int x, int y, MainTile[] arr, GameObject cont, MobBase parent = null)
 	{
-		HexTile ht = hexBoard.GetTile (x, y, false);
+		HexTile baseHex = hexBoard.GetTile (x, y, false);
 		List<HexTile> baseList = new List<HexTile>();
-		baseList.Add(ht);
-		foreach(Constants.MainTileObjectTile tileInfo2 in info.otherTiles) {
-			HexTile ht2 = ht;
-			foreach(int dir in tileInfo2.direction) {
-				if(ht2 != null) {
-					ht2 = ht2.GetNeighborGravityTop((HexTile.Direction)dir);
+		baseList.Add(baseHex);
+		foreach(Constants.MainTileObjectTile otherTile in info.otherTiles) {
+			HexTile cellHex = baseHex;
+			foreach(int dir in otherTile.direction) {
+				if(cellHex != null) {
+					cellHex = cellHex.GetNeighborGravityTop((HexTile.Direction)dir);
 				}
 			}
 			// A direction path that walks off the board makes that cell null, and it is dropped. A
 			// composite near the edge can therefore cover fewer cells than info.otherTiles lists.
-			if(ht2 != null) {
-				baseList.Add(ht2);
+			if(cellHex != null) {
+				baseList.Add(cellHex);
 			}
 		}
 		foreach(HexTile hex in baseList) {
@@ -196,15 +196,15 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 		// Every cell of a composite gets its own MainTile, but they all share the one MainObject
 		// and copy the base tile's params. Destroying or changing the object affects all cells.
 		foreach(HexTile hex in baseList) {
-			MainTile mTile2 = new MainTile(hexBoard);
-			mTile2.Type = MainTile.GetTileTypeFromTileTypeId(info.tileType);
-			mTile2.Param = mTile.Param;
-			mTile2.Param2 = mTile.Param2;
-			mTile2.Object = mObj;
-			set2dArrayMT(arr, hex.X, hex.Y, mTile2);
-			mTile2.SetPosition(hex.X, hex.Y);
+			MainTile linkedTile = new MainTile(hexBoard);
+			linkedTile.Type = MainTile.GetTileTypeFromTileTypeId(info.tileType);
+			linkedTile.Param = mTile.Param;
+			linkedTile.Param2 = mTile.Param2;
+			linkedTile.Object = mObj;
+			set2dArrayMT(arr, hex.X, hex.Y, linkedTile);
+			linkedTile.SetPosition(hex.X, hex.Y);
 			
-			list.Add(mTile2);
+			list.Add(linkedTile);
 		}
 		
 		// The offset comes in hex-cell units and is scaled by the hex spacing into local position
@@ -874,16 +874,16 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 			}
 		}
 		
-		List<MainTile> localSelectedTilesList_ = new List<MainTile>(localSelectedTilesList);
+		List<MainTile> previewSelection = new List<MainTile>(localSelectedTilesList);
 		// A selection shorter than MIN_MATCH_TILES is not a real match, so it previews nothing
 		// unless forceShow is set. Tiles already marked on the remove board still count.
-		if(localSelectedTilesList_.Count < MIN_MATCH_TILES && !forceShow) {
-			localSelectedTilesList_ = new List<MainTile>();
+		if(previewSelection.Count < MIN_MATCH_TILES && !forceShow) {
+			previewSelection = new List<MainTile>();
 		}
 		
 		List<MainTile> mergedList = new List<MainTile>();
 		mergedList.AddRange(removedTilesList);
-		foreach(MainTile tile in localSelectedTilesList_) {
+		foreach(MainTile tile in previewSelection) {
 			if(!mergedList.Contains(tile)) {
 				mergedList.Add(tile);
 			}
@@ -891,7 +891,7 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 		
 		// removedTilesListBase holds the filtered selection, not the merged list. Neighbor, hit
 		// and effect callbacks below see only the selected tiles through it.
-		removedTilesListBase = localSelectedTilesList_;
+		removedTilesListBase = previewSelection;
 		
 		foreach(MainTile tileLast in mergedList) {
 			// Copied into a local so each delegate captures its own tile rather than the loop
@@ -899,7 +899,7 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 			MainTile tl = tileLast;
 			forAllMobs(delegate(MainObject mob) {
 				if(mob.ContainsTile(tl.X, tl.Y)) {
-					mob.Mob.TileInsideMatched(tl, localSelectedTilesList_, removedTilesList, true);	
+					mob.Mob.TileInsideMatched(tl, previewSelection, removedTilesList, true);	
 				}
 			});
 			// Neighbor mobs are told only when the matched cell is not shielded by a
