@@ -191,8 +191,8 @@ public partial class GameBoard : GameBoardBase, IEventListener {
     {
         // Every event on the "BoardEvent" channel is cast to BoardEvent without a check, so
         // anything else queued on that channel throws here.
-        BoardEvent _e = (BoardEvent)e;
-        if (_e.action.Equals("Start"))
+        BoardEvent boardEvent = (BoardEvent)e;
+        if (boardEvent.action.Equals("Start"))
         {
             GUIUtils.ShowBoardUI();
             // Start clears per-turn state and drops any help hint and its tiles before play
@@ -215,7 +215,7 @@ public partial class GameBoard : GameBoardBase, IEventListener {
                 this.checkPowerups();
             }
         }
-        else if (_e.action.Equals("PreStart"))
+        else if (boardEvent.action.Equals("PreStart"))
         {
             if (this.shouldScrollTop)
             {
@@ -227,7 +227,7 @@ public partial class GameBoard : GameBoardBase, IEventListener {
                 }, null);
             }
         }
-        else if (_e.action.Equals("ShowSettings"))
+        else if (boardEvent.action.Equals("ShowSettings"))
         {
             // Settings open only during normal play, not while a powerup is being selected or the
             // level is ending.
@@ -236,98 +236,98 @@ public partial class GameBoard : GameBoardBase, IEventListener {
                 EventManager.Instance.QueueEvent(new WindowEvent("SettingsWindow", "Show", true, this.level.id, 0));
             }
         }
-        else if (_e.action.Equals("OnPause"))
+        else if (boardEvent.action.Equals("OnPause"))
         {
             // Pending tile removals are flushed before pausing so the board is not left
             // mid-removal.
             this.checkRemoveTiles(true);
         }
-        else if (_e.action.Equals("AddPowerup"))
+        else if (boardEvent.action.Equals("AddPowerup"))
         {
             // Removals are flushed before the powerup is added so it acts on a settled board.
             this.checkRemoveTiles(true);
-            this.addPowerup(_e.param, false);
+            this.addPowerup(boardEvent.param, false);
             if (this.tutorial != null && this.tutorial.script != null)
             {
-                this.tutorial.script.OnPowerupAdded(_e.param);
+                this.tutorial.script.OnPowerupAdded(boardEvent.param);
             }
         }
-        else if (_e.action.Equals("AddPowerupForce"))
+        else if (boardEvent.action.Equals("AddPowerupForce"))
         {
             this.checkRemoveTiles(true);
-            this.addPowerup(_e.param, true);
+            this.addPowerup(boardEvent.param, true);
         }
-        else if (_e.action.Equals("PowerupUsed"))
+        else if (boardEvent.action.Equals("PowerupUsed"))
         {
             // The callback reports whether the powerup is free: true only when a powerup tutorial
             // script says so, otherwise false. Analytics are sent in both cases.
             if (this.tutorial != null && this.tutorial.script != null && this.tutorial.script is TutorialScriptPowerup)
             {
-                _e.callback((this.tutorial.script as TutorialScriptPowerup).IsPowerupFree(_e.param));
+                boardEvent.callback((this.tutorial.script as TutorialScriptPowerup).IsPowerupFree(boardEvent.param));
             }
             else
             {
-                _e.callback(false);
+                boardEvent.callback(false);
             }
-            AnalyticsManager.Instance.PowerupUsed(_e.param, this.level.id);
+            AnalyticsManager.Instance.PowerupUsed(boardEvent.param, this.level.id);
             GameManager.Instance.Challenge.PowerupUsed();
         }
-        else if (_e.action.Equals("OutOfTurnsAdd"))
+        else if (boardEvent.action.Equals("OutOfTurnsAdd"))
         {
             // Buying extra moves adds the turns powerup with force set and reopens the level by
             // clearing hasEnded.
             this.addPowerup(Constants.POWERUP_TURNS5, true);
             this.hasEnded = false;
         }
-        else if (_e.action.Equals("OutOfTurnsAdd2"))
+        else if (boardEvent.action.Equals("OutOfTurnsAdd2"))
         {
             this.addPowerup(Constants.POWERUP_TURNS_WHEEL, true);
             this.hasEnded = false;
         }
-        else if (_e.action.Equals("AddAnemone"))
+        else if (boardEvent.action.Equals("AddAnemone"))
         {
             // A new anemone is queued at a random on-screen spot and play resumes at once, so the
             // item is placed now rather than on a later turn.
             this.hasEnded = false;
-            Constants.GenerateItemsInfoItem _item = new Constants.GenerateItemsInfoItem();
-            _item.id = Constants.MAIN_TILE_OBJECT_ANEMONE;
-            this.AddGenerateItem(Constants.GENERATE_ITEMS_GENERATE_TYPE_RANDOM_ON_SCREEN, _item);
+            Constants.GenerateItemsInfoItem item = new Constants.GenerateItemsInfoItem();
+            item.id = Constants.MAIN_TILE_OBJECT_ANEMONE;
+            this.AddGenerateItem(Constants.GENERATE_ITEMS_GENERATE_TYPE_RANDOM_ON_SCREEN, item);
             this.currentState = GameState.Play;
             this.checkGenerateItemsOnBoard();
         }
-        else if (_e.action.Equals("AddBubble"))
+        else if (boardEvent.action.Equals("AddBubble"))
         {
             this.hasEnded = false;
             // Restoring a lost bubble reuses the params saved when it was lost. The ranged bottom
             // type is used only when the level sets a nonzero range param.
             this.bubbleLost = false;
-            Constants.GenerateItemsInfoItem _item = new Constants.GenerateItemsInfoItem();
-            _item.id = Constants.MAIN_TILE_OBJECT_BUBBLE;
-            _item.param = this.bubbleLostParam1;
-            _item.param2 = this.bubbleLostParam2;
-            int _type = (this.level.generateItems.generateTypeParam1 != 0 || this.level.generateItems.generateTypeParam2 != 0) ? Constants.GENERATE_ITEMS_GENERATE_TYPE_SCREEN_BOTTOM_RANGE : Constants.GENERATE_ITEMS_GENERATE_TYPE_SCREEN_BOTTOM;
-            this.AddGenerateItem(_type, _item);
+            Constants.GenerateItemsInfoItem item = new Constants.GenerateItemsInfoItem();
+            item.id = Constants.MAIN_TILE_OBJECT_BUBBLE;
+            item.param = this.bubbleLostParam1;
+            item.param2 = this.bubbleLostParam2;
+            int generateType = (this.level.generateItems.generateTypeParam1 != 0 || this.level.generateItems.generateTypeParam2 != 0) ? Constants.GENERATE_ITEMS_GENERATE_TYPE_SCREEN_BOTTOM_RANGE : Constants.GENERATE_ITEMS_GENERATE_TYPE_SCREEN_BOTTOM;
+            this.AddGenerateItem(generateType, item);
             this.currentState = GameState.Play;
             this.checkGenerateItemsOnBoard();
         }
-        else if (_e.action.Equals("OutOfTurnsQuit"))
+        else if (boardEvent.action.Equals("OutOfTurnsQuit"))
         {
             this.sendAnalyticsLevelFailed("moves", true);
         }
-        else if (_e.action.Equals("NoPossibleTurnsQuit"))
+        else if (boardEvent.action.Equals("NoPossibleTurnsQuit"))
         {
             this.sendAnalyticsLevelFailed("no_possible_moves", true);
         }
-        else if (_e.action.Equals("SelectPowerup"))
+        else if (boardEvent.action.Equals("SelectPowerup"))
         {
             this.checkRemoveTiles(true);
-            this.addSelectPowerup(_e.param);
+            this.addSelectPowerup(boardEvent.param);
             if (this.tutorial != null && this.tutorial.script != null)
             {
-                this.tutorial.script.OnPowerupSelected(_e.param);
+                this.tutorial.script.OnPowerupSelected(boardEvent.param);
             }
         }
-        else if (_e.action.Equals("CancelPowerupSelection"))
+        else if (boardEvent.action.Equals("CancelPowerupSelection"))
         {
             // Cancel acts only while selecting a powerup; in any other state it is ignored.
             if (this.currentState == GameState.SelectPowerup)
@@ -336,12 +336,12 @@ public partial class GameBoard : GameBoardBase, IEventListener {
                 this.currentState = GameState.Play;
             }
         }
-        else if (_e.action.Equals("CanAddPowerup"))
+        else if (boardEvent.action.Equals("CanAddPowerup"))
         {
             // Powerups may be added only in the Play state.
-            _e.callback(this.currentState == GameState.Play);
+            boardEvent.callback(this.currentState == GameState.Play);
         }
-        else if (_e.action.Equals("CheckFinalSplash"))
+        else if (boardEvent.action.Equals("CheckFinalSplash"))
         {
             // A tutorial that turns off the final splash skips straight to the finish. With no
             // tutorial the splash always runs.
@@ -354,18 +354,18 @@ public partial class GameBoard : GameBoardBase, IEventListener {
                 initFinalSplash();
             }
         }
-        else if (_e.action.Equals("LevelCompletedCallback"))
+        else if (boardEvent.action.Equals("LevelCompletedCallback"))
         {
             levelDoneWindow();
         }
-        else if (_e.action.Equals("InitFinalSplash"))
+        else if (boardEvent.action.Equals("InitFinalSplash"))
         {
             // The fast splash is used when more than FINAL_SPLASH_FAST_MOVES turns remain, e.g. 7
             // left is fast and 6 is not.
             this.isFinalSplashFast = this.turnsLeft > FINAL_SPLASH_FAST_MOVES;
             doFinalSplash();
         }
-        else if (_e.action.Equals("QuitGame"))
+        else if (boardEvent.action.Equals("QuitGame"))
         {
             // State is set to Done and hasEnded before returning to the map, so no later board
             // event treats the level as live. A positive param reopens level selection for this
@@ -376,7 +376,7 @@ public partial class GameBoard : GameBoardBase, IEventListener {
             GUIUtils.ReturnToMap();
             AudioMgr.Instance.PlayMenu();
             this.sendAnalyticsLevelFailed("quit", true);
-            if (_e.param > 0)
+            if (boardEvent.param > 0)
             {
                 GUIUtils.ShowSelectLevel(this.level.id, true, true, true);
             }
@@ -454,13 +454,13 @@ public partial class GameBoard : GameBoardBase, IEventListener {
         this.numTurnsTotal = this.turnsLeft = GameUtils.GetLevelMoves(level);
         this.generateItems = new List<Constants.GenerateItemsInfoItem>();
         this.generateItemsParam = 0;
-        foreach (Constants.GenerateItemsInfoItem _item in level.generateItems.items)
+        foreach (Constants.GenerateItemsInfoItem item in level.generateItems.items)
         {
             // An item count of zero or less still adds the item once.
-            int _cnt = Mathf.Max(1, _item.count);
-            for (int j = 0; j < _cnt; ++j)
+            int count = Mathf.Max(1, item.count);
+            for (int j = 0; j < count; ++j)
             {
-                this.generateItems.Add(_item);
+                this.generateItems.Add(item);
             }
         }
 
@@ -479,11 +479,11 @@ public partial class GameBoard : GameBoardBase, IEventListener {
         // none qualify, every level matchable is used.
         if (level.victoryConditionType == Constants.VICTORY_CONDITION_COLLECT)
         {
-            foreach (Constants.VictoryConditionParam _param in level.victoryConditionParams)
+            foreach (Constants.VictoryConditionParam condition in level.victoryConditionParams)
             {
-                if (_param.id == Constants.MAIN_TILE_OBJECT_MATCHABLE && level.matchables.Contains(_param.type))
+                if (condition.id == Constants.MAIN_TILE_OBJECT_MATCHABLE && level.matchables.Contains(condition.type))
                 {
-                    matchablesInk.Add(_param.type);
+                    matchablesInk.Add(condition.type);
                 }
             }
         }
@@ -516,7 +516,7 @@ public partial class GameBoard : GameBoardBase, IEventListener {
     /// </summary>
     protected int getInitMatchedGroupSimple(HexTile originalTile, Constants.TileObject[] mainTiles, Constants.TileObject[] fgTiles)
     {
-        int _param = mainTiles[getIndex(originalTile.X, originalTile.Y)].param;
+        int param = mainTiles[getIndex(originalTile.X, originalTile.Y)].param;
 
         // foundTiles keeps each tile from being counted twice where hex paths meet.
         Dictionary<HexTile, bool> foundTiles = new Dictionary<HexTile, bool>();
@@ -535,12 +535,12 @@ public partial class GameBoard : GameBoardBase, IEventListener {
             testNeighbors.RemoveAt(0);
             foreach (HexTile n in t.GetNeighbors(null, true))
             {
-                Constants.TileObject _mainTile = mainTiles[getIndex(n.X, n.Y)];
-                Constants.TileObject _fgTile = fgTiles[getIndex(n.X, n.Y)];
+                Constants.TileObject mainTile = mainTiles[getIndex(n.X, n.Y)];
+                Constants.TileObject fgTile = fgTiles[getIndex(n.X, n.Y)];
 
                 // Matchable, same colour, and not yet seen. A chain of 3 same-coloured neighbours
                 // returns 3, which can then be compared with MIN_MATCH_TILES.
-                if (canInitTileBeMatchedSimple(_mainTile, _fgTile) && _mainTile.param == _param && !foundTiles.ContainsKey(n))
+                if (canInitTileBeMatchedSimple(mainTile, fgTile) && mainTile.param == param && !foundTiles.ContainsKey(n))
                 {
                     count++;
                     testNeighbors.Add(n);

@@ -15,9 +15,9 @@ public class MainEffectScript : MonoBehaviour {
     }
 
     public void Appear() {
-        float _animTime=1.5f;
-        float _minScale=0.9f;
-        float _maxScale=1.1f;
+        float pulseTime=1.5f;
+        float minScale=0.9f;
+        float maxScale=1.1f;
         // Scale is reset to one, then forced to zero after the tween is added, so the grow-in
         // starts from nothing.
         transform.localScale = Vector3.one;
@@ -27,15 +27,15 @@ public class MainEffectScript : MonoBehaviour {
         if (effectCont != null) {
             pQueue pulseQueue = pQueue.AddQueue(gameObject,true);
             // The two looped tweens pulse effectCont between 0.9 and 1.1, 1.5 s each way.
-            pulseQueue.AddTween(effectCont,pTweenParams.BuildF(_minScale,_maxScale,_animTime,pEasing.EaseType.easeInOutSine,"ptuLocalScale"),_animTime);
-            pulseQueue.AddTween(effectCont,pTweenParams.BuildF(_maxScale,_minScale,_animTime,pEasing.EaseType.easeInOutSine,"ptuLocalScale"),_animTime);
+            pulseQueue.AddTween(effectCont,pTweenParams.BuildF(minScale,maxScale,pulseTime,pEasing.EaseType.easeInOutSine,"ptuLocalScale"),pulseTime);
+            pulseQueue.AddTween(effectCont,pTweenParams.BuildF(maxScale,minScale,pulseTime,pEasing.EaseType.easeInOutSine,"ptuLocalScale"),pulseTime);
 
         }
 
-        float _rotationTime = 10;
+        float rotationTime = 10;
         pQueue q = pQueue.AddQueue(bgSprite.gameObject,true);
         // One full turn every 10 s, looping.
-        q.AddTween(bgSprite.gameObject,pTweenParams.BuildF(0,360,_rotationTime,pEasing.EaseType.linear,"ptuLocalRotationZ"),_rotationTime);
+        q.AddTween(bgSprite.gameObject,pTweenParams.BuildF(0,360,rotationTime,pEasing.EaseType.linear,"ptuLocalRotationZ"),rotationTime);
     }
 
     public void Remove()
