@@ -445,11 +445,11 @@ public partial class GameBoard : GameBoardBase, IEventListener
 
 		trigger.SetColor(color, -1, -1);
 
-		var offset = (origin + target) * 0.5f;
+		var mid = (origin + target) * 0.5f;
 
 		var triggerAnim = pQueue.AddQueue(triggerObj, false);
 
-		triggerAnim.AddTween(triggerObj, pTweenParams.Build(new List<Vector3>(){origin, offset, target}, 10, time, pEasing.EaseType.easeInSine, pTweenType.ptuPosition), time);
+		triggerAnim.AddTween(triggerObj, pTweenParams.Build(new List<Vector3>(){origin, mid, target}, 10, time, pEasing.EaseType.easeInSine, pTweenType.ptuPosition), time);
 
 		triggerAnim.AddFunction(
 			delegate(object obj)
@@ -573,7 +573,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 				triggerAnimQueue.AddFunction(
 					delegate(object obj)
 					{
-						var newTrigger2 = (FinalSplashTriggerStruct)obj;
+						var queuedTrigger = (FinalSplashTriggerStruct)obj;
 
 						// The turn is deducted inside the queued step, so the counter drops in
 						// step with each trigger leaving the turns display.
@@ -582,14 +582,14 @@ public partial class GameBoard : GameBoardBase, IEventListener
 
 						updateUI(true);
 
-						triggerObjects.Add(createFinalSplashTriggerAndMove(newTrigger2.origin, newTrigger2.target, newTrigger2.time, new Color(1f, 0.26f, 0.2f)));
+						triggerObjects.Add(createFinalSplashTriggerAndMove(queuedTrigger.origin, queuedTrigger.target, queuedTrigger.time, new Color(1f, 0.26f, 0.2f)));
 					}, newTrigger, numTriggerMoveTime / 2);
 
 				triggerAnimQueue.AddFunction(
 					delegate(object obj)
 					{
-						var mainTile2 = (MainTile)obj;						
-						initEffectDo(mainTile2, MainObject.ObjectEffect.Cross);
+						var splashTile = (MainTile)obj;						
+						initEffectDo(splashTile, MainObject.ObjectEffect.Cross);
 					}, mainTile, numTriggerMoveTime / 2);
 			}
 
@@ -661,12 +661,12 @@ public partial class GameBoard : GameBoardBase, IEventListener
 					// Switching to the tk2d BlendVertexColor shader lets the mesh color tween fade
 					// alpha on tall boards. Short boards shrink toward the mesh bounds center
 					// instead.
-					var mat1 = ((Renderer)bgBatcher.GetComponent<MeshRenderer>()).material;
+					var bgMaterial = bgBatcher.GetComponent<MeshRenderer>().material;
 
 					var shader = Shader.Find("tk2d/BlendVertexColor");
 
-					((Renderer)bgBatcherBg.GetComponent<MeshRenderer>()).material.shader = shader;
-					mat1.shader = shader;
+					bgBatcherBg.GetComponent<MeshRenderer>().material.shader = shader;
+					bgMaterial.shader = shader;
 					
 					pTween.AddTween(bgBatcher.gameObject, pTweenParams.BuildC(new Color(1f, 1f, 1f, 1f), new Color(1f, 1f, 1f, 0f), animTime, pEasing.EaseType.easeOutSine, pTweenType.ptuMeshColor));
 					pTween.AddTween(bgBatcherBg.gameObject, pTweenParams.BuildC(new Color(1f, 1f, 1f, 1f), new Color(1f, 1f, 1f, 0f), animTime, pEasing.EaseType.easeOutSine, pTweenType.ptuMeshColor));
@@ -708,11 +708,11 @@ public partial class GameBoard : GameBoardBase, IEventListener
 						tile.Object.BoardObj.AddComponent<FinalSplashItem>().Init(pos, Utils.GetRandomFloat(acceleration, acceleration2), Utils.GetRandomFloat(maxVelocity, maxVelocity2));
 					}
 
-					var ms = get2dArrayMS(mistTiles, hex.X, hex.Y);
+					var mist = get2dArrayMS(mistTiles, hex.X, hex.Y);
 
-					if (ms != null)
+					if (mist != null)
 					{
-						ms.Hide(true);
+						mist.Hide(true);
 					}
 				}
 			}, splashPos);
@@ -746,7 +746,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 
 	protected void levelDoneWindow()
 	{
-		var eventString = new WindowEvent("LevelDone", "Show", true, level.id, 0);
+		var windowEvent = new WindowEvent("LevelDone", "Show", true, level.id, 0);
 
 		var levelDoneInfo = new LevelDoneWindowScript.LevelDoneInfo();
 		levelDoneInfo.levelId = level.id;
@@ -754,9 +754,9 @@ public partial class GameBoard : GameBoardBase, IEventListener
 		levelDoneInfo.percent = levelDoneGetPercent(score);
 		levelDoneInfo.stars = levelDoneGetStars(levelDoneInfo.percent);
 
-		eventString.obj = levelDoneInfo;
+		windowEvent.obj = levelDoneInfo;
 
-		EventManager.Instance.QueueEvent(eventString);
+		EventManager.Instance.QueueEvent(windowEvent);
 
 		sendAnalyticsLevelDone(levelDoneInfo);
 
@@ -823,7 +823,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 			var minRadiusTilesForBigBang = 15;
 
 			var possibleTiles = new List<HexTile>();
-			var possibleTiles2 = new List<HexTile>();
+			var bigBangTiles = new List<HexTile>();
 			var powerupTiles = new List<HexTile>();
 
 			foreach (HexTile tile in hexBoard.GetTilesFromBottom())
@@ -836,24 +836,24 @@ public partial class GameBoard : GameBoardBase, IEventListener
 
 					var radiusTiles = new List<HexTile>();
 
-					foreach(var tile2 in tile.GetNeighborsUpToDistance(radiusCheck, null))
+					foreach(var radiusTile in tile.GetNeighborsUpToDistance(radiusCheck, null))
 					{
-						if (initPowerupTileEligible(GetMainTile(tile2.X, tile2.Y)))
+						if (initPowerupTileEligible(GetMainTile(radiusTile.X, radiusTile.Y)))
 						{
-							radiusTiles.Add(tile2);
+							radiusTiles.Add(radiusTile);
 						}
 					}
 
 					// A big-bang spot needs all 6 neighbors, at least 15 eligible tiles within
 					// radius 2, and board tiles 2 steps away in all four directions.
-					if (tile.GetNeighbors(null, true).Count == 6 &&
+					if (tile.GetNeighbors(null, true).Count == HexTile.NUM_DIRECTIONS &&
 						radiusTiles.Count >= minRadiusTilesForBigBang &&
 						tile.GetTileInDirection(HexTile.Direction.Top, radiusCheck) != null &&
 						tile.GetTileInDirection(HexTile.Direction.Bot, radiusCheck) != null &&
 						tile.GetTileInVirtualDirection(HexTile.VirtualDirection.Left, radiusCheck) != null &&
 						tile.GetTileInVirtualDirection(HexTile.VirtualDirection.Right, radiusCheck) != null)
 					{
-						possibleTiles2.Add(tile);
+						bigBangTiles.Add(tile);
 					}
 
 					var numTilesInRadius = 0;
@@ -886,9 +886,9 @@ public partial class GameBoard : GameBoardBase, IEventListener
 
 					point = new Point(tile.X, tile.Y);
 				}
-				else if (possibleTiles2.Count > 0)
+				else if (bigBangTiles.Count > 0)
 				{
-					var tile = Utils.GetRandomItem(possibleTiles2);
+					var tile = Utils.GetRandomItem(bigBangTiles);
 
 					point = new Point(tile.X, tile.Y);
 				}
@@ -911,9 +911,9 @@ public partial class GameBoard : GameBoardBase, IEventListener
 			{
 				point = null;
 
-				if (possibleTiles2.Count > 0)
+				if (bigBangTiles.Count > 0)
 				{
-					var tile = Utils.GetRandomItem(possibleTiles2);
+					var tile = Utils.GetRandomItem(bigBangTiles);
 
 					point = new Point(tile.X, tile.Y);
 				}
@@ -933,7 +933,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 		}
 
 		var totalTime = 0.5f;
-		var parabollicPower = 0.3f;
+		var parabolicPower = 0.3f;
 
 		var posFrom = powerContScript.transform.position;
 		// The midpoint is offset at 126 degrees to give the flight path an arc.
@@ -945,7 +945,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 		{
 			posTo = ui.GetTurnsPosition();
 
-			parabollicPower = 0.3f;
+			parabolicPower = 0.3f;
 
 			ThreadsafeTimer.Add(boardCont).Later(totalTime / 2, delegate(object obj)
 			{
@@ -960,14 +960,14 @@ public partial class GameBoard : GameBoardBase, IEventListener
 
 			if (powerupId == Constants.POWERUP_POTION_BOOSTER)
 			{
-				parabollicPower = 0.3f;
+				parabolicPower = 0.3f;
 			}
 		}
 
 		if (powerupId == Constants.POWERUP_FISHHOOKS)
 		{
 			// Get all tiles with matching color
-			var center = GetMainTile(point.x, point.y);
+			var centerTile = GetMainTile(point.x, point.y);
 
 			var positions = new List<Vector3>();
 
@@ -975,7 +975,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 			{
 				var mainTile = GetMainTile(hex.X, hex.Y);
 
-				if (mainTile != null && canTileBeMatched(mainTile) && mainTile.Param == center.Param)
+				if (mainTile != null && canTileBeMatched(mainTile) && mainTile.Param == centerTile.Param)
 				{
 					var centerPos = GetCenterPositionFromCoordinates(hex.X, hex.Y);
 
@@ -989,7 +989,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 		}
 		else
 		{
-			powerContScript.Hide(totalTime, parabollicPower, new List<Vector3>(){ posFrom, posMid, posTo }, onPowerupDone);
+			powerContScript.Hide(totalTime, parabolicPower, new List<Vector3>(){ posFrom, posMid, posTo }, onPowerupDone);
 		}
 
 		// Stored for onPowerupDone. For turn power-ups with no selection, this stays null.

@@ -45,12 +45,12 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 		}
 
 		var tileObject = new Constants.TileObject(id, param, param2, generatedItem, new List<Constants.TileObjectParam>());
-		var tile = Constants.getMAIN_TILE_OBJECTS()[id];
-		var newTile = (MainTile)null;
-		if (tile.objectType == Constants.TILE_OBJECT_TYPE_SINGLE) {
-			newTile = initTileSingle(tileObject, tile, x, y, mainTiles, mainTileCont, parent, existingObject);
-		} else if (tile.objectType == Constants.TILE_OBJECT_TYPE_COMPOSITE) {
-			newTile = initTileComposite(tileObject, tile, x, y, mainTiles, mainTileCont, parent);
+		var objectInfo = Constants.getMAIN_TILE_OBJECTS()[id];
+		MainTile newTile = null;
+		if (objectInfo.objectType == Constants.TILE_OBJECT_TYPE_SINGLE) {
+			newTile = initTileSingle(tileObject, objectInfo, x, y, mainTiles, mainTileCont, parent, existingObject);
+		} else if (objectInfo.objectType == Constants.TILE_OBJECT_TYPE_COMPOSITE) {
+			newTile = initTileComposite(tileObject, objectInfo, x, y, mainTiles, mainTileCont, parent);
 		}
 
 		if (newTile.Object.Mob != null) {
@@ -70,8 +70,8 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 	/// </summary>
 	public void ReplaceBgTile(int id, int param, int param2, int x, int y, MobBase parent = null, bool generatedItem = false) {
 		var tileObject = new Constants.TileObject(id, param, param2, generatedItem, new List<Constants.TileObjectParam>());
-		var tile       = Constants.getBACKGROUND_TILE_OBJECTS()[id];
-		var newTile    = initTileSingle(tileObject, tile, x, y, bgTiles, bgTileCont, parent);
+		var objectInfo = Constants.getBACKGROUND_TILE_OBJECTS()[id];
+		var newTile    = initTileSingle(tileObject, objectInfo, x, y, bgTiles, bgTileCont, parent);
 		if (newTile.Object.Mob != null) {
 			newTile.Object.Mob.SetUp();
 		}
@@ -84,8 +84,8 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 	/// </summary>
 	public void ReplaceFgTile(int id, int param, int param2, int x, int y, MobBase parent = null, bool generatedItem = false) {
 		var tileObject = new Constants.TileObject(id, param, param2, generatedItem, new List<Constants.TileObjectParam>());
-		var tile       = Constants.getFOREGROUND_TILE_OBJECTS()[id];
-		var newTile    = initTileSingle(tileObject, tile, x, y, fgTiles, fgTileCont, parent);
+		var objectInfo = Constants.getFOREGROUND_TILE_OBJECTS()[id];
+		var newTile    = initTileSingle(tileObject, objectInfo, x, y, fgTiles, fgTileCont, parent);
 		if (newTile.Object.Mob !=  null) {
 			newTile.Object.Mob.SetUp();
 		}
@@ -276,7 +276,6 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 		foreach (MainTile t in mob.OccupiedTiles) {
 			int d = 0; //temp dist
 			foreach (var hex in hexBoard.GetTile(t.X, t.Y, true).GetTilesInDirection(dir)) {
-				var tile = GetMainTile(hex.X, hex.Y);
 				// Counting stops at the first blocked cell, so d is the length of the free run
 				// from this cell.
 				if (canMoveToTile(GetMainTile(hex.X, hex.Y), mob, matchablesOnly)) {
@@ -295,7 +294,6 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 	/// Determines whether a mob can move towards target
 	/// </summary>
 	public bool CanMobMove(MainObject mob, List<HexTile.Direction> dirs, bool matchablesOnly = true) {
-		int dist = int.MaxValue;
 		foreach (MainTile t in mob.OccupiedTiles) {
 			// Each occupied cell follows the full direction path. Any cell that leaves the board
 			// or lands on a blocked tile rejects the whole move.
@@ -410,7 +408,7 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 		var mid = GetCenterPositionFromCoordinates(p.x, p.y);
 		// Distance in units of HEX_X_OFFSET. 0 is the centre and about 1 is the edge of the hit
 		// circle.
-		return Vector2.Distance(mid, (Vector3) pos) / HEX_X_OFFSET;
+		return Vector2.Distance(mid, pos) / HEX_X_OFFSET;
 	}
 
 	/// <summary>
@@ -583,9 +581,9 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 			}
 
 			var worldPos = cam.ScreenToWorldPoint(new Vector3(mousepos.x, mousepos.y, cam.nearClipPlane));
-			Vector2 pos2 = new Vector2(worldPos.x - mainTileCont.transform.position.x, worldPos.y - mainTileCont.transform.position.y);
+			Vector2 localPos = new Vector2(worldPos.x - mainTileCont.transform.position.x, worldPos.y - mainTileCont.transform.position.y);
 			if (touchPower) {
-				var hexTile = GetHexTileFromLocalCoords(pos2);
+				var hexTile = GetHexTileFromLocalCoords(localPos);
 				if (hexTile != null) {
 					// Only a move to a different cell re-aims the power-up, so holding still does
 					// not replay the connect sound.
@@ -635,7 +633,7 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 			// removeHelpAction.
 			helpActionTime += Time.deltaTime;
 
-			MainTile originalMP = null;
+			MainTile pointerTile = null;
 			var touchPower = false;
 			Vector2 mousepos = Vector2.zero;
 			bool inputStart = false;
@@ -670,45 +668,43 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 			}
 
 			var worldPos = Vector3.zero;
-			Vector2 pos2 = Vector2.zero;
+			Vector2 localPos = Vector2.zero;
 			if (pointerIsDown || touchPower || pointerIsDownVirtual) {
 				worldPos = cam.ScreenToWorldPoint(new Vector3(mousepos.x, mousepos.y, cam.nearClipPlane));
-				pos2 = new Vector2(worldPos.x - mainTileCont.transform.position.x, worldPos.y - mainTileCont.transform.position.y);
+				localPos = new Vector2(worldPos.x - mainTileCont.transform.position.x, worldPos.y - mainTileCont.transform.position.y);
 			}
 
-			var wPos = cam.ScreenToWorldPoint(new Vector3(mousepos.x, mousepos.y, cam.nearClipPlane));
-			var pos = new Vector2(worldPos.x - mainTileCont.transform.position.x, worldPos.y - mainTileCont.transform.position.y);
 			// Pointer just went down: try to start a chain on the tile under it. The touch sound
 			// plays only on the first frame of the press.
 			if (!pointerIsDown && touchPower) {
-				originalMP = GetTileFromLocalCoords(pos2);
+				pointerTile = GetTileFromLocalCoords(localPos);
 
-				if (touchPower && originalMP != null && inputStart) {
-					var fgTile = GetFgTile(originalMP.X, originalMP.Y);
+				if (touchPower && pointerTile != null && inputStart) {
+					var fgTile = GetFgTile(pointerTile.X, pointerTile.Y);
 					if (fgTile != null && fgTile.Object != null && fgTile.Type != MainTile.TileType.Empty) {
 						fgTile.Object.PlayTouchSound();
-					} else if (originalMP.Object != null) {
-						originalMP.Object.PlayTouchSound();
+					} else if (pointerTile.Object != null) {
+						pointerTile.Object.PlayTouchSound();
 					}
 				}
 
 				//check if mouse down on matchable tile
-				if (originalMP != null && !canTileBeMatched(originalMP)) {
-					originalMP = null;
+				if (pointerTile != null && !canTileBeMatched(pointerTile)) {
+					pointerTile = null;
 				}
 
-				if (originalMP != null) {
-					var fgTile = GetFgTile(originalMP.X, originalMP.Y);
+				if (pointerTile != null) {
+					var fgTile = GetFgTile(pointerTile.X, pointerTile.Y);
 					if (fgTile.Type == MainTile.TileType.PreventRemove) {
-						originalMP = null;
+						pointerTile = null;
 						cannotSelect = true; //will reset on input end
 					}
 				}
 
 				effectConnectSoundActivated = false;
-				if (originalMP != null && isTutorialTileEnabled(originalMP)) {
-					lastPointerPosition = pos2;
-					addSelectedTile(originalMP);
+				if (pointerTile != null && isTutorialTileEnabled(pointerTile)) {
+					lastPointerPosition = localPos;
+					addSelectedTile(pointerTile);
 					updateEffectHighlight(selectedTilesList, false);
 					pointerIsDown = true;
 
@@ -718,17 +714,17 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 				}
 			} else if (pointerIsDown) {
 				if (touchPower) {
-					originalMP = GetTileFromLocalCoords(pos2);
+					pointerTile = GetTileFromLocalCoords(localPos);
 					
 					// Extends the chain only with an unused, matching neighbour of the current
 					// tile that the tutorial allows.
-					if (originalMP != null && canTileBeMatched(originalMP) && AreTilesNeighbors(selectedTile, originalMP) && isTutorialTileEnabled(originalMP) && !selectedTilesList.Contains(originalMP) && doMatchTilesMatch(selectedTile, originalMP)) {
-						lastPointerPosition = pos2;
-						addSelectedTile(originalMP);
+					if (pointerTile != null && canTileBeMatched(pointerTile) && AreTilesNeighbors(selectedTile, pointerTile) && isTutorialTileEnabled(pointerTile) && !selectedTilesList.Contains(pointerTile) && doMatchTilesMatch(selectedTile, pointerTile)) {
+						lastPointerPosition = localPos;
+						addSelectedTile(pointerTile);
 						updateSelectedEffects();
 						updateEffectTriggers();
 						updateEffectHighlight(selectedTilesList, false);
-					} else if (originalMP != null && selectedTilesList.Count > 1 && selectedTilesList[selectedTilesList.Count - 2] == originalMP && GetTileDistanceFromMidFromMouseCoords(pos2) < 0.7f) {
+					} else if (pointerTile != null && selectedTilesList.Count > 1 && selectedTilesList[selectedTilesList.Count - 2] == pointerTile && GetTileDistanceFromMidFromMouseCoords(localPos) < 0.7f) {
 						MainTile last = selectedTilesList[selectedTilesList.Count - 1];
 						getTileObject(last).SwitchStateMatchable(MatchableScript.AnimState.Default, false);
 						getTileObject(last).Deselect();
@@ -749,8 +745,8 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 							last.Object.Mob.TileInsideMatched(last, new List<MainTile>(), new List<MainTile>(), true);
 						}
 
-						selectedTile = originalMP;
-						lastPointerPosition = pos2;
+						selectedTile = pointerTile;
+						lastPointerPosition = localPos;
 						updateSelectedEffects();
 						updateEffectTriggers();
 						updateEffectHighlight(selectedTilesList, false);
@@ -758,17 +754,17 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 						playCurrentConnectSound();
 					} else {
 						//the user may move the finger too fast so check the tiles in between
-						if (originalMP == null || originalMP != selectedTile) {
-							var pos4 = pos2 - lastPointerPosition;
-							float dist3 = HEX_X_OFFSET * 0.33f;
-							int count = Mathf.FloorToInt(pos4.magnitude / dist3);
+						if (pointerTile == null || pointerTile != selectedTile) {
+							var dragStep = localPos - lastPointerPosition;
+							float stepLength = HEX_X_OFFSET * 0.33f;
+							int count = Mathf.FloorToInt(dragStep.magnitude / stepLength);
 
-							pos4.Normalize();
-							for (int ii = 0; ii < count; ++ii) {
-								var pos5 = lastPointerPosition + pos4 * dist3 * ii;
-								originalMP = GetTileFromLocalCoords(pos5);
-								if (originalMP != null && canTileBeMatched(originalMP) && AreTilesNeighbors(selectedTile, originalMP) && isTutorialTileEnabled(originalMP) && !selectedTilesList.Contains(originalMP) && doMatchTilesMatch(selectedTile, originalMP)) {
-									addSelectedTile(originalMP);
+							dragStep.Normalize();
+							for (int i = 0; i < count; ++i) {
+								var probePos = lastPointerPosition + dragStep * stepLength * i;
+								pointerTile = GetTileFromLocalCoords(probePos);
+								if (pointerTile != null && canTileBeMatched(pointerTile) && AreTilesNeighbors(selectedTile, pointerTile) && isTutorialTileEnabled(pointerTile) && !selectedTilesList.Contains(pointerTile) && doMatchTilesMatch(selectedTile, pointerTile)) {
+									addSelectedTile(pointerTile);
 									updateSelectedEffects();
 									updateEffectTriggers();
 									updateEffectHighlight(selectedTilesList, false);
@@ -890,15 +886,15 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 		// Breadth-first flood fill over matching neighbours. Cells are marked when queued so no
 		// cell enters the queue twice. The start cell counts toward the three.
 		var visited = new Dictionary<HexTile, bool>();
-		var toVistit = new List<HexTile>() { originalTile.Hex };
-		while (toVistit.Count > 0) {
-			var hex = toVistit[0];
-			toVistit.RemoveAt(0);
+		var toVisit = new List<HexTile>() { originalTile.Hex };
+		while (toVisit.Count > 0) {
+			var hex = toVisit[0];
+			toVisit.RemoveAt(0);
 			visited[hex] = true;
 			foreach (HexTile hexN in hex.GetNeighbors()) {
 				var neighbor = GetMainTile(hexN.X, hexN.Y);
 				if (!visited.ContainsKey(hexN) && canTileBeMatched(neighbor) && doMatchTilesMatch(neighbor, originalTile)) {
-					toVistit.Add(hexN);
+					toVisit.Add(hexN);
 					visited[hexN] = true;
 				}
 			}
@@ -952,7 +948,7 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 			var hand = Instantiate(Resources.Load("TutorialBoardHand")) as GameObject;
 			hand.transform.parent = tutorialHighlightCont.transform;
 			var script = hand.GetComponent<TutorialBoardHand>();
-			var poss = new List<Vector3>();
+			var positions = new List<Vector3>();
 			foreach (HexTile hex in helpTiles) {
 				var mid = GetCenterPositionFromCoordinates(hex.X, hex.Y);
 				var pos = new Vector3(mid.x, mid.y, -1000); //set hand z to -1000
@@ -960,9 +956,9 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 				// The hand is pushed 1000 units in z relative to the highlight container, so it
 				// draws over the board.
 				pos.z = tutorialHighlightCont.transform.position.z - 1000;
-				poss.Add(pos);
+				positions.Add(pos);
 			}
-			script.Init(poss);
+			script.Init(positions);
 			script.Show(false);
 			helpHand = script;
 		}

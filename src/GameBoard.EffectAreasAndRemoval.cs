@@ -186,41 +186,41 @@ public partial class GameBoard : GameBoardBase, IEventListener
 
 		// When the columns below both lower diagonals are empty, the zigzag starts upward instead
 		// of downward, keeping the horizontal line on tiles that exist.
-		bool x = isEmptyInDirection(origin.GetNeighbor(HexTile.Direction.BotLeft, true), HexTile.Direction.Bot)
+		bool zigzagUpward = isEmptyInDirection(origin.GetNeighbor(HexTile.Direction.BotLeft, true), HexTile.Direction.Bot)
 				&& isEmptyInDirection(origin.GetNeighbor(HexTile.Direction.BotRight, true), HexTile.Direction.Bot);
 		HexTile.Direction[] left =
-			!x?
+			!zigzagUpward?
 			new HexTile.Direction[] { HexTile.Direction.BotLeft, HexTile.Direction.TopLeft }:
 			new HexTile.Direction[] { HexTile.Direction.TopLeft, HexTile.Direction.BotLeft };
 		HexTile.Direction[] right =
-			!x?
+			!zigzagUpward?
 			new HexTile.Direction[] { HexTile.Direction.BotRight, HexTile.Direction.TopRight }:
 			new HexTile.Direction[] { HexTile.Direction.TopRight, HexTile.Direction.BotRight };
 
-		HexTile tile1 = origin;
-		HexTile tile2 = origin;
+		HexTile leftTile = origin;
+		HexTile rightTile = origin;
 		// Alternating two diagonals (i % 2) walks a horizontal row on a hex grid; both walkers
 		// share the same wave number per step.
 		for (int i = 0; i < max; i++)
 		{
 			hit++;
             
-			if (tile1 != null)
+			if (leftTile != null)
 			{
-				tile1 = tile1.GetNeighbor(left[i % 2], true);
+				leftTile = leftTile.GetNeighbor(left[i % 2], true);
 			}
-			if (tile2 != null)
+			if (rightTile != null)
 			{
-				tile2 = tile2.GetNeighbor(right[i % 2], true);
+				rightTile = rightTile.GetNeighbor(right[i % 2], true);
 			}
 
-			if (tile1 != null)
+			if (leftTile != null)
 			{
-				addTileIfExists(MainObject.ObjectEffect.LineLeft, res, tile1, hit, parentTile, triggerEffects);
+				addTileIfExists(MainObject.ObjectEffect.LineLeft, res, leftTile, hit, parentTile, triggerEffects);
 			}
-			if (tile2 != null)
+			if (rightTile != null)
 			{
-				addTileIfExists(MainObject.ObjectEffect.LineLeft, res, tile2, hit, parentTile, triggerEffects);
+				addTileIfExists(MainObject.ObjectEffect.LineLeft, res, rightTile, hit, parentTile, triggerEffects);
 			}
 		}
 	}
@@ -555,7 +555,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 		int maxParam = 0;
 		Dictionary<int, List<MainTile>> removeTilesHit = new Dictionary<int, List<MainTile>>();
 		Dictionary<int, List<HexTile>> enemyTilesHit = new Dictionary<int, List<HexTile>>();
-		Dictionary<int, List<HexTile>> effectTilsHit = new Dictionary<int, List<HexTile>>();
+		Dictionary<int, List<HexTile>> effectTilesHit = new Dictionary<int, List<HexTile>>();
 		List<MainTile> removedTiles = new List<MainTile>();
 		List<MainTile> hitTiles = new List<MainTile>();
 		List<MainTile> effectTiles = new List<MainTile>();
@@ -606,12 +606,12 @@ public partial class GameBoard : GameBoardBase, IEventListener
 
 				if (tile.effectHit > 0)
 				{
-					if (!effectTilsHit.ContainsKey(tile.effectHit))
+					if (!effectTilesHit.ContainsKey(tile.effectHit))
 					{
-						effectTilsHit.Add(tile.effectHit, new List<HexTile>());
+						effectTilesHit.Add(tile.effectHit, new List<HexTile>());
 					}
 					HexTile curTile = hexBoard.GetTile(tile.pos.X, tile.pos.Y, true);
-					effectTilsHit[tile.effectHit].Add(curTile);
+					effectTilesHit[tile.effectHit].Add(curTile);
 
 					MainTile mainTile = GetMainTile(tile.pos.X, tile.pos.Y);
 					if (mainTile != null)
@@ -641,13 +641,13 @@ public partial class GameBoard : GameBoardBase, IEventListener
 			AchievementsMgr.Instance.SetAchievementProgress("tiles_30", 1, 1);
 		}
 
-		//inku
-		bool hasInkuTiles = false;
+		//ink
+		bool hasInkTiles = false;
 		foreach (var tile in removedTilesListBase)
 		{
 			if (tile.Object.Id == Constants.MAIN_TILE_OBJECT_MATCHABLE_INK)
 			{
-				hasInkuTiles = true;
+				hasInkTiles = true;
 			}
 		}
 
@@ -659,7 +659,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 			{
 				foreach (var tile in removeTilesHit[i])
 				{
-					bool tex = false;
+					bool isRemoved = false;
 
 					int bonus = 0;
 					if (addPlusBonuses && (tile.Object.BonusType == MainObject.ObjectBonus.Plus))
@@ -673,7 +673,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 						// The board slot is emptied now; the visual removal happens later in
 						// tileRemoveCallback.
 						SetMainTile(tile.X, tile.Y, null);
-						tex = true;
+						isRemoved = true;
 
 						//plus
 						if (addPlusBonuses && (removedTilesListBase.Contains(tile)))
@@ -689,7 +689,7 @@ public partial class GameBoard : GameBoardBase, IEventListener
 						trs.shouldAddLightningEffect = ri.lightningParam == ri.param;
 						bool isSelected = selectedTilesList.Contains(tile);
 						trs.score = ri.score;
-						trs.matchInfo = new MatchInfo(tile.Param, trs.score, isSelected, tex, bonus, hasInkuTiles && ri.selectedTile || tile.Object.Id == Constants.MAIN_TILE_OBJECT_MATCHABLE_INK);
+						trs.matchInfo = new MatchInfo(tile.Param, trs.score, isSelected, isRemoved, bonus, hasInkTiles && ri.selectedTile || tile.Object.Id == Constants.MAIN_TILE_OBJECT_MATCHABLE_INK);
 
 						score += trs.score;
 
@@ -701,24 +701,24 @@ public partial class GameBoard : GameBoardBase, IEventListener
                     ThreadsafeTimer.Add(boardCont).Later(delay,
 						delegate(object obj)
 						{
-							MainTile tile2 = (MainTile)obj;
-							bool preventRemove = isPreventRemove(tile2.X, tile2.Y);
+							MainTile matchedTile = (MainTile)obj;
+							bool preventRemove = isPreventRemove(matchedTile.X, matchedTile.Y);
 
 							forAllMobs(
 								delegate (MainObject mob)
 								{
-									if (mob.ContainsTile(tile2.X, tile2.Y))
+									if (mob.ContainsTile(matchedTile.X, matchedTile.Y))
 									{
-										mob.Mob.TileInsideMatched(tile2, removedTilesListBase, removedTiles, false);
+										mob.Mob.TileInsideMatched(matchedTile, removedTilesListBase, removedTiles, false);
 									}
 								});
 
 							if (!preventRemove)
 							{
-								var objsToCallCallback = getMobsNeighborhood(tile2);
+								var objsToCallCallback = getMobsNeighborhood(matchedTile);
 								foreach (var mainObject in objsToCallCallback)
 								{
-									mainObject.Mob.NeighborMatched(tile2, removedTilesListBase, removedTiles, false);
+									mainObject.Mob.NeighborMatched(matchedTile, removedTilesListBase, removedTiles, false);
 								}
 							}
 						}, tile);
@@ -732,33 +732,33 @@ public partial class GameBoard : GameBoardBase, IEventListener
 					ThreadsafeTimer.Add(boardCont).Later(delay,
 						delegate(object obj)
 						{
-							HexTile tile2 = (HexTile)obj;
+							HexTile hitHex = (HexTile)obj;
 							forAllMobs(
 								delegate (MainObject mob)
 								{
-									if (mob.ContainsTile(tile2.X, tile2.Y))
+									if (mob.ContainsTile(hitHex.X, hitHex.Y))
 									{
-										mob.Mob.TileInsideHit(tile2, removedTilesListBase, removedTiles, hitTiles, false);
+										mob.Mob.TileInsideHit(hitHex, removedTilesListBase, removedTiles, hitTiles, false);
 									}
 								});
 						}, tile);
 				}
 			}
 
-			if (effectTilsHit.ContainsKey(i))
+			if (effectTilesHit.ContainsKey(i))
 			{
-				foreach (var tile in effectTilsHit[i])
+				foreach (var tile in effectTilesHit[i])
 				{
 					ThreadsafeTimer.Add(boardCont).Later(delay,
 						delegate(object obj)
 						{
-							HexTile tile2 = (HexTile)obj;
+							HexTile hitHex = (HexTile)obj;
 							forAllMobs(
 								delegate (MainObject mob)
 								{
-									if (mob.ContainsTile(tile2.X, tile2.Y))
+									if (mob.ContainsTile(hitHex.X, hitHex.Y))
 									{
-										mob.Mob.TileInsideHitEffect(tile2, removedTilesListBase, removedTiles, effectTiles, false);
+										mob.Mob.TileInsideHitEffect(hitHex, removedTilesListBase, removedTiles, effectTiles, false);
 									}
 								});
 						}, tile);

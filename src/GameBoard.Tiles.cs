@@ -9,8 +9,6 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 	
 	protected MainTile initBgTile(Constants.TileObject info, int x, int y)
 	{
-		Vector2 pos = GetCenterPositionFromCoordinates(x, y);
-		
 		// put empty here
 		if(info.id == Constants.BACKGROUND_TILE_OBJECT_EMPTY) {
 			// An empty layer tile gets a logical tile and object with no visual. Init is never
@@ -45,8 +43,6 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 	
 	protected MainTile initFgTile(Constants.TileObject info, int x, int y)
 	{
-		Vector2 pos = GetCenterPositionFromCoordinates(x, y);
-		
 		// put empty here
 		if(info.id == Constants.FOREGROUND_TILE_OBJECT_EMPTY) {
 			MainTile mTile = new MainTile(hexBoard);
@@ -151,20 +147,20 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 	
 	protected MainTile initTileComposite(Constants.TileObject tileInfo, Constants.MainTileObject info, int x, int y, MainTile[] arr, GameObject cont, MobBase parent = null)
 	{
-		HexTile ht = hexBoard.GetTile (x, y, false);
+		HexTile baseHex = hexBoard.GetTile (x, y, false);
 		List<HexTile> baseList = new List<HexTile>();
-		baseList.Add(ht);
-		foreach(Constants.MainTileObjectTile tileInfo2 in info.otherTiles) {
-			HexTile ht2 = ht;
-			foreach(int dir in tileInfo2.direction) {
-				if(ht2 != null) {
-					ht2 = ht2.GetNeighborGravityTop((HexTile.Direction)dir);
+		baseList.Add(baseHex);
+		foreach(Constants.MainTileObjectTile otherTile in info.otherTiles) {
+			HexTile cellHex = baseHex;
+			foreach(int dir in otherTile.direction) {
+				if(cellHex != null) {
+					cellHex = cellHex.GetNeighborGravityTop((HexTile.Direction)dir);
 				}
 			}
 			// A direction path that walks off the board makes that cell null, and it is dropped. A
 			// composite near the edge can therefore cover fewer cells than info.otherTiles lists.
-			if(ht2 != null) {
-				baseList.Add(ht2);
+			if(cellHex != null) {
+				baseList.Add(cellHex);
 			}
 		}
 		foreach(HexTile hex in baseList) {
@@ -200,15 +196,15 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 		// Every cell of a composite gets its own MainTile, but they all share the one MainObject
 		// and copy the base tile's params. Destroying or changing the object affects all cells.
 		foreach(HexTile hex in baseList) {
-			MainTile mTile2 = new MainTile(hexBoard);
-			mTile2.Type = MainTile.GetTileTypeFromTileTypeId(info.tileType);
-			mTile2.Param = mTile.Param;
-			mTile2.Param2 = mTile.Param2;
-			mTile2.Object = mObj;
-			set2dArrayMT(arr, hex.X, hex.Y, mTile2);
-			mTile2.SetPosition(hex.X, hex.Y);
+			MainTile linkedTile = new MainTile(hexBoard);
+			linkedTile.Type = MainTile.GetTileTypeFromTileTypeId(info.tileType);
+			linkedTile.Param = mTile.Param;
+			linkedTile.Param2 = mTile.Param2;
+			linkedTile.Object = mObj;
+			set2dArrayMT(arr, hex.X, hex.Y, linkedTile);
+			linkedTile.SetPosition(hex.X, hex.Y);
 			
-			list.Add(mTile2);
+			list.Add(linkedTile);
 		}
 		
 		// The offset comes in hex-cell units and is scaled by the hex spacing into local position
@@ -571,8 +567,6 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 	
 	public Vector2 GetDirectionOffset(HexTile.Direction dir)
 	{
-		List<HexTile> orderedTiles = hexBoard.GetTilesFromBottom();
-		
 		HexTile tile = hexBoard.GetTile(width/2, height/2, false);
 		Vector2 basePos = GetCenterPositionFromCoordinates(tile.X, tile.Y);
 		tile = tile.GetNeighbor(dir, false);
@@ -697,9 +691,9 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 		// A mob can expose a separate matchable object for a tile, such as one it holds. Selection
 		// visuals go to that object when it exists.
 		if(tile.Object.Mob != null) {
-			MainObject mob2 = tile.Object.Mob.GetMatchableObject(tile);
-			if(mob2 != null) {
-				return mob2;
+			MainObject matchable = tile.Object.Mob.GetMatchableObject(tile);
+			if(matchable != null) {
+				return matchable;
 			}
 		}
 		return tile.Object;
@@ -753,16 +747,16 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 			return new Color(234f/255f, 186f/255f, 20f/255f, 1.0f);
 		}
 		if(param == 2) {
-			return new Color32((byte)255, (byte)106, (byte)172, (byte)255);
+			return new Color32(255, 106, 172, 255);
 		}
 		if(param == 3) {
-			return new Color32((byte)62, (byte)152, (byte)166, (byte)255);
+			return new Color32(62, 152, 166, 255);
 		}
 		if(param == 4) {
-			return new Color32((byte)95, (byte)121, (byte)248, (byte)255);
+			return new Color32(95, 121, 248, 255);
 		}
 		if(param == 5) {
-			return new Color32((byte)255, (byte)89, (byte)34, (byte)255);
+			return new Color32(255, 89, 34, 255);
 		}
 		if(param == 6) {
 			return new Color(255f/255f, 124f/255f, 18f/255f);
@@ -880,16 +874,16 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 			}
 		}
 		
-		List<MainTile> localSelectedTilesList_ = new List<MainTile>(localSelectedTilesList);
+		List<MainTile> previewSelection = new List<MainTile>(localSelectedTilesList);
 		// A selection shorter than MIN_MATCH_TILES is not a real match, so it previews nothing
 		// unless forceShow is set. Tiles already marked on the remove board still count.
-		if(localSelectedTilesList_.Count < MIN_MATCH_TILES && !forceShow) {
-			localSelectedTilesList_ = new List<MainTile>();
+		if(previewSelection.Count < MIN_MATCH_TILES && !forceShow) {
+			previewSelection = new List<MainTile>();
 		}
 		
 		List<MainTile> mergedList = new List<MainTile>();
 		mergedList.AddRange(removedTilesList);
-		foreach(MainTile tile in localSelectedTilesList_) {
+		foreach(MainTile tile in previewSelection) {
 			if(!mergedList.Contains(tile)) {
 				mergedList.Add(tile);
 			}
@@ -897,7 +891,7 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 		
 		// removedTilesListBase holds the filtered selection, not the merged list. Neighbor, hit
 		// and effect callbacks below see only the selected tiles through it.
-		removedTilesListBase = localSelectedTilesList_;
+		removedTilesListBase = previewSelection;
 		
 		foreach(MainTile tileLast in mergedList) {
 			// Copied into a local so each delegate captures its own tile rather than the loop
@@ -905,7 +899,7 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 			MainTile tl = tileLast;
 			forAllMobs(delegate(MainObject mob) {
 				if(mob.ContainsTile(tl.X, tl.Y)) {
-					mob.Mob.TileInsideMatched(tl, localSelectedTilesList_, removedTilesList, true);	
+					mob.Mob.TileInsideMatched(tl, previewSelection, removedTilesList, true);	
 				}
 			});
 			// Neighbor mobs are told only when the matched cell is not shielded by a
@@ -919,18 +913,18 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 
 		foreach(MainTile tileLast in hitTilesList) {
 			MainTile tl = tileLast;
-			forAllMobs(delegate(MainObject mob2) {
-				if(mob2.ContainsTile(tl.X, tl.Y)) {
-					mob2.Mob.TileInsideHit(tl.Hex, removedTilesListBase, removedTilesList, hitTilesList, true);	
+			forAllMobs(delegate(MainObject mob) {
+				if(mob.ContainsTile(tl.X, tl.Y)) {
+					mob.Mob.TileInsideHit(tl.Hex, removedTilesListBase, removedTilesList, hitTilesList, true);	
 				}
 			});
 		}
 		
 		foreach(MainTile tileLast in effectTilesList) {
 			MainTile tl = tileLast;
-			forAllMobs(delegate(MainObject mob2) {
-				if(mob2.ContainsTile(tl.X, tl.Y)) {
-					mob2.Mob.TileInsideHitEffect(tl.Hex, removedTilesListBase, removedTilesList, effectTilesList, true);	
+			forAllMobs(delegate(MainObject mob) {
+				if(mob.ContainsTile(tl.X, tl.Y)) {
+					mob.Mob.TileInsideHitEffect(tl.Hex, removedTilesListBase, removedTilesList, effectTilesList, true);	
 				}
 			});
 		}
@@ -1017,32 +1011,32 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 	protected void checkMatchText(int amount, float delay)
 	{
 		int textId = 0;
-		int level = 0;
+		int shakeLevel = 0;
 		// Thresholds are checked from the highest down, so each amount gets exactly one band.
 		// 9..12 shows text 1 with no shake, and under 9 shows nothing.
 		if(amount >= 30) {
 			textId = 6;
-			level = 5;
+			shakeLevel = 5;
 		}
 		else
 		if(amount >= 25) {
 			textId = 5;
-			level = 4;
+			shakeLevel = 4;
 		}
 		else
 		if(amount >= 20) {
 			textId = 4;
-			level = 3;
+			shakeLevel = 3;
 		}
 		else
 		if(amount >= 17) {
 			textId = 3;
-			level = 2;
+			shakeLevel = 2;
 		}
 		else
 		if(amount >= 13) {
 			textId = 2;
-			level = 1;
+			shakeLevel = 1;
 		}
 		else
 		if(amount >= 9) {
@@ -1054,15 +1048,15 @@ public partial class GameBoard : GameBoardBase, IEventListener {
 				EventManager.Instance.QueueEvent(new WindowEvent("MatchText", "Show", textId, 0, 0, 0));
 			});
 		}
-		if(level > 0) {
+		if(shakeLevel > 0) {
 			float startTime = delay/4f;
 			// The shake starts a quarter of the way into the delay and runs for the rest, so it
 			// ends when the text appears. For example, a delay of 2.0 gives a start at 0.5 and a
 			// length of 1.5.
 			ThreadsafeTimer.Add(boardCont).Later(startTime, delegate(object o) {
 				float[] powers = {0.005f, 0.010f, 0.015f, 0.020f, 0.025f, 0.030f};
-				// level runs 1..5 here, so level-1 indexes 0..4 and the sixth power is never read.
-				ObjectShake.AddShake(shakeCont, powers[level-1], delay-startTime);
+				// shakeLevel runs 1..5 here, so shakeLevel-1 indexes 0..4 and the sixth power is never read.
+				ObjectShake.AddShake(shakeCont, powers[shakeLevel-1], delay-startTime);
 			});
 		}
 	}
